@@ -1,0 +1,30 @@
+using System;
+
+namespace TelveLix.LidarViewerLib
+{
+    /// <summary>
+    /// Turns GradientMode into true when it equals the enum name given as the ConverterParameter.
+    /// </summary>
+    [System.Windows.Data.ValueConversion(typeof(GradientModes), typeof(bool))]
+    public class GradientModeToBoolean : System.Windows.Data.IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            GradientModes mode = (GradientModes)value;
+
+            // The parameter must be a string naming a GradientModes member. Anything else throws
+            // from the cast or from Enum.Parse.
+            GradientModes parmMode = (GradientModes)Enum.Parse(typeof(GradientModes), (string)parameter);
+
+            return mode == parmMode;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // The incoming value is not looked at. The parameter's mode is returned even when
+            // value is false.
+            GradientModes mode = (GradientModes)Enum.Parse(typeof(GradientModes), (string)parameter);
+            return mode;
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using System.Windows.Input;
+using System.Runtime.InteropServices;
+
+namespace TelveLix.GeoViewer.Base
+{
+    public class Utils
+    {
+        [return: MarshalAs(UnmanagedType.U1)]
+        public static bool IsPROJEnvValid()
+        {
+            /// if we succeed, PROJ is in the environment
+            return (Module1.ClearLastStatus() == 0) ? true : false;
+        }
+
+
+
+        /// <summary>
+        /// Maps one button to the engine's bit: left 1, right 2, middle 4. Any other button, such
+        /// as XButton1, is reported as left.
+        /// </summary>
+        public static uint SystemToViewerMouseFlags(MouseButton b)
+        {
+            switch (b)
+            {
+                case MouseButton.Left:
+                    return 1u;
+                case MouseButton.Middle:
+                    return 4u;
+                case MouseButton.Right:
+                    return 2u;
+                default:
+                    return 1u;
+
+            }
+        }
+
+        /// <summary>
+        /// Combines all pressed buttons into one mask with the same bits, e.g. left plus right
+        /// gives 1 | 2 = 3; no button pressed gives 0.
+        /// </summary>
+        public static uint SystemToViewerMouseFlags(MouseEventArgs e)
+        {
+            int b = 0;
+
+            if (e.LeftButton == MouseButtonState.Pressed)
+                b |= 1;
+
+            if (e.MiddleButton == MouseButtonState.Pressed)
+                b |= 4;
+            if (e.RightButton == MouseButtonState.Pressed)
+                b |= 2;
+
+            return (uint)b;
+        }
+
+
+        /// <summary>
+        /// Returns the engine's status code unchanged; InitStatusString and TermStatusString are
+        /// expected to be paired around use of status strings.
+        /// </summary>
+        public static uint InitStatusString()
+        {
+            return Module1.initializeStatusStrings();
+        }
+
+        public static uint TermStatusString()
+        {
+            return Module1.terminateStatusStrings();
+        }
+    }
+
+
+}
