@@ -263,7 +263,7 @@ namespace TelveLix.TreeControl
         {
             node.DFSNumber = idx;
             idx++;
-            foreach (var n in node.Children)
+            foreach (Node n in node.Children)
             {
                 BuildIndexPositionsSub(n, ref idx);
             }
