@@ -472,7 +472,7 @@ namespace TelveLix.LidarViewerLib
                 m_axesVertexBuffer.Dispose();
             }
 
-            m_axesVertexBuffer = new VertexBufferData(9, 4, PrimitiveType.LineList);
+            m_axesVertexBuffer = new VertexBufferData(6, 3, PrimitiveType.LineList);
             var buffer = m_axesVertexBuffer;
             buffer.Buffer = new VertexBuffer(m_d3dDevice, buffer.NumberOfBytes, Usage.None, m_vertexFormat, Pool.Default);
 
@@ -544,7 +544,7 @@ namespace TelveLix.LidarViewerLib
 
         private void Render(SlimDXControl control, ViewablePointSource pointCloud)
         {
-            if (pointCloud.Status == PCStatus.Uninitialized)
+            if (pointCloud.Status == PointSourceStatus.Uninitialized)
             {
                 throw new InvalidOperationException("Attempt to render uninitialized PointCloud");
             }
@@ -586,7 +586,7 @@ namespace TelveLix.LidarViewerLib
             m_gradientTable = ColorGradientTableManager.Manager.GetTable(gradientTableNumber);
 
             // Everything is drawn at half brightness while the cloud is still loading.
-            bool dimmed = pointCloud.Status == PCStatus.Loading;
+            bool dimmed = pointCloud.Status == PointSourceStatus.Loading;
 
             if (showBBox)
             {

@@ -268,7 +268,7 @@ namespace TelveLix.GeoViewer.UI
                 return;
 
             var displayProperties = new DisplayProperties();
-            displayProperties.MaxNumberOfPointsToRead = DataModel.ProjectSettings.DefaultMaxNumberOfPointsToRender;
+            displayProperties.MaxNumPointsToRead = DataModel.ProjectSettings.DefaultMaxNumberOfPointsToRender;
             displayProperties.ZScale = (float)DataModel.ProjectSettings.DefaultExaggerateZ;
             displayProperties.GradientTableNumber = (int)DataModel.ProjectSettings.DefaultColorGradientIndex;
             displayProperties.ShowBBox = DataModel.ProjectSettings.DefaultShowBBox;
