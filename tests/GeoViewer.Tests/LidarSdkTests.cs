@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using TelveLix.LidarSDK;
+using TelveLix.LidarViewerLib;
 using Xunit;
 
 namespace GeoViewer.Tests
@@ -15,23 +16,6 @@ namespace GeoViewer.Tests
         public void Dispose()
         {
             foreach (string f in files) File.Delete(f);
-        }
-
-        // As 001 MyPointSourceManager: the sources in a list, handed to the mosaic by index.
-        class Manager : PointSourceManager
-        {
-            readonly List<PointSource> sources = new List<PointSource>();
-            public void Add(PointSource s) { sources.Add(s); setNumSources((uint)sources.Count); }
-            public override PointSource createPointSource(uint idx) { return sources[(int)idx]; }
-        }
-
-        // As 001 LidarFileUtils.OpenFile picks the reader by extension.
-        static PointReader Open(string path)
-        {
-            if (path.EndsWith(".sid")) { var sr = new MG4PointReader(); sr.init(path); return sr; }
-            var lr = new LASPointReader();
-            lr.init(path);
-            return lr;
         }
 
         // LAS 1.2 for formats below 6, else LAS 1.4 (legacy count 0); scale 0.25, offset (1000, 2000, 0).
@@ -78,7 +62,7 @@ namespace GeoViewer.Tests
         {
             string path = WriteLas("las", 2, new[] { 4, 8, 12, 100, 1, 2, 2, 65535 },
                 new[] { 0, 0, 0, 0, 1, 1, 1, 0 }, new[] { 40, -8, 2, 300, 2, 2, 5, 7 });
-            using (PointReader reader = Open(path))
+            using (PointReader reader = LidarFileUtils.OpenFile(path))
             {
                 Assert.Equal(3, reader.getNumPoints());
                 Assert.Equal(new[] { 1000.0, 1010, 1998, 2002, 0, 3 }, reader.getBounds());
@@ -96,7 +80,7 @@ namespace GeoViewer.Tests
         [InlineData(7, 9, 12, 40, 40)]    // LAS 1.4: 4-bit return numbers, whole class byte, 64-bit count
         public void PointFormatsDecodeReturnsAndClass(byte format, int ret, int returns, int classByte, int classId)
         {
-            using (PointReader reader = Open(WriteLas("las", format, new[] { 0, 0, 0, 0, ret, returns, classByte, 9 })))
+            using (PointReader reader = LidarFileUtils.OpenFile(WriteLas("las", format, new[] { 0, 0, 0, 0, ret, returns, classByte, 9 })))
             {
                 var points = new PointData[1];
                 Assert.Equal(1u, reader.read(0, 1, points));
@@ -108,9 +92,9 @@ namespace GeoViewer.Tests
         public void MosaicJoinsTheManagersSources()
         {
             // As Image3DSupport.ConstructViewablePointSource builds it from two lidar layers.
-            using (PointReader a = Open(WriteLas("las", 2, new[] { 0, 0, 0, 1, 1, 1, 1, 0 }, new[] { 4, 4, 4, 2, 1, 1, 1, 0 }, new[] { 8, 8, 8, 3, 1, 1, 1, 0 })))
-            using (PointReader b = Open(WriteLas("las", 7, new[] { -4, 40, 4, 4, 1, 1, 1, 0 }, new[] { 0, 0, 0, 5, 1, 1, 1, 0 })))
-            using (var manager = new Manager())
+            using (PointReader a = LidarFileUtils.OpenFile(WriteLas("las", 2, new[] { 0, 0, 0, 1, 1, 1, 1, 0 }, new[] { 4, 4, 4, 2, 1, 1, 1, 0 }, new[] { 8, 8, 8, 3, 1, 1, 1, 0 })))
+            using (PointReader b = LidarFileUtils.OpenFile(WriteLas("las", 7, new[] { -4, 40, 4, 4, 1, 1, 1, 0 }, new[] { 0, 0, 0, 5, 1, 1, 1, 0 })))
+            using (var manager = new MyPointSourceManager())
             using (var mosaic = new MosaicFilter())
             {
                 manager.Add(a);
@@ -131,7 +115,7 @@ namespace GeoViewer.Tests
         public void OtherPointFormatsFailNamingTheFormat(string ext, byte format, string named)
         {
             string path = WriteLas(ext, format);
-            Assert.Contains(named, Assert.Throws<NotSupportedException>(() => Open(path)).Message);
+            Assert.Contains(named, Assert.Throws<NotSupportedException>(() => LidarFileUtils.OpenFile(path)).Message);
         }
     }
 }
