@@ -1,4 +1,6 @@
 using System;
+using System.Drawing.Printing;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace TelveLix.GeoViewer.Base
@@ -22,11 +24,11 @@ namespace TelveLix.GeoViewer.Base
       m_currentPrinterDC = null;
     }
 
-    protected unsafe _devicemodeA* m_currentDevmode;
+    private protected unsafe _devicemodeA* m_currentDevmode;
     protected int m_currentDevmodeSize;
     protected unsafe sbyte* m_currentPrinterName;
     protected unsafe void* m_currentPrinterHandle;
-    protected unsafe DeviceContext* m_currentPrinterDC;
+    private protected unsafe DeviceContext* m_currentPrinterDC;
 
     public unsafe void SetUpCurrentDevMode()
     {
@@ -76,6 +78,64 @@ namespace TelveLix.GeoViewer.Base
           DM_OUT_BUFFER
         );
       }
+    }
+
+    public string[] ListPrinters()
+    {
+      return PrinterSettings.InstalledPrinters.Cast<string>().ToArray();
+    }
+
+    /// <summary>
+    /// Fills the printer's orientations, paper sizes and copy limit, and makes it the current
+    /// printer: its name and handle are what CreatePrinterDC and the advanced dialog use.
+    /// </summary>
+    public unsafe PrinterOptions GetPrinterInfo(string printer)
+    {
+      PrinterSettings settings = new PrinterSettings { PrinterName = printer };
+      PrinterOptions info = new PrinterOptions();
+      info.printerName = printer;
+      // The ids are the DMORIENT_ and DMPAPER_ values of the driver settings.
+      info.orientations = new[] {
+        new PrintSetting { settingId = 1, settingName = "Portrait" },
+        new PrintSetting { settingId = 2, settingName = "Landscape" } };
+      info.paperSizes = settings.PaperSizes.Cast<PaperSize>()
+        .Select(p => new PrintSetting { settingId = (short)p.RawKind, settingName = p.PaperName }).ToArray();
+      info.maxNumCopies = settings.MaximumCopies;
+
+      if (printer != null && (m_currentPrinterName == null || new string(m_currentPrinterName) != printer))
+      {
+        // The settings buffer and handle belong to the previous printer.
+        Module1.free(m_currentPrinterName);
+        Module1.free(m_currentDevmode);
+        m_currentDevmode = null;
+        m_currentDevmodeSize = 0;
+        if (m_currentPrinterHandle != null)
+          Module1.ClosePrinter(m_currentPrinterHandle);
+        m_currentPrinterName = (sbyte*)Marshal.StringToHGlobalAnsi(printer);
+        void* handle = null;
+        Module1.OpenPrinterA(m_currentPrinterName, &handle, null);
+        m_currentPrinterHandle = handle;
+      }
+      return info;
+    }
+
+    /// <summary>
+    /// Shows the driver's dialog on the given options and writes the user's choice back into
+    /// them; a cancelled dialog leaves orientation and paper size at -1 and no copy count.
+    /// </summary>
+    public unsafe void ShowAdvancedPropertiesDialog(PrinterOptions options)
+    {
+      const uint DM_IN_BUFFER = 8, DM_IN_PROMPT = 4;
+      const int IDOK = 1;
+      if (null == m_currentPrinterHandle || null == m_currentPrinterName)
+        return;
+      SetUpCurrentDevMode();
+      Module1.ApplyPrinterOptions(options, m_currentDevmode);
+      bool ok = IDOK == Module1.DocumentPropertiesA(null, m_currentPrinterHandle, m_currentPrinterName,
+        m_currentDevmode, m_currentDevmode, DM_IN_BUFFER | DM_IN_PROMPT | DM_OUT_BUFFER);
+      options.orientation = ok ? m_currentDevmode->dmOrientation : (short)-1;
+      options.paperSize = ok ? m_currentDevmode->dmPaperSize : (short)-1;
+      options.numCopies = ok ? m_currentDevmode->dmCopies : (int?)null;
     }
 
     public virtual unsafe void CreatePrinterDC(PrinterOptions options)

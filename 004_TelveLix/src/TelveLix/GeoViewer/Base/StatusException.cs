@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using System.Runtime.Serialization;
+using TelveLix.GeoViewer.Types;
 
 namespace TelveLix.GeoViewer.Base
 {
@@ -21,6 +23,20 @@ namespace TelveLix.GeoViewer.Base
             : base(message)
         {
             _status = sts;
+        }
+
+        /// <summary>
+        /// The message names the status from the LT_STATUS table, e.g. "Cancelled (status 3)".
+        /// </summary>
+        public StatusException(UInt32 sts)
+            : this(sts, StatusName(sts))
+        {
+        }
+
+        private static string StatusName(UInt32 sts)
+        {
+            var field = typeof(LT_STATUS).GetFields().FirstOrDefault(f => (uint)f.GetValue(null) == sts);
+            return string.Format("{0} (status {1})", field != null ? field.Name : "Unknown status", sts);
         }
 
         public UInt32 Status

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Windows.Input;
 using System.Runtime.InteropServices;
 
@@ -66,6 +68,41 @@ namespace TelveLix.GeoViewer.Base
         public static uint TermStatusString()
         {
             return Module1.terminateStatusStrings();
+        }
+
+        /// <summary>
+        /// Sets PROJSO, the path of the PROJ library, in this process's environment.
+        /// </summary>
+        public static void SetEnvPROJSO(string path)
+        {
+            Environment.SetEnvironmentVariable("PROJSO", path);
+        }
+
+        public static void SetEnvGDAL_DATA(string path)
+        {
+            Environment.SetEnvironmentVariable("GDAL_DATA", path);
+        }
+
+        /// <summary>
+        /// Free bytes for this user, total bytes for this user and free bytes in all of the drive
+        /// with the given root; false, with the counters untouched, when the drive cannot be read.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public static bool GetDiskFreeSpace(string root, ref ulong userFree, ref ulong userTotal, ref ulong allFree)
+        {
+            try
+            {
+                DriveInfo drive = new DriveInfo(root);
+                ulong free = (ulong)drive.AvailableFreeSpace, total = (ulong)drive.TotalSize, all = (ulong)drive.TotalFreeSpace;
+                userFree = free;
+                userTotal = total;
+                allFree = all;
+                return true;
+            }
+            catch (Exception e) when (e is IOException || e is ArgumentException || e is UnauthorizedAccessException)
+            {
+                return false;
+            }
         }
     }
 

@@ -13,7 +13,7 @@ namespace TelveLix.GeoViewer.Base
         /// <summary>
         /// Stays null unless a subclass assigns the native counterpart.
         /// </summary>
-        protected unsafe LTIThreadedViewer.ViewerNotificationCallback* m_imp = null;
+        private protected unsafe LTIThreadedViewer.ViewerNotificationCallback* m_imp = null;
 
         /// <summary>
         /// U1 marshalling makes the bool a single byte at the native boundary.
@@ -26,7 +26,7 @@ namespace TelveLix.GeoViewer.Base
 
         public abstract void viewerDownloadingHadError(uint sts);
 
-        public unsafe LTIThreadedViewer.ViewerNotificationCallback* getImp()
+        internal unsafe LTIThreadedViewer.ViewerNotificationCallback* getImp()
         {
             return m_imp;
         }

@@ -1,6 +1,10 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Runtime.ExceptionServices;
+using System.Text;
+using System.Text.RegularExpressions;
+using ProjNet.CoordinateSystems;
+using ProjNet.CoordinateSystems.Transformations;
 
 
 namespace TelveLix.GeoViewer.Base
@@ -19,6 +23,115 @@ namespace TelveLix.GeoViewer.Base
     public unsafe WKT()
     {
       m_wkt = null;
+    }
+
+    /// <summary>
+    /// Null or empty text gives a WKT that IsNone. The text is kept as given; Validate tells
+    /// whether it parses.
+    /// </summary>
+    public unsafe WKT(string wkt)
+    {
+      m_wkt = (sbyte*)Marshal.StringToHGlobalAnsi(wkt);
+    }
+
+    /// <summary>
+    /// Known codes: 4326, 3857 and the WGS 84 UTM zones (326zz north, 327zz south). Any other
+    /// code gives a WKT that IsNone.
+    /// </summary>
+    public WKT(int epsg)
+      : this(EpsgText(epsg))
+    {
+    }
+
+    private static string EpsgText(int epsg)
+    {
+      CoordinateSystem cs = epsg == (int)EPSGCode.WGS84 ? GeographicCoordinateSystem.WGS84
+        : epsg == (int)EPSGCode.WebMercator ? ProjectedCoordinateSystem.WebMercator
+        : (epsg > 32600 && epsg <= 32660) || (epsg > 32700 && epsg <= 32760) ? ProjectedCoordinateSystem.WGS84_UTM(epsg % 100, epsg < 32700)
+        : null;
+      return cs?.WKT;
+    }
+
+    /// <summary>
+    /// The code of the root AUTHORITY["EPSG",n]; 0 when there is none or the text does not parse.
+    /// </summary>
+    public int EPSG
+    {
+      get
+      {
+        CoordinateSystem cs;
+        try
+        {
+          cs = new CoordinateSystemFactory().CreateFromWkt(ToString());
+        }
+        catch (Exception)
+        {
+          return 0;
+        }
+        return string.Equals(cs.Authority, "EPSG", StringComparison.OrdinalIgnoreCase) ? (int)cs.AuthorityCode : 0;
+      }
+    }
+
+    /// <summary>
+    /// The first quoted name of the text, which is the name of the whole system; null for none.
+    /// </summary>
+    public string CRSName
+    {
+      get
+      {
+        Match name = Regex.Match(ToString() ?? "", "\"([^\"]*)\"");
+        return name.Success ? name.Groups[1].Value : null;
+      }
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public unsafe bool IsNone()
+    {
+      return m_wkt == null || *m_wkt == 0;
+    }
+
+    /// <summary>
+    /// The text with each nested keyword on its own line, indented by depth; null for none.
+    /// </summary>
+    public string ToPrettyString()
+    {
+      string wkt = ToString();
+      if (wkt == null)
+        return null;
+      Regex keyword = new Regex(@"\G\s*[A-Za-z]\w*\s*[\[(]");
+      StringBuilder pretty = new StringBuilder();
+      int depth = 0;
+      bool quoted = false;
+      for (int i = 0; i < wkt.Length; i++)
+      {
+        char c = wkt[i];
+        if (c == '"')
+          quoted = !quoted;
+        else if (!quoted && (c == '[' || c == '('))
+          depth++;
+        else if (!quoted && (c == ']' || c == ')'))
+          depth--;
+        pretty.Append(c);
+        if (!quoted && c == ',' && keyword.IsMatch(wkt, i + 1))
+        {
+          pretty.AppendLine().Append(' ', depth * 4);
+          while (i + 1 < wkt.Length && char.IsWhiteSpace(wkt[i + 1]))
+            i++;
+        }
+      }
+      return pretty.ToString();
+    }
+
+    /// <summary>
+    /// Reprojects p in place from one system to the other. Throws when either text does not
+    /// parse or no transformation between them exists.
+    /// </summary>
+    public static void ReprojectPoint(ref Types.LTIGeomDblPoint p, WKT from, WKT to)
+    {
+      CoordinateSystemFactory factory = new CoordinateSystemFactory();
+      new CoordinateTransformationFactory()
+        .CreateFromCoordinateSystems(factory.CreateFromWkt(from.ToString()), factory.CreateFromWkt(to.ToString()))
+        .MathTransform.Transform(ref p.x, ref p.y);
     }
 
     public unsafe sbyte* getString()

@@ -22,7 +22,7 @@ namespace TelveLix.GeoViewer.Types
 		/// Copies the six doubles and the name out of the native object, so later native changes do
 		/// not affect this instance.
 		/// </summary>
-		public unsafe LTIGeoCoord(TelveLix.LTIGeoCoord* geo)
+		internal unsafe LTIGeoCoord(TelveLix.LTIGeoCoord* geo)
 		{
 			m_xUL = global::Module1.GetGeoCoordLatitude(geo);
 			m_yUL = global::Module1.GetGeoCoordLongitude(geo);

@@ -34,7 +34,7 @@ namespace TelveLix.GeoViewer.Types
 		/// Builds one entry per band, indexed by band number, so index n holds sample n. A pixel
 		/// with zero bands yields an empty array.
 		/// </summary>
-		public unsafe static LTISampleParams[] create(TelveLix.LTIPixel* pixel)
+		internal unsafe static LTISampleParams[] create(TelveLix.LTIPixel* pixel)
 		{
 			ushort num = 0;
 			TelveLix.LTISample* pSample = null;
@@ -57,7 +57,7 @@ namespace TelveLix.GeoViewer.Types
 		/// <summary>
 		/// A null pixel returns null instead of an array.
 		/// </summary>
-		public unsafe static LTISampleParams[] CreateFromPixel(TelveLix.LTIPixel* pixel)
+		internal unsafe static LTISampleParams[] CreateFromPixel(TelveLix.LTIPixel* pixel)
 		{
 			if (pixel != null)
 			{

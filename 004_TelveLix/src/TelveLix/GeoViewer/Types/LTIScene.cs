@@ -26,20 +26,20 @@ namespace TelveLix.GeoViewer.Types
 			magnification = m;
 		}
 
-		public unsafe LTIScene(TelveLix.LTIScene* scene)
+		internal unsafe LTIScene(TelveLix.LTIScene* scene)
 		{
-			ulX = global::Module1.GetSceneMinY(scene);
-			ulY = global::Module1.GetSceneMaxX(scene);
-			width = global::Module1.GetSceneMaxY(scene);
-			height = global::Module1.GetSceneScale(scene);
-			magnification = global::Module1.GetSceneMinX(scene);
+			ulX = global::Module1.GetSceneMinX(scene);
+			ulY = global::Module1.GetSceneMinY(scene);
+			width = global::Module1.GetSceneMaxX(scene) - ulX;
+			height = global::Module1.GetSceneMaxY(scene) - ulY;
+			magnification = global::Module1.GetSceneScale(scene);
 		}
 
 		/// <summary>
 		/// Writes the five fields into the native scene the caller supplies and returns that same
 		/// pointer.
 		/// </summary>
-		public unsafe TelveLix.LTIScene* op_Implicit(TelveLix.LTIScene* a)
+		internal unsafe TelveLix.LTIScene* op_Implicit(TelveLix.LTIScene* a)
 		{
 			global::Module1.SetScene(a, ulX, ulY, width, height, magnification);
 			return a;

@@ -4,7 +4,7 @@ namespace TelveLix.GeoViewer.Types
 {
 	public class LTISceneBuffer
 	{
-		protected unsafe TelveLix.LTISceneBuffer* m_imp;
+		private protected unsafe TelveLix.LTISceneBuffer* m_imp;
 
 		/// <summary>
 		/// A null native buffer reports a width of 0.
@@ -51,14 +51,23 @@ namespace TelveLix.GeoViewer.Types
 		/// <summary>
 		/// Stores the native pointer as given; no copy is made.
 		/// </summary>
-		public unsafe LTISceneBuffer(TelveLix.LTISceneBuffer* imp)
+		internal unsafe LTISceneBuffer(TelveLix.LTISceneBuffer* imp)
 		{
 			m_imp = imp;
 		}
 
-		public unsafe TelveLix.LTISceneBuffer* getImp()
+		internal unsafe TelveLix.LTISceneBuffer* getImp()
 		{
 			return m_imp;
+		}
+
+		/// <summary>
+		/// The samples of the pixel at column x, row y of the buffer, one entry per band.
+		/// </summary>
+		public unsafe LTISampleParams[] extractPixel(int x, int y)
+		{
+			TelveLix.LTIPixel pixel = global::Module1.GetSceneBufferPixel(m_imp, x, y);
+			return LTISampleParams.create(&pixel);
 		}
 	}
 }

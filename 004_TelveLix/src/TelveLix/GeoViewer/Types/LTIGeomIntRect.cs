@@ -1,0 +1,9 @@
+namespace TelveLix.GeoViewer.Types
+{
+	public struct LTIGeomIntRect
+	{
+		public LTIGeomIntPoint uLeft;
+
+		public LTIGeomIntPoint lRight;
+	}
+}

@@ -1,0 +1,8 @@
+namespace TelveLix.GeoViewer.Types
+{
+	public enum LTIResampleMethod
+	{
+		CLTIFast,
+		CLTILinear
+	}
+}
