@@ -49,7 +49,8 @@ namespace TelveLix.GeoViewer.Base
         : epsg == (int)EPSGCode.WebMercator ? ProjectedCoordinateSystem.WebMercator
         : (epsg > 32600 && epsg <= 32660) || (epsg > 32700 && epsg <= 32760) ? ProjectedCoordinateSystem.WGS84_UTM(epsg % 100, epsg < 32700)
         : null;
-      return cs?.WKT;
+      // ProjNET names its UTM projections "UTMzzN", which it cannot read back.
+      return cs == null ? null : Regex.Replace(cs.WKT, "PROJECTION\\[\"UTM\\d+[NS]\"", "PROJECTION[\"Transverse_Mercator\"");
     }
 
     /// <summary>
