@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security;
 using System.Security.AccessControl;
 using System.Security.Permissions;
 using System.Windows;
@@ -252,6 +253,8 @@ namespace TelveLix.GeoViewer.Library
 							mbox.ShowDialog();
 						}
 					}
+					else
+						layersToReconnect.Clear();
 				}
 			}
 		}
@@ -509,7 +512,7 @@ namespace TelveLix.GeoViewer.Library
 									else
 									{
 										List<LayerRecord> layerList = new List<LayerRecord>();
-										foreach (var layer in m_dataModel.LayerManager.Layers)
+										foreach (LayerRecord layer in m_dataModel.LayerManager.Layers)
 											layerList.Add(layer);
 										CMD_ZoomToLayers(layerList);
 									}
@@ -1404,10 +1407,10 @@ namespace TelveLix.GeoViewer.Library
 					string extension = options.FileName.Substring(options.FileName.LastIndexOf("."));
 					// Get Viewer GeoCoord
 					var gridDef = Model.toImageCoords(m_viewerNexus.Viewer2D, fullScene.magnification);
-					// Get last pixel index of the rightmost column for grid logic
-					double endCol = GetUpperRightCol(fullScene);
-					// Get last pixel index of the lowest row for grid logic
-					double endRow = GetLowerLeftRow(fullScene);
+					// Get the index just past the rightmost column for grid logic
+					double endCol = GetUpperRightCol(fullScene) + 1;
+					// Get the index just past the lowest row for grid logic
+					double endRow = GetLowerLeftRow(fullScene) + 1;
 					// Get the global width of grid 
 					double gridWidth = gridDef.xIntervalGrid;
 					// Get the global height of grid    
@@ -1416,12 +1419,12 @@ namespace TelveLix.GeoViewer.Library
 					int rowCount = 0, colCount = 0, rowLimit, colLimit;// throw away variables that are used for tracing
 
 					// Get grid row limit
-					rowLimit = (int)Math.Ceiling((GetLowerLeftRow(fullScene) - GetUpperLeftRow(fullScene)) / gridHeight);
+					rowLimit = (int)Math.Ceiling((endRow - GetUpperLeftRow(fullScene)) / gridHeight);
 					// Get grid col limit
-					colLimit = (int)Math.Ceiling((GetUpperRightCol(fullScene) - GetUpperLeftCol(fullScene)) / gridWidth);
+					colLimit = (int)Math.Ceiling((endCol - GetUpperLeftCol(fullScene)) / gridWidth);
 
 					// Loop all rows in map scene follow by grid logic
-					for (currentRow = GetUpperLeftRow(fullScene); currentRow < GetLowerLeftRow(fullScene); currentRow += gridHeight)
+					for (currentRow = GetUpperLeftRow(fullScene); currentRow < endRow; currentRow += gridHeight)
 					{
 						// Get reference of grid UL row index, I am doubting on & am not yet convinced where is really from: 
 						// fullScene.ulY or GetUpperLeftRow(fullScene), both of these variables 
@@ -1447,7 +1450,7 @@ namespace TelveLix.GeoViewer.Library
 						}
 						    
 						// Loop all cols in map scene follow by grid logic
-						for (currentCol = GetUpperLeftCol(fullScene); currentCol < GetUpperRightCol(fullScene); currentCol += gridWidth)
+						for (currentCol = GetUpperLeftCol(fullScene); currentCol < endCol; currentCol += gridWidth)
 						{
 							// Get reference of grid UL col index, I am doubting on & am not yet convinced where is really from: 
 							// fullScene.ulX or GetUpperLeftCol(fullScene), both of these variables 
@@ -1483,7 +1486,7 @@ namespace TelveLix.GeoViewer.Library
 								String layerFinalFileName = filename + String.Format("_{0}_{1}", rowCount, colCount) + extension;
 								// Pop off the viewer if user interrupt, by setting status value greater than success
 								imageStage.ExportToFile(finalScene, layerFinalFileName, options.WriteWorldFile,
-									flags, getInterruptStatus, CurriedActions.Curry<float, int, int, uint>(setProgressTiled, rowCount * colLimit + colCount, colLimit * rowLimit).Invoke, allHaveAlpha);
+									flags, getInterruptStatus, CurriedActions.Curry(setProgressTiled, rowCount * colLimit + colCount, colLimit * rowLimit).Invoke, allHaveAlpha);
 
 							}
 							// Track the col index for debugging purpose

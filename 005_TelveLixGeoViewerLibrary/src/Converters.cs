@@ -5,30 +5,30 @@ namespace TelveLix.GeoViewer.Library {
 
     /// <summary>
     /// Each method strips a fixed enum-name prefix. Example: LTI_COLORSPACE_RGB becomes "RGB". A
-    /// value whose name is shorter than the prefix, such as an undefined numeric value, throws.
+    /// name without the prefix is returned as it is.
     /// </summary>
     static internal class Converters {
         public static string MyToString( LTIColorSpace cs ) {
             string ret = cs.ToString();
-            ret = ret.Remove( 0, "LTI_COLORSPACE_".Length );
+            if( ret.StartsWith( "LTI_COLORSPACE_" ) ) ret = ret.Remove( 0, "LTI_COLORSPACE_".Length );
             return ret;
         }
 
         public static string MyToString( LTIDataType cs ) {
             string ret = cs.ToString();
-            ret = ret.Remove( 0, "LTI_DATATYPE_".Length );
+            if( ret.StartsWith( "LTI_DATATYPE_" ) ) ret = ret.Remove( 0, "LTI_DATATYPE_".Length );
             return ret;
         }
 
         public static string MyToString( LTIImageFormat cs ) {
             string ret = cs.ToString();
-            ret = ret.Remove( 0, "LTI_FORMAT_".Length );
+            if( ret.StartsWith( "LTI_FORMAT_" ) ) ret = ret.Remove( 0, "LTI_FORMAT_".Length );
             return ret;
         }
 
         public static string MyToString( LTIImageSubFormat cs ) {
             string ret = cs.ToString();
-            ret = ret.Remove( 0, "LTI_SUBFORMAT_".Length );
+            if( ret.StartsWith( "LTI_SUBFORMAT_" ) ) ret = ret.Remove( 0, "LTI_SUBFORMAT_".Length );
             return ret;
         }
     }

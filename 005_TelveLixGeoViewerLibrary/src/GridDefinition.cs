@@ -1,7 +1,6 @@
 namespace TelveLix.GeoViewer.Library
 {
    using System;
-   using UnitConversion = LTISharedType.LTIUtility.UnitConversion;
    using TelveLix.GeoViewer.Types;
 
    /// <summary>

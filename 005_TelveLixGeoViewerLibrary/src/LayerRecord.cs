@@ -92,7 +92,7 @@ namespace TelveLix.GeoViewer.Library
                   high = agg.Mean + numStdDev * agg.StdDev;
                }
             }
-            else if (drMode == DataModel.DynamicRangeMode.Default)
+            else if (drMode == DataModel.DynamicRangeMode.Off)
             {
                if (Image.DataType == LTIDataType.LTI_DATATYPE_FCOMPLEX ||
                    Image.DataType == LTIDataType.LTI_DATATYPE_DCOMPLEX)

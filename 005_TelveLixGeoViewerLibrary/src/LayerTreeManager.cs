@@ -356,6 +356,7 @@ namespace TelveLix.GeoViewer.Library
       private void HandleDeleteKeyPressed(object sender, DeleteKeyEventArgs e)
       {
             e.Nodes.RemoveSelectedNodes();
+            ResetZOrder();
             HasDisplayable3DLayer = HasLidarLayer(m_layers);
       }
 

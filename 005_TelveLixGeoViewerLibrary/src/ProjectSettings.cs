@@ -6,12 +6,9 @@ using TelveLix.GeoViewer.Library.Properties;
 using TelveLix.GeoViewer.Base;
 using TelveLix.GeoViewer.Types;
 using TelveLix.GeoViewer.Library;
-using TelveLix.LidarDSDK;
 using System.Diagnostics;
 using System.Reflection;
 using System.Windows.Threading;
-using TelveLix.GeoViewer.Library.ExtensionMethods;
-using TelveLix.GeoViewer.Base.Utils;
 
 namespace TelveLix.GeoViewer.Library
 {
@@ -156,7 +153,7 @@ namespace TelveLix.GeoViewer.Library
     private void SaveVectorPenStyle(TextWriter writer, string indent, string propertyName, VectorPenStyle value)
     {
       SaveAssignment(writer, indent, propertyName,
-        VectorPenStyleHelper.ToString(value));
+        "VectorPenStyle." + VectorPenStyleHelper.ToString(value));
     }
 
     /// <summary>
@@ -209,7 +206,7 @@ namespace TelveLix.GeoViewer.Library
         KVPDictionary.ValueToTkvpString(CustomImageBackground));
       SaveColor(writer, indent, "ImageBackground", ImageBackground);
       SaveAssignment(writer, indent, "ScaleUnits",
-        KVPDictionary.ValueToTkvpString(ScaleUnits));
+        "UnitConversion.PrintUnit." + KVPDictionary.ValueToTkvpString(ScaleUnits));
       SaveAssignment(writer, indent, "ShowScale",
         KVPDictionary.ValueToTkvpString(ShowScale));
 
@@ -263,7 +260,7 @@ namespace TelveLix.GeoViewer.Library
 
       writer.WriteLine(indent + "// dynamic range");
       SaveAssignment(writer, indent, "DynamicRangeMode",
-        KVPDictionary.ValueToTkvpString(DynamicRangeMode));
+        "DataModel.DynamicRangeMode." + KVPDictionary.ValueToTkvpString(DynamicRangeMode));
       SaveAssignment(writer, indent, "DynamicRangeNumStdDev",
         KVPDictionary.ValueToTkvpString(DynamicRangeNumStdDev));
 
@@ -1007,8 +1004,8 @@ namespace TelveLix.GeoViewer.Library
       }
     }
     
-    private TelveLix.LidarDSDK.DataModel.DynamicRangeMode m_dynamicRangeMode;
-    public TelveLix.LidarDSDK.DataModel.DynamicRangeMode DynamicRangeMode
+    private DataModel.DynamicRangeMode m_dynamicRangeMode;
+    public DataModel.DynamicRangeMode DynamicRangeMode
     {
       get
       {

@@ -6,7 +6,6 @@ namespace TelveLix.GeoViewer.Library
     using TelveLix.GeoViewer.Types;
     using TelveLix.GeoViewer.Base;
 
-    using RGBSample = TelveLix.GeoViewer.Types.RGBSample;
 
     /// <summary>
     /// Created inside the sandbox domain and called through a proxy, so it holds the loaded script

@@ -135,7 +135,7 @@ namespace TelveLix.GeoViewer.Library
             // dispatcher in CommandDispatchShim so calls written in the old style still compile.
             script = ReplaceString(script, @"CommandDispatch cd = args\[0\] as CommandDispatch;",
                                     @"CommandDispatchShim cd = new CommandDispatchShim((CommandDispatch)args[0]);");
-            script = ReplaceString(script, @"bool hasUserBounds = [.]*cd.CMD_SetGradientUserMinMax(hasUserBounds, Infinity, -Infinity);",
+            script = ReplaceString(script, @"bool hasUserBounds = .*?cd\.CMD_SetGradientUserMinMax\(hasUserBounds, Infinity, -Infinity\);",
                                     @"");
 
             // File.OpenWrite does not truncate, but tempDir is freshly created, so the file never
@@ -373,7 +373,7 @@ namespace TelveLix.GeoViewer.Library
             writer.WriteLine(versionString);
             writer.WriteLine("// script generated at {0}", dateTimeString);
             writer.WriteLine("// by {0} on machine {1}", Environment.UserName, Environment.MachineName);
-            writer.WriteLine("// GeoViewer version " + Types.HostEnvironment.Version.ToString());
+            writer.WriteLine("// GeoViewer version " + HostEnvironment.Version.ToString());
 
             writer.WriteLine("");
             writer.WriteLine("using System;");

@@ -68,7 +68,28 @@ namespace TelveLix.GeoViewer.Library
     /// <summary>
     /// Sits at bit 16, well clear of the low option bits.
     /// </summary>
-    ReprojectionNotPossible = 1 << 16
+    ReprojectionNotPossible = 1 << 16,
+
+    /// <summary>
+    /// An image without a CRS takes the project's default CRS (ProjectSettings.Reconciliation).
+    /// </summary>
+    MissingCRS = 1 << 17,
+
+    /// <summary>
+    /// An image without a CRS may stay without one in a map without one; raised to ask for the
+    /// layer's AutoCRS.
+    /// </summary>
+    MissingWKT = 1 << 18,
+
+    /// <summary>
+    /// A lidar layer whose CRS differs from the map's (lidar is not reprojected) takes the map's.
+    /// </summary>
+    OverrideWrongCRS = 1 << 19,
+
+    /// <summary>
+    /// Raised when a layer with a CRS comes into a map without one and may not lose its CRS.
+    /// </summary>
+    CannotReproject = 1 << 20
   }
 
   public enum NavigationTarget

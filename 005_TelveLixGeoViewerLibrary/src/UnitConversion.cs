@@ -6,9 +6,9 @@ namespace TelveLix.GeoViewer.Library
     /// </summary>
     public static class UnitConversion
     {
-        private static TelveLix.GeoViewer.Base.LTIMultiImageStageViewer m_viewer;
+        private static LTIMultiImageStageViewer m_viewer;
 
-        public static void Init(TelveLix.GeoViewer.Base.LTIMultiImageStageViewer viewer)
+        public static void Init(LTIMultiImageStageViewer viewer)
         {
             m_viewer = viewer;
         }

@@ -3,7 +3,6 @@ namespace TelveLix.GeoViewer.Library
     using System;
     using System.ComponentModel;
 
-    using RGBSample = TelveLix.GeoViewer.Types.RGBSample;
 
 
     using TelveLix.GeoViewer.Base;
@@ -153,9 +152,7 @@ namespace TelveLix.GeoViewer.Library
             if (bandmap == null)
             {
                 bandmap = new ushort[layer.Image.NumBands];
-                // With fewer than 3 bands the "|| i < 3" keeps the loop going past the array end
-                // and throws IndexOutOfRangeException.
-                for (var i = 0; i < layer.Image.NumBands || i < 3; ++i)
+                for (var i = 0; i < layer.Image.NumBands; ++i)
                 {
                     bandmap[i] = (ushort)i;
                 }
