@@ -156,11 +156,11 @@ namespace TelveLix.GeoViewer.UI
 				// check at 154 gives (-20, 10).
 				double num = flag ? double.Parse(match.Groups[6].Value, CultureInfo.InvariantCulture) : double.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture);
 				double num2 = flag ? double.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture) : double.Parse(match.Groups[6].Value, CultureInfo.InvariantCulture);
-				if (match.Groups[1].Value == "-" || match.Groups[4].Value.ToLower() == "s")
+				if (match.Groups[flag ? 5 : 1].Value == "-" || match.Groups[4].Value.ToLower() == "s")
 				{
 					num *= -1.0;
 				}
-				if (match.Groups[5].Value == "-" || match.Groups[8].Value.ToLower() == "w")
+				if (match.Groups[flag ? 1 : 5].Value == "-" || match.Groups[8].Value.ToLower() == "w")
 				{
 					num2 *= -1.0;
 				}

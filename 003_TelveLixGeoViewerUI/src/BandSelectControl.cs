@@ -307,7 +307,7 @@ namespace TelveLix.GeoViewer.UI
 					{
 						return false;
 					}
-					if (selectedLayer.Image.ColorSpace == LTIImageInfo.EPixelType.kPixelTypeP1 || selectedLayer.Image.ColorSpace == LTIImageInfo.EPixelType.kPixelTypeP2 || selectedLayer.Image.ColorSpace == LTIImageInfo.EPixelType.kPixelTypeP4)
+					if (selectedLayer.Image.ColorSpace == LTIColorSpace.LTI_COLORSPACE_MAP || selectedLayer.Image.ColorSpace == LTIColorSpace.LTI_COLORSPACE_BINARY || selectedLayer.Image.ColorSpace == LTIColorSpace.LTI_COLORSPACE_BINARY_ALPHA)
 					{
 						return false;
 					}

@@ -32,6 +32,7 @@ namespace TelveLix.GeoViewer.UI
         private DataModel m_dataModel;
         private LayerControls m_layerControls;
         private MyExtents m_bookmarks;
+        public MyExtents Bookmarks { get { return m_bookmarks; } }
         private readonly String bookmarksFile = Path.Combine(appDataFolder, "Bookmarks.xml");
         private BookmarksDialog m_bookmarksdialog;
         private JPIPViewModel m_jpipVm;
@@ -73,6 +74,7 @@ namespace TelveLix.GeoViewer.UI
                 {
                     serializer.Serialize(bookmarksFileWriter, versionedExtents);
                 }
+                m_main.UpdateMyExtentsMenuChildren();
             };
             m_jpipVm = new JPIPViewModel();
             m_jpipVm.JpipMRUs = new MruList(appConfig.Default.RecentJpipMRUs, appConfig.Default.MaxMruCount);
@@ -270,15 +272,15 @@ namespace TelveLix.GeoViewer.UI
 
             // automatically cancel if coercion is not enabled
             if (!m_dataModel.ProjectSettings.WarnCoerceCRS)
-                cancelFlags |= CoercionFlags.CoerceCRS;
+                cancelFlags |= CoercionFlags.AutoReproject;
 
             // automatically cancel if image has no discernible CRS
             if (!m_dataModel.ProjectSettings.WarnNoImageCRS)
-                cancelFlags |= CoercionFlags.NoImageCRS;
+                cancelFlags |= CoercionFlags.AutoReinterpretFromNone;
 
             // if image is un-reprojectable, cancel all options except AlwaysAssignMapCRS
             if (!m_dataModel.ProjectSettings.WarnReprojectNotPossible)
-                cancelFlags |= CoercionFlags.ReprojectNotPossible | CoercionFlags.OverrideWrongCRS;
+                cancelFlags |= CoercionFlags.ReprojectionNotPossible | CoercionFlags.OverrideWrongCRS;
 
             // disable re-projection dialogue according to least-effort preference
             reconciliationState = m_dataModel.ProjectSettings.Reconciliation;
@@ -287,12 +289,12 @@ namespace TelveLix.GeoViewer.UI
             // both pre-answered. In Ask mode only MissingWKT is. Other modes add nothing.
             switch (reconciliationState)
             {
-                case ProjectSettings.CRSReconciliation.WGS84:
-                case ProjectSettings.CRSReconciliation.WebMercator:
-                case ProjectSettings.CRSReconciliation.Custom:
+                case ProjectSettings.CRSReconciliation.AssignWGS84:
+                case ProjectSettings.CRSReconciliation.AssignWebMercator:
+                case ProjectSettings.CRSReconciliation.AssignWKT:
                     cancelFlags |= CoercionFlags.MissingCRS | CoercionFlags.MissingWKT;
                     break;
-                case ProjectSettings.CRSReconciliation.Ask:
+                case ProjectSettings.CRSReconciliation.QueryUser:
                     cancelFlags |= CoercionFlags.MissingWKT;
                     break;
             }
@@ -691,9 +693,9 @@ namespace TelveLix.GeoViewer.UI
                     switch (e.Flags) {
 
                         // offer to reconcile MapRecord with image CRS
-                        case CoercionFlags.CoerceCRS:
-                        case CoercionFlags.ReprojectNotPossible:
-                        case CoercionFlags.NoImageCRS:
+                        case CoercionFlags.AutoReproject:
+                        case CoercionFlags.ReprojectionNotPossible:
+                        case CoercionFlags.AutoReinterpretFromNone:
                         case CoercionFlags.OverrideWrongCRS:
                                 // A ref parameter cannot be captured by a lambda, so cancelflags
                                 // goes through a local copy and the result is written back after
@@ -740,11 +742,11 @@ namespace TelveLix.GeoViewer.UI
                 layer.AutoCRS = pickdialog.WKT;
                 // Choosing no projection still retries with the picked WKT, but does not mark the
                 // CRS questions as answered.
-                if (pickdialog.CurrentProjectionChoice != ChooseCRSDialog.ProjectionChoice.None)
+                if (pickdialog.CurrentProjectionChoice != ChooseCRSDialog.ProjectionChoice.Native)
                 {
-                    autoFlags |= CoercionFlags.CoerceCRS | CoercionFlags.MissingWKT | CoercionFlags.MissingCRS;
+                    autoFlags |= CoercionFlags.AutoReproject | CoercionFlags.MissingWKT | CoercionFlags.MissingCRS;
                     if (pickdialog.UseResultForAll || pickdialog.NeverAgain)
-                        cflags |= CoercionFlags.CoerceCRS | CoercionFlags.MissingWKT | CoercionFlags.MissingCRS;
+                        cflags |= CoercionFlags.AutoReproject | CoercionFlags.MissingWKT | CoercionFlags.MissingCRS;
                 }
                 SaveProjectionSettings(pickdialog);
                 tryagain = true;
@@ -764,21 +766,21 @@ namespace TelveLix.GeoViewer.UI
                 // Starts at the enum default and is set by the branches that follow. A choice with
                 // no branch saves that default.
                 ProjectSettings.CRSReconciliation reconciliation = default(ProjectSettings.CRSReconciliation);
-                if (pickdialog.CurrentProjectionChoice == ChooseCRSDialog.ProjectionChoice.None)
+                if (pickdialog.CurrentProjectionChoice == ChooseCRSDialog.ProjectionChoice.Native)
                 {
-                    reconciliation = ProjectSettings.CRSReconciliation.Ask;
+                    reconciliation = ProjectSettings.CRSReconciliation.QueryUser;
                 }
                 else if (pickdialog.CurrentProjectionChoice == ChooseCRSDialog.ProjectionChoice.WGS84)
                 {
-                    reconciliation = ProjectSettings.CRSReconciliation.WGS84;
+                    reconciliation = ProjectSettings.CRSReconciliation.AssignWGS84;
                 }
                 else if (pickdialog.CurrentProjectionChoice == ChooseCRSDialog.ProjectionChoice.WebMercator)
                 {
-                    reconciliation = ProjectSettings.CRSReconciliation.WebMercator;
+                    reconciliation = ProjectSettings.CRSReconciliation.AssignWebMercator;
                 }
                 else if (pickdialog.CurrentProjectionChoice == ChooseCRSDialog.ProjectionChoice.Custom)
                 {
-                    reconciliation = ProjectSettings.CRSReconciliation.Custom;
+                    reconciliation = ProjectSettings.CRSReconciliation.AssignWKT;
                     // Only the Custom choice also writes DefaultCRS to the stored preferences. The
                     // in-memory default is set above for every choice.
                     tempSettingList.AddOrReplace("DefaultCRS", pickdialog.WKT.ToString());
@@ -1430,20 +1432,20 @@ namespace TelveLix.GeoViewer.UI
 
             switch(m_commandDispatch.CMD_ScriptVersionIsCompatible(fileName))
             {
-                case ScriptCompatibility.Newer:
+                case ScriptCompatibility.NeedNewerClient:
                     Messenger.Warning("Incompatible Project Version", "The project file you are loading was created with a newer version of GeoViewer. Consider upgrading your version.");
                     break;
-                case ScriptCompatibility.NotCompatible:
+                case ScriptCompatibility.None:
                 default:
                     Messenger.Error("Error Loading Project", "An error occurred reading the project file so it will not be loaded. We are sorry for the inconvenience.");
                     break;
-                case ScriptCompatibility.Legacy:
+                case ScriptCompatibility.Translated:
                     isLegacy=true;
                     Messenger.Message("Translating Legacy Project", "The project file you are loading was created with GeoViewer 5.5.0 or earlier and will be translated into memory but not saved." + Environment.NewLine + Environment.NewLine + "Use \"Save\" to replace the older version, or \"Save as\" to save a new version and retain the original.");
                     // Legacy falls through to the normal load. A successful load is then marked
                     // modified, so the translated project is offered for saving.
-                    goto case ScriptCompatibility.Compabitle;
-                case ScriptCompatibility.Compabitle:
+                    goto case ScriptCompatibility.Compatible;
+                case ScriptCompatibility.Compatible:
                     {
                         bool loadSuccess = LoadProjectFromFileNameInBackground(fileName);
                         if(loadSuccess)
@@ -1682,7 +1684,7 @@ namespace TelveLix.GeoViewer.UI
         /// </summary>
         private void ExportMyExtentHandler(Extent selectedExtent = null)
         {
-            ExportDialog dlg = GetExportDialog(null, PrintExportTarget.Bookmark, "Bookmark");
+            ExportDialog dlg = GetExportDialog(null, PrintExportTarget.Extent, "Bookmark");
             ExportControl control = dlg.GetControl();
             if (selectedExtent != null)
             {
@@ -1830,7 +1832,7 @@ namespace TelveLix.GeoViewer.UI
 
         private void PrintMyExtentHandler(Extent selectedExtent = null)
         {
-            PrintDialog dlg = GetPrintDialog(null, PrintExportTarget.Bookmark, "Bookmark");
+            PrintDialog dlg = GetPrintDialog(null, PrintExportTarget.Extent, "Bookmark");
             if (selectedExtent != null)
             {
                 dlg.SelectedExtent = selectedExtent;
@@ -2035,7 +2037,7 @@ namespace TelveLix.GeoViewer.UI
 
         private void Refresh3DHandler(object sender, ExecutedRoutedEventArgs e)
         {
-            this.m_main.Image3DSupport.Action_Load(NavigationTarget.Both);
+            this.m_main.Image3DSupport.Action_Load(NavigationTarget.Home);
         }
 
         /// <summary>

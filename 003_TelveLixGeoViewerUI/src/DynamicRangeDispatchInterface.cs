@@ -1,5 +1,5 @@
 using TelveLix.GeoViewer.Library;
-using TelveLix.GeoViewer.Library.DataModel;
+using static TelveLix.GeoViewer.Library.DataModel;
 using System.Collections.Generic;
 
 namespace TelveLix.GeoViewer.UI

@@ -415,12 +415,12 @@ namespace TelveLix.GeoViewer.UI
             // These always stay the same
             result.isEnabledGrid = definition.isEnabledGrid;
             // The output is always expressed in DEVICE units, whatever units the input used.
-            result.intervalUnitGrid = Unit.DEVICE;
+            result.intervalUnitGrid = Unit.Pixels;
             result.xNumTilesGrid = definition.xNumTilesGrid;
             result.yNumTilesGrid = definition.yNumTilesGrid;
 
             // convert all these values
-            if (definition.intervalUnitGrid == Unit.DEVICE)
+            if (definition.intervalUnitGrid == Unit.Pixels)
             {
                 // translate all these to image pixels already scaled
                 LTIGeomDblPoint minPoint = mockGeoToImagePos(new LTIGeomDblPoint(
@@ -461,18 +461,18 @@ namespace TelveLix.GeoViewer.UI
 
             // These always stay the same
             result.isEnabledGrid = definition.isEnabledGrid;
-            result.intervalUnitGrid = Unit.DEVICE;
+            result.intervalUnitGrid = Unit.Pixels;
             result.xNumTilesGrid = definition.xNumTilesGrid;
             result.yNumTilesGrid = definition.yNumTilesGrid;
 
             // convert all these values
-            if (definition.intervalUnitGrid != Unit.DEVICE)
+            if (definition.intervalUnitGrid != Unit.Pixels)
             {
                 // convert to meters then image pixels then viewer pixels
                 double metersPerUnit = UnitConversion.getMetersPerUnit(definition.intervalUnitGrid);
                 // Inverting the meters per image unit gives image units per meter. Multiplying by
                 // meters per grid unit then gives image units per grid unit.
-                double metersPerImage = 1 / UnitConversion.getMetersPerUnit(Unit.IMAGE);
+                double metersPerImage = 1 / UnitConversion.getMetersPerUnit(Unit.Native);
                 double imagePerUnit = metersPerUnit * metersPerImage;
                 LTIGeomIntPoint minPoint = mockGeoToViewerPos(new LTIGeomDblPoint(
                     definition.xMinGrid * imagePerUnit,

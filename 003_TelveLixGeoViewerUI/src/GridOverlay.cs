@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
-using TelveLix.GeoViewer.Base.LTIViewer;
+using static TelveLix.GeoViewer.Base.LTIViewer;
 using TelveLix.GeoViewer.Library;
-using TelveLix.GeoViewer.Library.UnitConversion;
+using static TelveLix.GeoViewer.Library.UnitConversion;
 using TelveLix.GeoViewer.Types;
-using TelveLix.WpfUtils.Commands;
 
 namespace TelveLix.GeoViewer.UI
 {
@@ -69,7 +68,7 @@ namespace TelveLix.GeoViewer.UI
 
             m_magnification = 1f;
 
-            m_oldUnit = UnitConversion.Unit.US_SURVEY_FOOT;
+            m_oldUnit = UnitConversion.Unit.Feet;
 
             stopListening = false;
         }
@@ -158,7 +157,7 @@ namespace TelveLix.GeoViewer.UI
                 // coordinates. The interval is taken as the distance between the mapped min corner
                 // and the mapped min-plus-one-step corner, so axis flips between image and ground
                 // space come out positive.
-                if (m_oldUnit == UnitConversion.Unit.PIXEL)
+                if (m_oldUnit == UnitConversion.Unit.Pixels)
                 {
 
                     // Current view in image units
@@ -183,7 +182,7 @@ namespace TelveLix.GeoViewer.UI
                 }
 
                 // Unlikely to occur case.
-                else if (m_gridDefinition.intervalUnitGrid == UnitConversion.Unit.PIXEL)
+                else if (m_gridDefinition.intervalUnitGrid == UnitConversion.Unit.Pixels)
                 {
                     // Current view in geo units
                     LTIGeomDblPoint iA = new LTIGeomDblPoint(m_gridDefinition.xMinGrid, m_gridDefinition.yMinGrid);

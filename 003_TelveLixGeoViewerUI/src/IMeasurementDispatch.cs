@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using TelveLix.GeoViewer.Library;
-using TelveLix.GeoViewer.Library.DataModel;
+using static TelveLix.GeoViewer.Library.DataModel;
 using TelveLix.GeoViewer.Types;
 using TelveLix.GeoViewer.Base;
 

@@ -46,7 +46,7 @@ namespace TelveLix.GeoViewer.UI
             LayerRecord source = e.Source as LayerRecord;
             if (source != null && source.IsLidar)
             {
-                Action_Load(NavigationTarget.Data);
+                Action_Load(NavigationTarget.Home);
             }
         }
 
@@ -118,7 +118,7 @@ namespace TelveLix.GeoViewer.UI
             Source.PointSource = ConstructViewablePointSource();
 
             // added the transition vars here because of flicker with NavigationTarget.Data during ViewSave
-            if (target == NavigationTarget.Transition &&
+            if (target == NavigationTarget.Previous &&
                 pointSource != null)
             {
                 Source.DoSynchronize(pointSource);
@@ -127,11 +127,11 @@ namespace TelveLix.GeoViewer.UI
 
             if (Source.PointSource != null)
             {
-                if (target == NavigationTarget.Data)
+                if (target == NavigationTarget.Home)
                 {
                     Source.DoHome();
                 }
-                else if (target == NavigationTarget.View)
+                else if (target == NavigationTarget.Extent2D)
                 {
                     // The scene box is 2D. Its Z extent here comes from the declared bounds, and
                     // the Z from points actually read is patched in later through m_resetZ.
@@ -170,7 +170,7 @@ namespace TelveLix.GeoViewer.UI
                 if (m_paused && !value)
                 {
                     m_paused = false;
-                    Action_Load(NavigationTarget.View);
+                    Action_Load(NavigationTarget.Extent2D);
                 }
                 else
                 {

@@ -217,6 +217,7 @@ namespace TelveLix.GeoViewer.UI {
                 m_commandHandlers = new CommandHandlers(this,
                                                         m_commandDispatch,
                                                         m_dataModel);
+                this.UpdateMyExtentsMenuChildren();
 
                 // Per the markup, Image2D's parent is RasterCanvas. This cast throws if Image2D is
                 // ever placed inside a non-Canvas element. The same holds for the measurement and
@@ -289,15 +290,14 @@ namespace TelveLix.GeoViewer.UI {
         /// </summary>
         private void LicenseNotification(LicenseStatus status, string detail) {
             switch (status) {
-                case LicenseStatus.CurrentlyRegistered:
-                case LicenseStatus.ExpireSoon:
-                case LicenseStatus.FloatingLicense:
-                case LicenseStatus.Successfully:
+                case LicenseStatus.OK:
+                case LicenseStatus.TRIAL:
+                case LicenseStatus.WRITE_SUCCESS:
                     break;
-                case LicenseStatus.Failed:
+                case LicenseStatus.INVALID_LICENSE:
                     Messenger.Message("Licensing Failed", detail);
                     return;
-                case LicenseStatus.Expired:
+                case LicenseStatus.EXPIRED_TRIAL:
                     Messenger.Message("Invalid License", detail);
                     return;
                 default:
@@ -340,12 +340,11 @@ namespace TelveLix.GeoViewer.UI {
             App.AppSplashScreen.Close(TimeSpan.FromTicks(0));
 
             // The handler is attached before SLMUtils.Initialize, so a mode change raised during
-            // initialization still sets IsLicensed. Registered and floating modes count as
+            // initialization still sets IsLicensed. Only the licensed mode counts as
             // licensed; every other mode leaves it false.
             SLMUtils.Instance.PropertyChanged += delegate(object s, PropertyChangedEventArgs eArg) {
                 if (eArg.PropertyName.Equals("Mode")) {
-                    m_dataModel.IsLicensed = (((SLMUtils)s).Mode == SLMUtils.RunMode.Registered
-                        || ((SLMUtils)s).Mode == SLMUtils.RunMode.Floating
+                    m_dataModel.IsLicensed = (((SLMUtils)s).Mode == SLMUtils.RunMode.Licensed
                     );
                 }
             };
@@ -470,6 +469,7 @@ namespace TelveLix.GeoViewer.UI {
         }
 
         public void UpdateMyExtentsMenuChildren() {
+            UpdateMyExtentsMenuChildren(this.MenuMyExtents, m_commandHandlers.Bookmarks);
         }
 
         private void UpdateMyExtentsMenuChildren(ItemsControl target, MyExtents extents) {
@@ -483,9 +483,8 @@ namespace TelveLix.GeoViewer.UI {
                 menuItem.Header = title;
                 menuItem.ToolTip = desc;
                 menuItem.Command = RoutedCommands.ZoomToExtent;
-                // The extent's string form is the command parameter. ZoomToExtent must parse the
-                // same format that Extent.ToString writes.
-                menuItem.CommandParameter = extent.ToString();
+                // The extent itself is the command parameter; ZoomToExtent reads it as an Extent.
+                menuItem.CommandParameter = extent;
                 target.Items.Add(menuItem);
             }
         }
@@ -580,7 +579,7 @@ namespace TelveLix.GeoViewer.UI {
             // This fixes a combobox focus issue where the user had a contrast combo selected.  
             // They would click a tab then mouse wheel over the image (without actually 
             // clicking on it first) and the combobox would intercept the mouse wheel.
-            this.Tab2DViewer.Parent.Focus();
+            ((UIElement)this.Tab2DViewer.Parent).Focus();
 
             // Set the viewer in the CommandDispatch to the current viewer.
             //   A mode the new viewer can't use falls back to pan.

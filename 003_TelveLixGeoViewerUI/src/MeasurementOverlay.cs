@@ -1,6 +1,6 @@
 using TelveLix.GeoViewer.Base;
 using TelveLix.GeoViewer.Library;
-using TelveLix.GeoViewer.Library.UnitConversion;
+using static TelveLix.GeoViewer.Library.UnitConversion;
 using TelveLix.GeoViewer.Types;
 using System;
 using System.Collections.Generic;
@@ -444,7 +444,7 @@ namespace TelveLix.GeoViewer.UI {
                 if(point.PrecedingSegment != null) {
                     double len = 0;
 
-                    if(m_localDispatch.GetDialogUnit() == Unit.InternalPixel)
+                    if(m_localDispatch.GetDialogUnit() == Unit.Pixels)
                         len = m_localDispatch.GetPixelLength(point.PrecedingSegment);
                     else
                         len = m_localDispatch.GetGeoLength(point.PrecedingSegment, true);
@@ -648,7 +648,7 @@ namespace TelveLix.GeoViewer.UI {
 
             var area = 0.0;
 
-            if(m_localDispatch.GetDialogUnit() == Unit.InternalPixel) {
+            if(m_localDispatch.GetDialogUnit() == Unit.Pixels) {
                 var side0Vec = m_localDispatch.GetPixelVector(side0);
                 var side1Vec = m_localDispatch.GetPixelVector(side1);
 

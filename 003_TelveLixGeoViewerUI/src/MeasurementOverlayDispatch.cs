@@ -46,7 +46,7 @@ namespace TelveLix.GeoViewer.UI
 
             storedViewerAction = LTIViewerAction.NONE;
             storedUnit = UnitConversion.Unit.Meters;
-            storedAreaUnit = UnitConversion.AreaUnit.Meters;
+            storedAreaUnit = UnitConversion.AreaUnit.SqMeters;
         }
 
 

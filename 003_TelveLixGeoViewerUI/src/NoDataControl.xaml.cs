@@ -243,8 +243,8 @@ namespace TelveLix.GeoViewer.UI
 
 
             //setup our components for changing/using the max and min
-            double min = Utils.MinValue(dataType);
-            double max = Utils.MaxValue(dataType);
+            double min = Types.Utils.MinValue(dataType);
+            double max = Types.Utils.MaxValue(dataType);
             minValue = min.ToString();
             maxValue = max.ToString();
             radioButtonMinValue.Content = string.Format("Set to minimum value of {0}", minValue);

@@ -424,12 +424,12 @@ namespace TelveLix.GeoViewer.UI
             viewerPos = new LTIGeomIntPoint((int)p.X, (int)p.Y);
 
             // Map mouse button and keyboard modifiers to LTIMouseButtons flags.
-            flags = Utils.SystemToViewerMouseFlags(e);
+            flags = Base.Utils.SystemToViewerMouseFlags(e);
             MouseButtonEventArgs bte;
             // Button events also add the button that changed. Plain move events carry only the
             // state flags.
             if ((bte = e as MouseButtonEventArgs) != null)
-                flags |= Utils.SystemToViewerMouseFlags(bte.ChangedButton);
+                flags |= Base.Utils.SystemToViewerMouseFlags(bte.ChangedButton);
 
             return true;
         }

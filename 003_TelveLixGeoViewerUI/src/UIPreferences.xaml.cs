@@ -10,7 +10,7 @@ using System.Windows.Media;
 using Microsoft.Samples.CustomControls;
 using TelveLix.GeoViewer.Library;
 using TelveLix.GeoViewer.Types;
-using TelveLix.GeoViewer.Library.UnitConversion;
+using static TelveLix.GeoViewer.Library.UnitConversion;
 using TelveLix.WpfUtils;
 
 namespace TelveLix.GeoViewer.UI
@@ -211,7 +211,7 @@ namespace TelveLix.GeoViewer.UI
                 m_dynamicRangeNumStdDev = value;
 
                 // All Thumbwheels changed ... each needing a notify event.
-                Notify("PrivateDynamicRangeNumStdDev");
+                Notify("DynamicRangeNumStdDev");
             }
         }
 
@@ -322,7 +322,7 @@ namespace TelveLix.GeoViewer.UI
 
         public void CMD_SetMeasurementHighlightColor(object sender, ExecutedRoutedEventArgs e)
         {
-            PickNewRectangleColor(ref rectangleMeasurementPointColor);
+            PickNewRectangleColor(ref rectangleMeasurementHighlightColor);
         }
 
         public void CMD_SetGridColor(object sender, ExecutedRoutedEventArgs e)
@@ -444,6 +444,7 @@ namespace TelveLix.GeoViewer.UI
             MeasurementPointSize = dataModel.ProjectSettings.MeasurementPointSize;
             // Colors
             rectangleMeasurementPointColor.Fill = new SolidColorBrush(dataModel.ProjectSettings.MeasurementPoint);
+            rectangleMeasurementHighlightColor.Fill = new SolidColorBrush(dataModel.ProjectSettings.MeasurementHighlight);
 
             // Layer Boundary
 
@@ -516,15 +517,15 @@ namespace TelveLix.GeoViewer.UI
             // Radio buttons
             switch (dataModel.ProjectSettings.DynamicRangeMode)
             {
-                case DataModel.DynamicRangeMode.OFF:
+                case DataModel.DynamicRangeMode.Off:
                     radioDynamicRangeOff.IsChecked = true;
                     break;
 
-                case DataModel.DynamicRangeMode.MIN_MAX:
+                case DataModel.DynamicRangeMode.MinMax:
                     radioDynamicRangeMinMax.IsChecked = true;
                     break;
 
-                case DataModel.DynamicRangeMode.STD_DEV:
+                case DataModel.DynamicRangeMode.StdDev:
                     radioDynamicRangeStdDev.IsChecked = true;
                     break;
             }
@@ -625,7 +626,7 @@ namespace TelveLix.GeoViewer.UI
             KvpList.AddOrReplace("MeasurementPointSize", MeasurementPointSize);
             // Colors
             KvpList.AddOrReplace("MeasurementPoint", ((SolidColorBrush)rectangleMeasurementPointColor.Fill).Color);
-            KvpList.AddOrReplace("MeasurementHighlight", ((SolidColorBrush)rectangleMeasurementPointColor.Fill).Color);
+            KvpList.AddOrReplace("MeasurementHighlight", ((SolidColorBrush)rectangleMeasurementHighlightColor.Fill).Color);
 
 
             KvpList.AddOrReplace("GridColor", ((SolidColorBrush)rectangleGridColor.Fill).Color);
@@ -665,15 +666,15 @@ namespace TelveLix.GeoViewer.UI
             // Radio buttons
             if (radioDynamicRangeOff.IsChecked == true)
             {
-                KvpList.AddOrReplace("DynamicRangeMode", DataModel.DynamicRangeMode.OFF);
+                KvpList.AddOrReplace("DynamicRangeMode", DataModel.DynamicRangeMode.Off);
             }
             else if (radioDynamicRangeMinMax.IsChecked == true)
             {
-                KvpList.AddOrReplace("DynamicRangeMode", DataModel.DynamicRangeMode.MIN_MAX);
+                KvpList.AddOrReplace("DynamicRangeMode", DataModel.DynamicRangeMode.MinMax);
             }
             else
             {
-                KvpList.AddOrReplace("DynamicRangeMode", DataModel.DynamicRangeMode.STD_DEV);
+                KvpList.AddOrReplace("DynamicRangeMode", DataModel.DynamicRangeMode.StdDev);
                 // The deviation count is written only in standard-deviation mode. In the other two
                 // modes the key is absent from KvpList.
                 KvpList.AddOrReplace("DynamicRangeNumStdDev", DynamicRangeNumStdDev);

@@ -90,11 +90,11 @@ namespace TelveLix.GeoViewer.UI
                 double min = Range.CurMin;
                 double max = Range.CurMax;
 
-                if (_SelectedMode == DataModel.DynamicRangeMode.STD_DEV)
+                if (_SelectedMode == DataModel.DynamicRangeMode.StdDev)
                 {
                     CalcHighLow_StdDev(out min, out max);
                 }
-                else if (_SelectedMode == DataModel.DynamicRangeMode.MIN_MAX)
+                else if (_SelectedMode == DataModel.DynamicRangeMode.MinMax)
                 {
                     // The histogram is rebuilt here if it was cleared, for example by an invalid
                     // selection.
@@ -109,7 +109,7 @@ namespace TelveLix.GeoViewer.UI
                     min = m_layers.Min(l => l.Image.getMetadataMin(l.BandSelect.BandMap) ?? m_combinedHistogram.Min);
                     max = m_layers.Max(l => l.Image.getMetadataMax(l.BandSelect.BandMap) ?? m_combinedHistogram.Max);
                 }
-                else if (_SelectedMode == DataModel.DynamicRangeMode.DATA_TYPE_RANGE)
+                else if (_SelectedMode == DataModel.DynamicRangeMode.Off)
                 {
                     min = Range.MinLimit;
                     max = Range.MaxLimit;
@@ -187,7 +187,7 @@ namespace TelveLix.GeoViewer.UI
                     {
                         if (SelectedMode.HasValue)
                         {
-                            SelectedMode = DataModel.DynamicRangeMode.MANUAL;
+                            SelectedMode = DataModel.DynamicRangeMode.Manual;
                         }
                     }
                 };
@@ -315,32 +315,32 @@ namespace TelveLix.GeoViewer.UI
             double low_firstmanual = m_layers.Min(t => t.DynamicRange.currentMin);
             double high_firstmanual = m_layers.Max(t => t.DynamicRange.currentMax);
 
-            DataModel.DynamicRangeMode? sel_mode = DataModel.DynamicRangeMode.DATA_TYPE_RANGE;
+            DataModel.DynamicRangeMode? sel_mode = DataModel.DynamicRangeMode.Off;
 
             // The order of these checks decides the reported mode when several presets give the
             // same range: MIN_MAX wins over STD_DEV, STD_DEV over DATA_TYPE_RANGE, and MANUAL
             // applies only when all layers share the first layer's range.
             if (m_layers.All(rec => NearlyEqual(rec.DynamicRange.currentMin, low_minmax) && NearlyEqual(rec.DynamicRange.currentMax, high_minmax)))
             {
-                sel_mode = DataModel.DynamicRangeMode.MIN_MAX;
+                sel_mode = DataModel.DynamicRangeMode.MinMax;
                 low_firstmanual = low_minmax;
                 high_firstmanual = high_minmax;
             }
             else if (m_layers.All(rec => NearlyEqual(rec.DynamicRange.currentMin, low_stddev) && NearlyEqual(rec.DynamicRange.currentMax, high_stddev)))
             {
-                sel_mode = DataModel.DynamicRangeMode.STD_DEV;
+                sel_mode = DataModel.DynamicRangeMode.StdDev;
                 low_firstmanual = low_stddev;
                 high_firstmanual = high_stddev;
             }
             else if (m_layers.All(rec => NearlyEqual(rec.DynamicRange.currentMin, sliderMin) && NearlyEqual(rec.DynamicRange.currentMax, sliderMax)))
             {
-                sel_mode = DataModel.DynamicRangeMode.DATA_TYPE_RANGE;
+                sel_mode = DataModel.DynamicRangeMode.Off;
                 low_firstmanual = sliderMin;
                 high_firstmanual = sliderMax;
             }
             else if (m_layers.All(rec => NearlyEqual(rec.DynamicRange.currentMin, low_first) && NearlyEqual(rec.DynamicRange.currentMax, high_first)))
             {
-                sel_mode = DataModel.DynamicRangeMode.MANUAL;
+                sel_mode = DataModel.DynamicRangeMode.Manual;
                 low_firstmanual = low_first;
                 high_firstmanual = high_first;
             }
@@ -374,12 +374,12 @@ namespace TelveLix.GeoViewer.UI
             double low = 0.0;
             bool changed = false;
 
-            if (this.SelectedMode == DataModel.DynamicRangeMode.STD_DEV)
+            if (this.SelectedMode == DataModel.DynamicRangeMode.StdDev)
             {
                 CalcHighLow_StdDev(out low, out high);
                 changed = true;
             }
-            else if (this.SelectedMode == DataModel.DynamicRangeMode.MIN_MAX)
+            else if (this.SelectedMode == DataModel.DynamicRangeMode.MinMax)
             {
                 low = m_layers.Min(l => l.Image.getMetadataMin(l.BandSelect.BandMap) ?? m_combinedHistogram.Min);
                 high = m_layers.Max(l => l.Image.getMetadataMax(l.BandSelect.BandMap) ?? m_combinedHistogram.Max);

@@ -1,0 +1,36 @@
+using System.Windows;
+using TelveLix.GeoViewer.Base;
+using TelveLix.GeoViewer.Library;
+using TelveLix.GeoViewer.Types;
+
+namespace TelveLix.GeoViewer.UI
+{
+    /// <summary>
+    /// Window hosting the print control; its OK button sets the dialog result.
+    /// </summary>
+    public partial class PrintDialog : Window
+    {
+        public PrintDialog(bool multispectral, IPrintDispatch dispatch, PrinterCommunicationInterface pcomm, PrintExportTarget target, LTIGeomIntDim? sceneDimensions)
+        {
+            InitializeComponent();
+            printControl.Init(multispectral, dispatch, pcomm, target, sceneDimensions);
+
+            // The scaling radio buttons carry no binding, so each one sets the control's mode here.
+            printControl.radioNativeResolution.IsChecked = true;
+            printControl.radioNativeResolution.Checked += (s, e) => printControl.Resolution = PrintControl.PrintResolution.Native;
+            printControl.radioFitToPage.Checked += (s, e) => printControl.Resolution = PrintControl.PrintResolution.FitToPage;
+            printControl.radioFitToNumPages.Checked += (s, e) => printControl.Resolution = PrintControl.PrintResolution.FitToNumPages;
+        }
+
+        public PrintOptions Options
+        {
+            get { return printControl.Options; }
+        }
+
+        public Extent SelectedExtent
+        {
+            get { return printControl.SelectedExtent; }
+            set { printControl.SelectedExtent = value; }
+        }
+    }
+}
