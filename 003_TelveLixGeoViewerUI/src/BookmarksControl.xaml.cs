@@ -134,9 +134,6 @@ namespace TelveLix.GeoViewer.UI
         public void Init(IBookmarksDispatch localDispatch, Action<Extent> exportCb, Action<Extent> printCb, BookmarksDialog dlg)
         {
             InitializeComponent();
-            // The control is its own binding source. Named elements such as SavedBookmarks exist
-            // only after InitializeComponent here, so no other member may run before Init.
-            DataContext = this;
             m_isDeleting = false;
             m_localDispatch = localDispatch;
             m_printCallback = printCb;
@@ -147,6 +144,10 @@ namespace TelveLix.GeoViewer.UI
             {
                 _dataModel = m_localDispatch.GetOwner().DataModel;
             }
+            // The control is its own binding source. Named elements such as SavedBookmarks exist
+            // only after InitializeComponent here, so no other member may run before Init; the
+            // bindings read the dispatch and data model, so they are set first.
+            DataContext = this;
         }
 
         public void DeInit()

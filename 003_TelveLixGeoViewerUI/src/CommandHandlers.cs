@@ -783,7 +783,7 @@ namespace TelveLix.GeoViewer.UI
                     reconciliation = ProjectSettings.CRSReconciliation.AssignWKT;
                     // Only the Custom choice also writes DefaultCRS to the stored preferences. The
                     // in-memory default is set above for every choice.
-                    tempSettingList.AddOrReplace("DefaultCRS", pickdialog.WKT.ToString());
+                    tempSettingList.AddOrReplace("DefaultCRS", pickdialog.WKT);
                 }
                 tempSettingList.AddOrReplace("Reconciliation", reconciliation);
                 SaveUpdatedUserSettings(tempSettingList);
@@ -2227,7 +2227,7 @@ namespace TelveLix.GeoViewer.UI
         }
         private void UIModeSelectionHandler(object sender, ExecutedRoutedEventArgs e)
         {
-            m_commandDispatch.CMD_SetUIMode(LTIViewerAction.LTI_VIEWERACTION_SELECTION);
+            m_main.SelectionOverlay.startSelectArea();
         }
 
         private void RemoveAllLayersHandler(object sender, ExecutedRoutedEventArgs e)

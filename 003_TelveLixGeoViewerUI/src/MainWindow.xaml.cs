@@ -120,6 +120,8 @@ namespace TelveLix.GeoViewer.UI {
 
                 // The DataModel is the first thing that is "new" so Initialize it here
                 m_dataModel.Initialize();
+                ApplyProjectColors();
+                m_dataModel.ProjectSettings.PropertyChanged += (s, eArg) => ApplyProjectColors();
 
                 // Now that data model exists, set the LayerManager's Layers property to the layer tree.
                 m_dataModel.LayerManager.Layers = treeView2.NodeManager;
@@ -288,6 +290,17 @@ namespace TelveLix.GeoViewer.UI {
         /// Only failure and expiry show a message. Every other status, including unknown ones,
         /// passes silently.
         /// </summary>
+        /// <summary>
+        /// The overlays draw with these window brushes, so they follow the project's colours.
+        /// </summary>
+        private void ApplyProjectColors() {
+            ProjectSettings ps = m_dataModel.ProjectSettings;
+            ((System.Windows.Media.SolidColorBrush)Resources["gridColor"]).Color = ps.GridColor;
+            ((System.Windows.Media.SolidColorBrush)Resources["outlineColor"]).Color = ps.LayerOutline;
+            ((System.Windows.Media.SolidColorBrush)Resources["measurementOutlineColor"]).Color = ps.MeasurementLine;
+            ((System.Windows.Media.SolidColorBrush)Resources["measurementPointColor"]).Color = ps.MeasurementPoint;
+        }
+
         private void LicenseNotification(LicenseStatus status, string detail) {
             switch (status) {
                 case LicenseStatus.OK:

@@ -248,8 +248,27 @@ namespace TelveLix.GeoViewer.UI
         }
 
 
+        /// <summary>
+        /// Anchors the parts at the canvas's lower-left corner and labels the 100-pixel bar with the
+        /// ground length it spans at the viewer's magnification.
+        /// </summary>
         private void drawScale()
         {
+            LTIGeomIntPoint anchor = new LTIGeomIntPoint(10, (int)m_canvas.ActualHeight - 110);
+            foreach (ScaleObserverPart part in parts)
+            {
+                UIElement element = (UIElement)part.Shape ?? part.Text;
+                if (!m_canvas.Children.Contains(element))
+                {
+                    m_canvas.Children.Add(element);
+                }
+                part.Base = anchor;
+            }
+            if (m_viewer.HasContent)
+            {
+                double meters = 100 * Math.Abs(m_viewer.getGeoCoord().m_xRes) / m_viewer.Mag * UnitConversion.getMetersPerUnit(UnitConversion.PrintUnit.Native);
+                parts[parts.Count - 1].Text.Text = meters.ToString("0.00") + " metre";
+            }
         }
 
         bool m_visible;

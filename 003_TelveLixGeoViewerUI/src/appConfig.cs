@@ -48,7 +48,7 @@ namespace TelveLix.GeoViewer.UI
     }
 
     [ApplicationScopedSetting]
-    [DefaultSettingValue("True")]
+    [DefaultSettingValue("False")]
     public bool PersistProjectSettings
     {
       get { return (bool)this["PersistProjectSettings"]; }

@@ -261,7 +261,7 @@ namespace TelveLix.GeoViewer.UI
         {
             // The bucket count is the integer span plus one, capped at MAX_BUCKETS. For example,
             // limits 0..99 give 100 buckets, and 0..255 gives 256.
-            Utils.Histogram hist = new Utils.Histogram(sliderMin, sliderMax, Math.Min(MAX_BUCKETS, (int)(sliderMax - sliderMin) + 1));
+            Utils.Histogram hist = new Utils.Histogram(sliderMin, sliderMax, (int)Math.Min(MAX_BUCKETS, sliderMax - sliderMin + 1));
             hist.FromBinData(m_combinedHistogram.Buckets);
             try
             {

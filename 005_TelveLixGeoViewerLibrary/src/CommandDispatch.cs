@@ -1153,6 +1153,8 @@ namespace TelveLix.GeoViewer.Library
 				saveBaseLayer.IsChecked = false;
 
 			IEnumerable<LayerRecord> imageLayers = m_dataModel.LayerManager.ZOrderedImageLayers;
+			// Clears any earlier cancel, as ExportScene does, so a cancelled export does not stop this print.
+			m_interruptExport = LT_STATUS.Success;
 			try
 			{
 				Pipeline imageStage = m_viewerNexus.Viewer2D.GetViewerImageReader();

@@ -257,7 +257,7 @@ namespace TelveLix.GeoViewer.Library
          writer.WriteLine("         cd.CMD_SetUIMode(LTIViewerAction.LTI_VIEWERACTION_PAUSED);");
          writer.WriteLine("");
          writer.WriteLine("         // layers");
-         writer.WriteLine("         List<SampleParams> samples = null;");
+         writer.WriteLine("         List<SampleParams> samples = new List<SampleParams>();");
          int tabCount = "         ".Length;
          int layerIndex = 0;
          int parentIndex = -1;

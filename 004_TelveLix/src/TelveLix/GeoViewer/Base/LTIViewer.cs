@@ -319,7 +319,7 @@ namespace TelveLix.GeoViewer.Base
 
         internal void mouseDown(LTIGeomIntPoint viewerPos, uint flags)
         {
-            m_press = dispatch(o => o.onMouseDown(viewerPos, flags)) ? (LTIGeomIntPoint?)null : viewerPos;
+            m_press = dispatch(o => o.onMouseDown(viewerPos, flags)) || (flags & 1u) == 0 ? (LTIGeomIntPoint?)null : viewerPos;
             m_pressCenter = m_center;
             m_pressMag = m_mag;
         }
