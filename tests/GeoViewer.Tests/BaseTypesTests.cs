@@ -71,6 +71,11 @@ namespace GeoViewer.Tests
             WKT.ReprojectPoint(ref p, mercator, geographic);
             Assert.Equal(10, p.x, 9);
             Assert.Equal(45, p.y, 9);
+            // A UTM zone picked by its code: its central meridian lands on the false easting.
+            var q = new LTIGeomDblPoint(15, 0);
+            WKT.ReprojectPoint(ref q, geographic, new WKT(32633));
+            Assert.Equal(500000, q.x, 3);
+            Assert.Equal(0, q.y, 3);
         }
 
         [Fact]
