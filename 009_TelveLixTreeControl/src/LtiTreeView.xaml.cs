@@ -21,8 +21,8 @@ namespace TelveLix.TreeControl
     public partial class LtiTreeView : TreeView, IComponentConnector, IStyleConnector
     {
         /// <summary>
-        /// Stored as the tree's root; its Children collection becomes NodeManager, which is the
-        /// ItemsSource bound in XAML.
+        /// Stored as the tree's root; its Children collection becomes NodeManager, whose observable
+        /// Unsafe collection is the ItemsSource bound in XAML.
         /// </summary>
         public Node root;
         public bool UpDownNavigation { get; set; }
@@ -42,7 +42,7 @@ namespace TelveLix.TreeControl
             NodeManager = root.Children;
             NodeManager.TreeSelectionChanged +=NodeManager_TreeSelectionChanged;
 
-            // The XAML binds ItemsSource to NodeManager through DataContext, so DataContext must
+            // The XAML binds ItemsSource to NodeManager.Unsafe through DataContext, so DataContext must
             // point at this control after NodeManager is set.
             DataContext = this;
             

@@ -216,11 +216,17 @@ namespace TelveLix.GeoViewer.Base
             return sampler(data, Width, Height, NumBands);
         }
 
+        /// <summary>The world file's extension: first and last letter of the image's, then "w" (".tif" gives ".tfw").</summary>
+        static string worldExtension(string ext)
+        {
+            return ext.Length > 2 ? "." + ext[1] + ext[ext.Length - 1] + "w" : ext + "w";
+        }
+
         /// <summary>World file lines A, D, B, E, C, F; C and F are the centre of the upper-left pixel.</summary>
         static LTIGeoCoord readWorld(string fileName)
         {
             string ext = Path.GetExtension(fileName);
-            foreach (string candidate in new[] { ext.Length > 2 ? "." + ext[1] + ext[ext.Length - 1] + "w" : ext + "w", ext + "w", ".wld" })
+            foreach (string candidate in new[] { worldExtension(ext), ext + "w", ".wld" })
             {
                 string path = Path.ChangeExtension(fileName, candidate);
                 if (File.Exists(path))
@@ -436,6 +442,15 @@ namespace TelveLix.GeoViewer.Base
             return raster;
         }
 
+        /// <summary>Every band of the sample at k lies within tolerance of the no-data pixel.</summary>
+        bool isNoData(float[] s, int k, int tolerance)
+        {
+            for (int b = 0; b < Math.Min(NumBands, NoDataPixel.Length); b++)
+                if (Math.Abs(s[k + b] - NoDataPixel[b].Value) > tolerance)
+                    return false;
+            return true;
+        }
+
         /// <summary>
         /// Draws the source over premultiplied BGRA pixels (w x h) that show the geo window gx0..gx1,
         /// gy0..gy1: bands through bandMap (null: gray or the first three), min..max stretched to
@@ -461,7 +476,7 @@ namespace TelveLix.GeoViewer.Base
             for (int i = 0; i < w * h; i++)
             {
                 int k = i * NumBands;
-                if (float.IsNaN(s[k]) || fill && NoDataPixel != null && Enumerable.Range(0, Math.Min(NumBands, NoDataPixel.Length)).All(b => Math.Abs(s[k + b] - NoDataPixel[b].Value) <= tolerance))
+                if (float.IsNaN(s[k]) || fill && NoDataPixel != null && isNoData(s, k, tolerance))
                     continue;
                 double a = opacity * (HasAlphaBand ? s[k + NumBands - 1] / alphaMax : 1);
                 for (int c = 0; c < 3; c++)
@@ -630,7 +645,7 @@ namespace TelveLix.GeoViewer.Base
             {
                 LTIGeoCoord g = GeoCoord;
                 double xRes = g.m_xRes / scene.magnification, yRes = g.m_yRes / scene.magnification;
-                File.WriteAllLines(Path.ChangeExtension(file, ext.Length > 2 ? "." + ext[1] + ext[ext.Length - 1] + "w" : ext + "w"), new[] {
+                File.WriteAllLines(Path.ChangeExtension(file, worldExtension(ext)), new[] {
                     xRes, 0, 0, yRes, g.m_xUL + (scene.ulX + 0.5) * xRes, g.m_yUL + (scene.ulY + 0.5) * yRes }.Select(v => v.ToString("R", CultureInfo.InvariantCulture)));
             }
             return LT_STATUS.Success;

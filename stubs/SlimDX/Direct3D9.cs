@@ -1,35 +1,30 @@
 // Stands in for the DirectX 9 device of the managed DirectX wrapper: a plain device that accepts
 // vertex buffers, declarations, effects, states and draw calls and draws nothing. Vertex buffers
-// hold the bytes written into them.
+// keep only their size: a write past it throws, as the real buffer's does.
 using System;
 using System.Runtime.InteropServices;
 
 namespace SlimDX
 {
-    /// <summary>Writes into the locked bytes of a vertex buffer.</summary>
+    /// <summary>Writes into the locked range of a vertex buffer.</summary>
     public class DataStream
     {
-        private readonly byte[] m_data;
+        private readonly int m_capacity;
         private int m_position;
 
-        internal DataStream(byte[] data, int offset)
+        internal DataStream(int capacity, int offset)
         {
-            m_data = data;
+            m_capacity = capacity;
             m_position = offset;
         }
 
-        /// <summary>Copies the structs' bytes at the current position; past the end throws.</summary>
+        /// <summary>Advances past the structs' bytes; past the end throws.</summary>
         public void WriteRange<T>(T[] data) where T : struct
         {
             int size = Marshal.SizeOf(typeof(T)) * data.Length;
-            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-            try
+            if (m_position + size > m_capacity)
             {
-                Marshal.Copy(handle.AddrOfPinnedObject(), m_data, m_position, size);
-            }
-            finally
-            {
-                handle.Free();
+                throw new ArgumentOutOfRangeException("data");
             }
             m_position += size;
         }
@@ -64,14 +59,14 @@ namespace SlimDX.Direct3D9
 
     public class VertexBuffer : IDisposable
     {
-        private readonly byte[] m_data;
+        private readonly int m_size;
 
         public VertexBuffer(Device device, int sizeInBytes, Usage usage, VertexFormat format, Pool pool)
         {
-            m_data = new byte[sizeInBytes];
+            m_size = sizeInBytes;
         }
 
-        public DataStream Lock(int offset, int size, LockFlags flags) { return new DataStream(m_data, offset); }
+        public DataStream Lock(int offset, int size, LockFlags flags) { return new DataStream(m_size, offset); }
         public void Unlock() { }
         public void Dispose() { }
     }

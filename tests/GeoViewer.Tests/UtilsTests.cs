@@ -83,7 +83,6 @@ namespace GeoViewer.Tests
                 Assert.Contains("second, with a comma", messages);
                 Assert.Single(messages, m => m.StartsWith("Exception report: ") && m.Contains("line one") && m.Contains("line two"));
                 Assert.DoesNotContain("after stop", messages);
-                Assert.All(records, r => Assert.Equal(11, r.Fields.Length));
             }
             finally
             {

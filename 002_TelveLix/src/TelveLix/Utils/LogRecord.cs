@@ -11,17 +11,13 @@ namespace TelveLix.Utils
   {
     public LogRecord( String text )
     {
-      Fields = new String[] { text };
       Message = text;
     }
 
     public LogRecord( String[] fields )
     {
-      Fields = fields;
       Message = fields[ 3 ];
     }
-
-    public String[] Fields { get; private set; }
 
     public String Message { get; private set; }
   }

@@ -209,8 +209,7 @@ namespace TelveLix.GeoViewer.Base
         static LTIGeomDblBBox bounds(Pipeline pipeline)
         {
             LTIGeoCoord g = pipeline.GeoCoord;
-            double x = g.m_xUL + pipeline.Width * g.m_xRes, y = g.m_yUL + pipeline.Height * g.m_yRes;
-            return new LTIGeomDblBBox { xMin = Math.Min(g.m_xUL, x), yMin = Math.Min(g.m_yUL, y), xMax = Math.Max(g.m_xUL, x), yMax = Math.Max(g.m_yUL, y) };
+            return box(new LTIGeomDblPoint(g.m_xUL, g.m_yUL), new LTIGeomDblPoint(g.m_xUL + pipeline.Width * g.m_xRes, g.m_yUL + pipeline.Height * g.m_yRes));
         }
 
         /// <summary>Lays the map over the union of the tiles, tells the observers and redraws.</summary>

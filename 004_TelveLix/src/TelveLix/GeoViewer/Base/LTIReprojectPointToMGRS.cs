@@ -84,10 +84,11 @@ public class LTIReprojectPointToMGRS : IDisposable
         bool north = band >= Bands.IndexOf('N');
         // The row letters repeat every 2000 km: move the northing into the band.
         double bandLon = zone * 6 - 183, bandNorthing = band * 8 - 80;
-        Utm(zone, north).Transform(ref bandLon, ref bandNorthing);
+        MathTransform utm = Utm(zone, north);
+        utm.Transform(ref bandLon, ref bandNorthing);
         while (n < bandNorthing - 100000)
             n += 2000000;
-        Utm(zone, north).Inverse().Transform(ref e, ref n);
+        utm.Inverse().Transform(ref e, ref n);
         lon = e;
         lat = n;
         return LT_STATUS.Success;

@@ -298,7 +298,8 @@ namespace TelveLix.GeoViewer.Base
         internal virtual byte[] render(LTIScene scene, int w, int h, uint background)
         {
             byte[] pixels = new byte[w * h * 4];
-            Buffer.BlockCopy(Enumerable.Repeat(background, w * h).ToArray(), 0, pixels, 0, pixels.Length);
+            if (background != 0)
+                Buffer.BlockCopy(Enumerable.Repeat(background, w * h).ToArray(), 0, pixels, 0, pixels.Length);
             return pixels;
         }
 
