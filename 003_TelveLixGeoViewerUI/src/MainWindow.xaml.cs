@@ -287,10 +287,6 @@ namespace TelveLix.GeoViewer.UI {
         }
 
         /// <summary>
-        /// Only failure and expiry show a message. Every other status, including unknown ones,
-        /// passes silently.
-        /// </summary>
-        /// <summary>
         /// The overlays draw with these window brushes, so they follow the project's colours.
         /// </summary>
         private void ApplyProjectColors() {
@@ -301,6 +297,10 @@ namespace TelveLix.GeoViewer.UI {
             ((System.Windows.Media.SolidColorBrush)Resources["measurementPointColor"]).Color = ps.MeasurementPoint;
         }
 
+        /// <summary>
+        /// Only failure and expiry show a message. Every other status, including unknown ones,
+        /// passes silently.
+        /// </summary>
         private void LicenseNotification(LicenseStatus status, string detail) {
             switch (status) {
                 case LicenseStatus.OK:

@@ -14,12 +14,6 @@ namespace TelveLix.GeoViewer.UI
         {
             InitializeComponent();
             printControl.Init(multispectral, dispatch, pcomm, target, sceneDimensions);
-
-            // The scaling radio buttons carry no binding, so each one sets the control's mode here.
-            printControl.radioNativeResolution.IsChecked = true;
-            printControl.radioNativeResolution.Checked += (s, e) => printControl.Resolution = PrintControl.PrintResolution.Native;
-            printControl.radioFitToPage.Checked += (s, e) => printControl.Resolution = PrintControl.PrintResolution.FitToPage;
-            printControl.radioFitToNumPages.Checked += (s, e) => printControl.Resolution = PrintControl.PrintResolution.FitToNumPages;
         }
 
         public PrintOptions Options

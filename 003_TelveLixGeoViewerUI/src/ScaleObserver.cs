@@ -187,6 +187,10 @@ namespace TelveLix.GeoViewer.UI
             // below Base.
             parts.Add(new ScaleObserverPart(text, 300, 25, -50, 75));
 
+            foreach (ScaleObserverPart part in parts)
+            {
+                m_canvas.Children.Add((UIElement)part.Shape ?? part.Text);
+            }
             this.IsVisible = true;
 
             // trigger the initial draw
@@ -257,11 +261,6 @@ namespace TelveLix.GeoViewer.UI
             LTIGeomIntPoint anchor = new LTIGeomIntPoint(10, (int)m_canvas.ActualHeight - 110);
             foreach (ScaleObserverPart part in parts)
             {
-                UIElement element = (UIElement)part.Shape ?? part.Text;
-                if (!m_canvas.Children.Contains(element))
-                {
-                    m_canvas.Children.Add(element);
-                }
                 part.Base = anchor;
             }
             if (m_viewer.HasContent)

@@ -1154,7 +1154,7 @@ namespace TelveLix.GeoViewer.Library
 
 			IEnumerable<LayerRecord> imageLayers = m_dataModel.LayerManager.ZOrderedImageLayers;
 			// Clears any earlier cancel, as ExportScene does, so a cancelled export does not stop this print.
-			m_interruptExport = LT_STATUS.Success;
+			resetInterruptExport();
 			try
 			{
 				Pipeline imageStage = m_viewerNexus.Viewer2D.GetViewerImageReader();

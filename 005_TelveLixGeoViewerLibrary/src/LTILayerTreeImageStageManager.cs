@@ -46,13 +46,9 @@ namespace TelveLix.GeoViewer.Library
         /// </summary>
         public uint GetOrMakeTile(LayerRecord layer, CoercionFlags autoFlags, out Pipeline p)
         {
-            Tuple<LayerRecord, Pipeline> tile;
-            lock (m_tiles)
-                if (m_tiles.TryGetValue(layer.LayerId, out tile))
-                {
-                    p = tile.Item2;
-                    return LT_STATUS.Success;
-                }
+            p = GetImageReader(layer);
+            if (p != null)
+                return LT_STATUS.Success;
 
             p = open(layer);
             layer.SourceFormat = p.Format;
@@ -60,8 +56,9 @@ namespace TelveLix.GeoViewer.Library
                 ? LTIImageSubFormat.LTI_SUBFORMAT_LAS : LTIImageSubFormat.LTI_SUBFORMAT_NOT_APPLICABLE;
             // A new project keeps the basemap, whose CRS is then the map's.
             LayerRecord basemap = DataModel.LayerManager.BaseLayer;
-            if (DataModel.MapRecord.WKT == null && basemap != null && basemap != layer && GetImageReader(basemap) != null)
-                setMap(basemap, GetImageReader(basemap).GeoCoord);
+            Pipeline basemapReader = basemap != null && basemap != layer ? GetImageReader(basemap) : null;
+            if (DataModel.MapRecord.WKT == null && basemapReader != null)
+                setMap(basemap, basemapReader.GeoCoord);
             reconcile(layer, p, autoFlags);
 
             LTIGeoCoord g = p.GeoCoord;

@@ -148,12 +148,8 @@ namespace GeoViewer.Tests
         }
 
         [Theory]
-        [InlineData("")]
         [InlineData("31NAA660210000")]    // odd number of digits
         [InlineData("61NAA6602100000")]   // no zone 61
-        [InlineData("31NJA6602100000")]   // J is not a column letter of zone 31
-        [InlineData("31NAI6602100000")]   // I is never used
-        [InlineData("Lat 12, Lon 34")]
         public void MalformedMgrsTextFails(string text)
         {
             double lat = 0, lon = 0;

@@ -162,7 +162,7 @@ namespace GeoViewer.Tests
                 caps = new WmsCapabilities();
                 error = null;
                 bool ok = caps.GetCapabilities("http://localhost:" + port + "/wms", ref error);
-                serve.Wait();
+                serve.Wait(10000);
                 return ok;
             }
             finally

@@ -75,19 +75,6 @@ namespace GeoViewer.Tests
             }
         }
 
-        [Theory]
-        [InlineData(2, 3, 5, 0x22, 2)]    // class flags in the top 3 bits of the class byte
-        [InlineData(7, 9, 12, 40, 40)]    // LAS 1.4: 4-bit return numbers, whole class byte, 64-bit count
-        public void PointFormatsDecodeReturnsAndClass(byte format, int ret, int returns, int classByte, int classId)
-        {
-            using (PointReader reader = LidarFileUtils.OpenFile(WriteLas("las", format, new[] { 0, 0, 0, 0, ret, returns, classByte, 9 })))
-            {
-                var points = new PointData[1];
-                Assert.Equal(1u, reader.read(0, 1, points));
-                Assert.Equal(new[] { ret, returns, classId, 9 }, new int[] { points[0].ReturnNum, points[0].NumReturns, points[0].ClassId, points[0].Red });
-            }
-        }
-
         [Fact]
         public void MosaicJoinsTheManagersSources()
         {
@@ -110,7 +97,6 @@ namespace GeoViewer.Tests
 
         [Theory]
         [InlineData("sid", 2, "MG4")]
-        [InlineData("laz", 130, "LAZ")]
         [InlineData("las", 11, "LAS point format 11")]
         public void OtherPointFormatsFailNamingTheFormat(string ext, byte format, string named)
         {

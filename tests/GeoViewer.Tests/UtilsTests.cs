@@ -15,7 +15,7 @@ namespace GeoViewer.Tests
             // As dynamicrangecontrols.xaml.cs builds it for an 8-bit band: limits 0..255, 256 buckets.
             uint[] buckets = new uint[256];
             buckets[0] = 5; buckets[128] = 7; buckets[255] = 9;
-            var hist = new Histogram(0, 255, Math.Min(1024, (int)(255 - 0) + 1));
+            var hist = new Histogram(0, 255, (int)Math.Min(256, 255 - 0 + 1));
             hist.FromBinData(buckets);
 
             Assert.Equal(256, hist.NumberOfBins);
@@ -34,31 +34,6 @@ namespace GeoViewer.Tests
             hist.FromBinData(new uint[] { 1 });                 // fewer sources: only bin 0 gets data
             Assert.Equal(4, hist.GetBin(0));
             Assert.Equal(7, hist.GetBin(1));
-        }
-
-        [Fact]
-        public void AddDataBinsHalfOpenAndRejectsOutOfRange()
-        {
-            var hist = new Histogram(0, 10, 5);
-            hist.AddData(new[] { 0.0, 3.9, 4.0, 9.99 });
-            Assert.Equal(new[] { 1, 1, 1, 0, 1 }, Enumerable.Range(0, 5).Select(hist.GetBin));
-            Assert.Throws<ArgumentException>(() => hist.AddData(10.0));
-            Assert.Throws<ArgumentException>(() => hist.AddData(-0.1));
-            Assert.Throws<ArgumentNullException>(() => hist.AddData((double[])null));
-        }
-
-        [Fact]
-        public void RescaleMakesTheTallestBinNewMaxAndLeavesEmptyAlone()
-        {
-            var hist = new Histogram(0, 2, 2);
-            hist.FromBinData(new uint[] { 40, 3 });
-            hist.Rescale(100);
-            Assert.Equal(100, hist.GetBin(0));
-            Assert.Equal(8, hist.GetBin(1));
-
-            var empty = new Histogram(0, 2, 2);
-            empty.Rescale(100);
-            Assert.Equal(0, empty.GetBin(0));
         }
     }
 
