@@ -295,6 +295,8 @@ namespace TelveLix.GeoViewer.UI {
             ((System.Windows.Media.SolidColorBrush)Resources["outlineColor"]).Color = ps.LayerOutline;
             ((System.Windows.Media.SolidColorBrush)Resources["measurementOutlineColor"]).Color = ps.MeasurementLine;
             ((System.Windows.Media.SolidColorBrush)Resources["measurementPointColor"]).Color = ps.MeasurementPoint;
+            NavRect.Stroke = new System.Windows.Media.SolidColorBrush(ps.OverviewOutline);
+            NavRect.StrokeThickness = ps.OverviewLineWidth;
         }
 
         /// <summary>

@@ -82,6 +82,7 @@ namespace TelveLix.GeoViewer.UI
 			}
 
 			DetailText = null;
+			this.DataContext = this;
 		}
 
 		public static string LevelString(Level level)

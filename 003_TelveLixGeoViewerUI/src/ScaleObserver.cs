@@ -122,17 +122,20 @@ namespace TelveLix.GeoViewer.UI
 
         Canvas m_canvas = null;
         LTIMultiImageStageViewer m_viewer = null;
+        ProjectSettings m_settings = null;
 
         List<ScaleObserverPart> parts = null;
 
         /// <summary>
         /// The mask restricts callbacks to the three events overridden below.
         /// </summary>
-        public ScaleObserver(Canvas canvas, LTIMultiImageStageViewer viewer)
+        public ScaleObserver(Canvas canvas, LTIMultiImageStageViewer viewer, ProjectSettings settings)
             : base(LTIObserverMask.OMASK_SCENE | LTIObserverMask.OMASK_CONTENT | LTIObserverMask.OMASK_SIZE)
         {
             m_canvas = canvas;
             m_viewer = viewer;
+            m_settings = settings;
+            m_settings.PropertyChanged += (s, e) => { if (e.PropertyName == "ScaleUnits") this.drawScale(); };
 
             // Parts must be filled before IsVisible is set, because that setter walks this list.
             parts = new List<ScaleObserverPart>();
@@ -189,7 +192,9 @@ namespace TelveLix.GeoViewer.UI
 
             foreach (ScaleObserverPart part in parts)
             {
-                m_canvas.Children.Add((UIElement)part.Shape ?? part.Text);
+                UIElement element = (UIElement)part.Shape ?? part.Text;
+                element.IsHitTestVisible = false;
+                m_canvas.Children.Add(element);
             }
             this.IsVisible = true;
 
@@ -254,7 +259,7 @@ namespace TelveLix.GeoViewer.UI
 
         /// <summary>
         /// Anchors the parts at the canvas's lower-left corner and labels the 100-pixel bar with the
-        /// ground length it spans at the viewer's magnification.
+        /// ground length it spans at the viewer's magnification, in the project's scale units.
         /// </summary>
         private void drawScale()
         {
@@ -266,7 +271,8 @@ namespace TelveLix.GeoViewer.UI
             if (m_viewer.HasContent)
             {
                 double meters = 100 * Math.Abs(m_viewer.getGeoCoord().m_xRes) / m_viewer.Mag * UnitConversion.getMetersPerUnit(UnitConversion.PrintUnit.Native);
-                parts[parts.Count - 1].Text.Text = meters.ToString("0.00") + " metre";
+                double length = meters / UnitConversion.getMetersPerUnit(m_settings.ScaleUnits);
+                parts[parts.Count - 1].Text.Text = length.ToString("0.00") + " " + m_settings.ScaleUnits;
             }
         }
 

@@ -145,7 +145,7 @@ return 0;
             m_viewer = v;
             m_canvas = canvas;
 
-            m_scaleObserver = new ScaleObserver(m_canvas, m_viewer);
+            m_scaleObserver = new ScaleObserver(m_canvas, m_viewer, m_dataModel.ProjectSettings);
             m_overlay = new MyOverLay(
                       m_viewer,
                       m_dataModel);
