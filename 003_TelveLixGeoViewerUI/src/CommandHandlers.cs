@@ -241,7 +241,7 @@ namespace TelveLix.GeoViewer.UI
             bool first = enumerator.MoveNext() && enumerator.MoveNext();
 
             // The current UI mode is parked at NONE while layers are added and restored at the
-            // end.
+            // end, also when an open throws.
             LTIViewerAction currentAction = m_commandDispatch.CMD_GetUIMode();
             m_commandDispatch.CMD_SetUIMode(LTIViewerAction.LTI_VIEWERACTION_NONE);
             
@@ -252,13 +252,18 @@ namespace TelveLix.GeoViewer.UI
             // the batch.
             CoercionFlags neverAgainFlags = CoercionFlags.None;
             
-            foreach (LayerRecord layer in layers)
-                cancelFlags |= OpenLayer(layer, first, cancelFlags, ref neverAgainFlags);
-            
-            if (setZoomTo)
-                m_commandDispatch.CMD_ZoomToMap();
-            
-            m_commandDispatch.CMD_SetUIMode(currentAction);
+            try
+            {
+                foreach (LayerRecord layer in layers)
+                    cancelFlags |= OpenLayer(layer, first, cancelFlags, ref neverAgainFlags);
+
+                if (setZoomTo)
+                    m_commandDispatch.CMD_ZoomToMap();
+            }
+            finally
+            {
+                m_commandDispatch.CMD_SetUIMode(currentAction);
+            }
         }
 
         /// <summary>
@@ -286,7 +291,7 @@ namespace TelveLix.GeoViewer.UI
             reconciliationState = m_dataModel.ProjectSettings.Reconciliation;
 
             // In WGS84, WebMercator or Custom mode the missing-CRS and missing-WKT questions are
-            // both pre-answered. In Ask mode only MissingWKT is. Other modes add nothing.
+            // both pre-answered. In NativeCRS mode only MissingWKT is. Other modes add nothing.
             switch (reconciliationState)
             {
                 case ProjectSettings.CRSReconciliation.AssignWGS84:
@@ -294,7 +299,7 @@ namespace TelveLix.GeoViewer.UI
                 case ProjectSettings.CRSReconciliation.AssignWKT:
                     cancelFlags |= CoercionFlags.MissingCRS | CoercionFlags.MissingWKT;
                     break;
-                case ProjectSettings.CRSReconciliation.QueryUser:
+                case ProjectSettings.CRSReconciliation.NativeCRS:
                     cancelFlags |= CoercionFlags.MissingWKT;
                     break;
             }
@@ -740,14 +745,16 @@ namespace TelveLix.GeoViewer.UI
             if (dialogresult.HasValue && dialogresult.Value)
             {
                 layer.AutoCRS = pickdialog.WKT;
-                // Choosing no projection still retries with the picked WKT, but does not mark the
-                // CRS questions as answered.
+                // Choosing Native retries in the image's own coordinates: only this layer's
+                // missing-WKT question is answered.
                 if (pickdialog.CurrentProjectionChoice != ChooseCRSDialog.ProjectionChoice.Native)
                 {
                     autoFlags |= CoercionFlags.AutoReproject | CoercionFlags.MissingWKT | CoercionFlags.MissingCRS;
                     if (pickdialog.UseResultForAll || pickdialog.NeverAgain)
                         cflags |= CoercionFlags.AutoReproject | CoercionFlags.MissingWKT | CoercionFlags.MissingCRS;
                 }
+                else
+                    autoFlags |= CoercionFlags.MissingWKT;
                 SaveProjectionSettings(pickdialog);
                 tryagain = true;
             }
@@ -768,7 +775,7 @@ namespace TelveLix.GeoViewer.UI
                 ProjectSettings.CRSReconciliation reconciliation = default(ProjectSettings.CRSReconciliation);
                 if (pickdialog.CurrentProjectionChoice == ChooseCRSDialog.ProjectionChoice.Native)
                 {
-                    reconciliation = ProjectSettings.CRSReconciliation.QueryUser;
+                    reconciliation = ProjectSettings.CRSReconciliation.NativeCRS;
                 }
                 else if (pickdialog.CurrentProjectionChoice == ChooseCRSDialog.ProjectionChoice.WGS84)
                 {

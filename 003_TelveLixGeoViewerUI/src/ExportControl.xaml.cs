@@ -267,6 +267,8 @@ namespace TelveLix.GeoViewer.UI
 
         public void buttonOK_Click(object sender, RoutedEventArgs e)
         {
+            // OK is the default button, so Enter leaves a typed value in its box: take it first.
+            (System.Windows.Input.Keyboard.FocusedElement as TextBox)?.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
             if (String.IsNullOrEmpty(FileName))
             {
                 Messenger.Message(Window.GetWindow(this), "Export", "Please choose the file to export to.");

@@ -15,7 +15,7 @@ namespace TelveLix.GeoViewer.UI
         {
             m_dataModel = dataModel;
             InitializeComponent();
-            exportControl.Init(multispectral, new ExportDispatch(commandDispatch, dataModel, main), target);
+            exportControl.Init(multispectral, new ExportDispatch(commandDispatch, dataModel, main, target), target);
         }
 
         public ExportControl GetControl()

@@ -22,12 +22,14 @@ namespace TelveLix.GeoViewer.UI
         private CommandDispatch m_commandDispatch;
         private DataModel m_dataModel;
         private MainWindow m_main;
+        private PrintExportTarget m_target;
 
-        public ExportDispatch(CommandDispatch commandDispatch, DataModel dataModel, MainWindow main)
+        public ExportDispatch(CommandDispatch commandDispatch, DataModel dataModel, MainWindow main, PrintExportTarget target)
         {
             m_commandDispatch = commandDispatch;
             m_dataModel = dataModel;
             m_main = main;
+            m_target = target;
         }
 
         public void onDataModelPropertyChanged(PropertyChangedEventHandler cb)
@@ -84,8 +86,8 @@ namespace TelveLix.GeoViewer.UI
             return Math.Max(resolutionFromWidth(imageWidth, exportWidth), resolutionfromHeight(imageHeight, exportHeight));
         }
 
-        // totalWidth and totalHeight are map pixels at magnification 1; a resolution is in map
-        // units per exported pixel.
+        // totalWidth and totalHeight are map pixels at magnification 1 (for the Map target, pixels
+        // of CMD_GetMapDimensions); a resolution is in map units per exported pixel.
         public Double widthFromResolution(int totalWidth, double resolution)
         {
             return totalWidth * MapResolutionX() / resolution;
@@ -143,14 +145,24 @@ namespace TelveLix.GeoViewer.UI
             return s_persistedFileName;
         }
 
+        /// <summary>
+        /// Map units per pixel of the native size: a map pixel, but for the Map target a pixel of
+        /// CMD_GetMapDimensions, which counts the map in its finest layer's pixels.
+        /// </summary>
         private double MapResolutionX()
         {
-            return Math.Abs(m_main.Viewer2D.getGeoCoord().m_xRes);
+            double xRes = Math.Abs(m_main.Viewer2D.getGeoCoord().m_xRes);
+            return m_target == PrintExportTarget.Map
+                ? xRes * m_commandDispatch.GetMapScene().width / m_commandDispatch.CMD_GetMapDimensions().width
+                : xRes;
         }
 
         private double MapResolutionY()
         {
-            return Math.Abs(m_main.Viewer2D.getGeoCoord().m_yRes);
+            double yRes = Math.Abs(m_main.Viewer2D.getGeoCoord().m_yRes);
+            return m_target == PrintExportTarget.Map
+                ? yRes * m_commandDispatch.GetMapScene().height / m_commandDispatch.CMD_GetMapDimensions().height
+                : yRes;
         }
     }
 }

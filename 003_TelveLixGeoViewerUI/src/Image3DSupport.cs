@@ -87,6 +87,12 @@ namespace TelveLix.GeoViewer.UI
                 case LTIViewerAction.ZoomInOut:
                     navMode = NavigationMode.Zoom;
                     break;
+                case LTIViewerAction.ZOOMIN:
+                    navMode = NavigationMode.ZoomIn;
+                    break;
+                case LTIViewerAction.ZOOMOUT:
+                    navMode = NavigationMode.ZoomOut;
+                    break;
                 default:
                     navMode = NavigationMode.Fly;
                     break;

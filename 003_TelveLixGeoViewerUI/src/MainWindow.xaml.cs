@@ -300,15 +300,20 @@ namespace TelveLix.GeoViewer.UI {
         }
 
         /// <summary>
-        /// Only failure and expiry show a message. Every other status, including unknown ones,
-        /// passes silently.
+        /// Failure, expiry and the result of saving a licence code show a message. Every other
+        /// status, including unknown ones, passes silently.
         /// </summary>
         private void LicenseNotification(LicenseStatus status, string detail) {
             switch (status) {
                 case LicenseStatus.OK:
                 case LicenseStatus.TRIAL:
-                case LicenseStatus.WRITE_SUCCESS:
                     break;
+                case LicenseStatus.WRITE_SUCCESS:
+                    Messenger.Message("License Saved", detail);
+                    return;
+                case LicenseStatus.WRITE_ERROR:
+                    Messenger.Message("License Not Saved", detail);
+                    return;
                 case LicenseStatus.INVALID_LICENSE:
                     Messenger.Message("Licensing Failed", detail);
                     return;

@@ -407,9 +407,9 @@ namespace TelveLix.GeoViewer.UI {
             if(uiMode == LTIViewerAction.OverlayClose)
                 m_localDispatch.SetUiMode(LTIViewerAction.MeasurementDistance);
 
-            // A fresh hover point is only added in distance or delete mode; the mode is read
-            // before it is changed above, so a sealed clear adds none.
-            if(isMeasurementUiMode(uiMode) && uiMode != LTIViewerAction.MeasurementEditPoint && uiMode != LTIViewerAction.OverlayClose)
+            // A fresh hover point is added in distance, delete or sealed mode, not while a point
+            // is being edited.
+            if(isMeasurementUiMode(uiMode) && uiMode != LTIViewerAction.MeasurementEditPoint)
                 AddPoint();
 
             DragPoint = null;
