@@ -325,9 +325,6 @@ namespace TelveLix.GeoViewer.Library
 											return null;
 										}
 									}
-									// Read before the tile is made, so it reflects what the caller
-									// supplied on the record.
-									bool dynamicRangeInitialized = layer.DynamicRange.initialized;
 									Pipeline p = null;
 									var ism = (LTILayerTreeImageStageManager)m_viewerNexus.Viewer2D.ImageStageManager;
 									uint status = ism.GetOrMakeTile(layer, autoFlags, out p);
@@ -372,7 +369,7 @@ namespace TelveLix.GeoViewer.Library
 										return null;
 									}
 
-									if (dynamicRangeInitialized)
+									if (layer.DynamicRange.initialized)
 										m_viewerNexus.SetDynamicRange(layer);
 									
 									CMD_SetProjectModified(true);

@@ -40,7 +40,8 @@ namespace TelveLix.GeoViewer.Library
 
         /// <summary>
         /// Returns the layer's pipeline, opening it the first time: the layer's image properties,
-        /// histograms, dynamic range and metadata are filled and its CRS reconciled with the map's.
+        /// histograms, dynamic range and metadata are filled, its CRS reconciled with the map's and
+        /// its no-data pixel put on the pipeline.
         /// Throws CoercionException when a needed coercion is not in autoFlags, and the engine's
         /// StatusException when the source cannot be opened.
         /// </summary>
@@ -86,6 +87,7 @@ namespace TelveLix.GeoViewer.Library
 
             lock (m_tiles)
                 m_tiles[layer.LayerId] = Tuple.Create(layer, p);
+            SetNoDataPixel(layer);
             return LT_STATUS.Success;
         }
 

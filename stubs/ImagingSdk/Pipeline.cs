@@ -399,7 +399,9 @@ namespace TelveLix.GeoViewer.Base
             };
         }
 
-        /// <summary>A map image or tile as RGB samples, transparent pixels as no data; null when it failed.</summary>
+        /// <summary>A map image or tile as RGB samples, transparent pixels as no data; null when it failed.
+        /// The download asserts its web permission, as the native engine needs none: a project
+        /// script's sandbox grants it no web access.</summary>
         Raster fetch(string url)
         {
             Raster raster;
@@ -408,6 +410,7 @@ namespace TelveLix.GeoViewer.Base
                     return raster;
             try
             {
+                new WebPermission(NetworkAccess.Connect, url).Assert();
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 request.UserAgent = "GeoViewer";
                 request.Timeout = 20000;
@@ -677,7 +680,8 @@ namespace TelveLix.GeoViewer.Base
         /// <summary>
         /// Prints the scene on the device context that printer (a PrinterCommunication) created:
         /// NATIVE one image pixel a device pixel, FITPAGE fitted to one page, FITPAGES a scene
-        /// measured in inches over as many pages as it takes. Failure without a device context.
+        /// measured in inches over as many pages as it takes. Throws a StatusException without a
+        /// device context or when the document does not start.
         /// </summary>
         public uint ExportToPrinter(LTIScene scene, Func<uint> interrupt, PrintFlags flags, PrinterCommunicationInterface printer)
         {
@@ -685,12 +689,12 @@ namespace TelveLix.GeoViewer.Base
             PrinterProperties page = printer.GetPrinterProperties();
             IntPtr dc = communication != null ? communication.GetPrinterDC() : IntPtr.Zero;
             if (dc == IntPtr.Zero || page == null)
-                return LT_STATUS.Failure;
+                throw new StatusException(LT_STATUS.Failure, "Cannot print: the printer has no device context");
             double f = flags == PrintFlags.NATIVE ? 1 : flags == PrintFlags.FITPAGE ? Math.Min(page.numPixelsX / scene.width, page.numPixelsY / scene.height) : page.dpiX;
             int width = (int)Math.Ceiling(scene.width * f), height = (int)Math.Ceiling(scene.height * f);
             DOCINFO doc = new DOCINFO { cbSize = Marshal.SizeOf(typeof(DOCINFO)), lpszDocName = "GeoViewer" };
             if (StartDocW(dc, ref doc) <= 0)
-                return LT_STATUS.Failure;
+                throw new StatusException(LT_STATUS.Failure, "Cannot print: the printer did not start the document");
             for (int top = 0; top < height; top += page.numPixelsY)
                 for (int left = 0; left < width; left += page.numPixelsX)
                 {

@@ -1,9 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Xml.Linq;
 using TelveLix.GeoViewer.Base;
 using TelveLix.GeoViewer.Types;
+using TelveLix.GeoViewer.UI;
 using Xunit;
 
 namespace GeoViewer.Tests
@@ -76,6 +79,17 @@ namespace GeoViewer.Tests
             WKT.ReprojectPoint(ref q, geographic, new WKT(32633));
             Assert.Equal(500000, q.x, 3);
             Assert.Equal(0, q.y, 3);
+        }
+
+        [Fact]
+        public void OpenStreetMapSettingGoesToLatLong()
+        {
+            // The CRS that ToggleOpenStreetMapHandler reads from the Basemaps setting; the map moves into it.
+            string text = XElement.Parse(appConfig.Default.Basemaps).Descendants("WKT").First().Value;
+            var reprojector = new LTIReprojectPointToMGRS(text);
+            reprojector.reproject(1113194.908, 5621521.486, out double lat, out double lon, out _);
+            Assert.Equal(45, lat, 6);
+            Assert.Equal(10, lon, 6);
         }
 
         [Fact]

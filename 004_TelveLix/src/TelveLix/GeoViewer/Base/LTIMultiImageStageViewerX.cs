@@ -153,18 +153,19 @@ namespace TelveLix.GeoViewer.Base
             }
         }
 
-        /// <summary>The bands (0-based) shown as red, green and blue; one band shows gray; null is the default.</summary>
+        /// <summary>The bands (0-based) shown as red, green and blue; one band shows gray; null is the default.
+        /// Each tile keeps its own copy, and hands out a copy.</summary>
         public void RemapBands(uint id, ushort[] map)
         {
             Tile tile = find(id);
             if (tile != null)
-                tile.BandMap = map;
+                tile.BandMap = (ushort[])map?.Clone();
         }
 
         public ushort[] GetBandMap(uint id)
         {
             Tile tile = find(id);
-            return tile != null ? tile.BandMap : null;
+            return (ushort[])tile?.BandMap?.Clone();
         }
 
         /// <summary>With a method other than NONE, pixels within tolerance of a tile's no-data pixel are transparent.</summary>

@@ -38,12 +38,32 @@ namespace TelveLix.GeoViewer.Base
             }
         }
 
+        /// <summary>Redraws the overview after each redraw of the followed viewer, such as a layer
+        /// checked or unchecked.</summary>
+        class RedrawFollower : Overlay
+        {
+            readonly LTIOverviewViewerX m_overview;
+
+            internal RedrawFollower(LTIOverviewViewerX overview)
+                : base(LTIOverlayMask.ON_DRAW)
+            {
+                m_overview = overview;
+            }
+
+            public override void onDraw(LTIGeomIntRect viewerRect)
+            {
+                m_overview.Redraw();
+            }
+        }
+
         readonly Follower m_follower;
+        readonly RedrawFollower m_redrawFollower;
         LTIViewer m_viewer;
 
         public LTIOverviewViewerX()
         {
             m_follower = new Follower(this);
+            m_redrawFollower = new RedrawFollower(this);
         }
 
         /// <summary>Draws at once, nearest neighbour, so the method is not kept.</summary>
@@ -57,10 +77,16 @@ namespace TelveLix.GeoViewer.Base
             set
             {
                 if (m_viewer != null)
+                {
                     m_viewer.removeObserver(m_follower);
+                    m_viewer.removeOverlay(m_redrawFollower);
+                }
                 m_viewer = value;
                 if (value != null)
+                {
                     value.addObserver(m_follower);
+                    value.addOverlay(m_redrawFollower);
+                }
                 Redraw();
             }
         }
