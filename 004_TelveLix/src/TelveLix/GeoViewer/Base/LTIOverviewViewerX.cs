@@ -17,14 +17,9 @@ namespace TelveLix.GeoViewer.Base
             readonly LTIOverviewViewerX m_overview;
 
             internal Follower(LTIOverviewViewerX overview)
-                : base(LTIObserverMask.OMASK_CONTENT | LTIObserverMask.OMASK_SCENE | LTIObserverMask.OMASK_SIZE)
+                : base(LTIObserverMask.OMASK_SCENE | LTIObserverMask.OMASK_SIZE)
             {
                 m_overview = overview;
-            }
-
-            public override void onContentChanged(IntPtr content)
-            {
-                m_overview.Redraw();
             }
 
             public override void onSceneChanged(LTIGeomDblPoint center, double mag)
@@ -38,8 +33,8 @@ namespace TelveLix.GeoViewer.Base
             }
         }
 
-        /// <summary>Redraws the overview after each redraw of the followed viewer, such as a layer
-        /// checked or unchecked.</summary>
+        /// <summary>Redraws the overview after each redraw of the followed viewer: content changes
+        /// and a layer checked or unchecked.</summary>
         class RedrawFollower : Overlay
         {
             readonly LTIOverviewViewerX m_overview;
