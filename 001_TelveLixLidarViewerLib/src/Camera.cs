@@ -39,7 +39,7 @@ namespace TelveLix.LidarViewerLib
 		public Vector3 Center
 		{
 			get { return this.Params.Center; }
-			set { this.Params.Center = value; }
+			set { this.Params.Center = value; this.m_dirty = true; }
 		}
 		public float Radius
 		{
@@ -238,6 +238,7 @@ namespace TelveLix.LidarViewerLib
 		public void SetParameters(Camera camera)
 		{
 			this.Params = camera.Params;
+			this.m_dirty = true;
 		}
 
 		/// <summary>
@@ -303,7 +304,7 @@ namespace TelveLix.LidarViewerLib
 			// A wheel step is 1/32 of the viewport height, so each step scales Radius by 31/32 in
 			// and 33/32 out, independent of viewport size.
 			float factor = this.Params.ViewportHeight / 32.0f;
-			delta.Y = (zoomIn) ? -factor : factor;
+			delta.Y = (zoomIn) ? factor : -factor;
 			this.ZoomBy(delta);
 		}
 

@@ -60,6 +60,10 @@ namespace GeoViewer.Tests
                 Assert.Equal(expected == 3 ? 4 : 2, source.DataBoundingBox.Max.Z);
                 Assert.True(source.Actions.DoHome());
                 Assert.Equal(new Vector3(5, 10, 2), source.CameraTarget);
+                // a wheel step forward moves the camera closer
+                float radius = source.Camera.Radius;
+                Assert.True(source.Actions.DoMouseWheel(120));
+                Assert.True(source.Camera.Radius < radius);
                 mosaic.Dispose();
                 reader.Dispose();
             }
