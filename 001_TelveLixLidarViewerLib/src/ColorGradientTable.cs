@@ -31,7 +31,7 @@ namespace TelveLix.LidarViewerLib
 				value = maxValue;
 
 			// scale to table
-			UInt32 index = (UInt32)(((value - minValue) / (maxValue - minValue)) * this.NumberOfEntries);
+			UInt32 index = (maxValue > minValue) ? (UInt32)(((value - minValue) / (maxValue - minValue)) * this.NumberOfEntries) : 0;
 			// value equal to maxValue maps to NumberOfEntries, one past the end, so it is pulled
 			// back to the last entry.
 			if (index == this.NumberOfEntries)
