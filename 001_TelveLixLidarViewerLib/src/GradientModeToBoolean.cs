@@ -21,8 +21,9 @@ namespace TelveLix.LidarViewerLib
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // The incoming value is not looked at. The parameter's mode is returned even when
-            // value is false.
+            // When value is false nothing is written back. Otherwise the parameter's mode is returned.
+            if (value is bool && !(bool)value)
+                return System.Windows.Data.Binding.DoNothing;
             GradientModes mode = (GradientModes)Enum.Parse(typeof(GradientModes), (string)parameter);
             return mode;
         }
