@@ -69,8 +69,11 @@ namespace TelveLix.LidarViewerLib {
       }
       set {
         if(value == m_displayProperties) return;
+        if(m_displayProperties != null)
+          m_displayProperties.PropertyChanged -= DisplayProperties_PropertyChanged;
         m_displayProperties = value;
         if(m_displayProperties != null) {
+          m_displayProperties.PropertyChanged += DisplayProperties_PropertyChanged;
           if(DirectXStatus != DirectXStatus.Success) return;
           if(m_pointSource != null)
             m_pointSource.Camera.SetZScale(m_displayProperties.ZScale);
