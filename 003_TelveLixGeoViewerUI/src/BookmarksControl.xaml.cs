@@ -298,7 +298,7 @@ namespace TelveLix.GeoViewer.UI
                 // The flag stops SavedBookmarks_SelectionChanged and the zoom in CurrentBookmark
                 // from reacting while removals change the list selection.
                 m_isDeleting = true;
-                IEnumerable<Extent> foundextents = SavedBookmarks.SelectedItems.Cast<Extent>();
+                IEnumerable<Extent> foundextents = SavedBookmarks.SelectedItems.Cast<Extent>().ToList();
                 foreach (Extent e_ in foundextents)
                 {
                     m_localDispatch.RemoveBookmark(e_);
