@@ -503,7 +503,7 @@ namespace TelveLix.GeoViewer.UI
           m_geoRects[ext.ExtentId] = (LTIGeomDblRect)rect;
         }
       }
-      // When no rect could be computed, SaveBookmark's cache indexer throws KeyNotFoundException.
+      // When no rect could be computed, SaveBookmark keeps the extent's stored corners.
       SaveBookmark(ext);
     }
 
@@ -532,8 +532,9 @@ namespace TelveLix.GeoViewer.UI
       if (dstExt != null)
       {
         //Read from the cached geo rect
-        var rect = m_geoRects[ext.ExtentId];
-        SetExtentFromRect(dstExt, rect);
+        LTIGeomDblRect rect;
+        if (m_geoRects.TryGetValue(ext.ExtentId, out rect))
+          SetExtentFromRect(dstExt, rect);
         dstExt.Title = ext.Title;
         dstExt.Description = ext.Description;
 
