@@ -288,7 +288,7 @@ namespace TelveLix.GeoViewer.UI
                 csr_picker.IsCustomWKT = true;
                 csr_picker.WKT = WKT.ToString();
             }
-            else if (WKT.EPSG > 0)
+            else if (WKT != null && WKT.EPSG > 0)
             {
                 csr_picker.CRS = new CRS(WKT.EPSG + "", WKT.CRSName);
             }
