@@ -161,8 +161,8 @@ namespace TelveLix.GeoViewer.UI
                 LTIGeomDblPoint dblP = m_viewer.viewerToGeoPos(
                         new LTIGeomIntPoint(p));
 
-                // Native order is y then x; the "Native" label is left to the bound text.
-                return string.Format(": {0:0.#####}, {1:0.#####}", dblP.y, dblP.x);
+                // Native order is x then y, with the "Native" label as in the other outputs.
+                return string.Format("Native: {0:0.#####}, {1:0.#####}", dblP.x, dblP.y);
             }
             return "";
         }
