@@ -49,13 +49,12 @@ namespace TelveLix.GeoViewer.UI
 
                 // Infer the disabled/locked sources
                 if ( DisabledSource == null )
-                    DisabledSource = _packPath + Path.GetFileNameWithoutExtension( _enabledSource ) + "_disabled" + Path.GetExtension( _enabledSource );
+                    DisabledSource = value.Substring( 0, value.Length - Path.GetExtension( value ).Length ) + "_disabled" + Path.GetExtension( value );
 
-                // Only the file name survives, so a subfolder in the enabled path is dropped.
-                // "Tools/pan.png" gives "pan_locked.png" at the Resources root, not
+                // The subfolder of the enabled path is kept, so "Tools/pan.png" gives
                 // "Tools/pan_locked.png".
                 if ( LockedSource == null )
-                    LockedSource = _packPath + Path.GetFileNameWithoutExtension( _enabledSource ) + "_locked" + Path.GetExtension( _enabledSource );
+                    LockedSource = value.Substring( 0, value.Length - Path.GetExtension( value ).Length ) + "_locked" + Path.GetExtension( value );
             }
         }
 
@@ -97,7 +96,7 @@ namespace TelveLix.GeoViewer.UI
             get
             {
                 if ( _disabledImageSource == null )
-                    _disabledImageSource = (ImageSource)_converter.ConvertFromInvariantString( DisabledSource );
+                    _disabledImageSource = (ImageSource)_converter.ConvertFromInvariantString( _packPath + DisabledSource );
                 return _disabledImageSource;
             }
         }
@@ -107,7 +106,7 @@ namespace TelveLix.GeoViewer.UI
             get
             {
                 if ( _lockedImageSource == null )
-                    _lockedImageSource = (ImageSource)_converter.ConvertFromInvariantString( LockedSource );
+                    _lockedImageSource = (ImageSource)_converter.ConvertFromInvariantString( _packPath + LockedSource );
                 return _lockedImageSource;
             }
         }
