@@ -427,14 +427,15 @@ namespace TelveLix.GeoViewer.UI
                     definition.xMinGrid, definition.yMinGrid));
                 LTIGeomDblPoint maxPoint = mockGeoToImagePos(new LTIGeomDblPoint(
                     definition.xMaxGrid, definition.yMaxGrid));
-                // This converts the point one interval past the minimum, and the result is stored
-                // as the interval. With the default mock geometry (origin 0,0, resolution 1,
-                // magnification 1), a minimum of 10 and an interval of 5 store 15.
+                // This converts the point one interval past the minimum, and its distance from the
+                // converted minimum is stored as the interval. With the default mock geometry
+                // (origin 0,0, resolution 1, magnification 1), a minimum of 10 and an interval of
+                // 5 store 5.
                 LTIGeomDblPoint intervalPoint = mockGeoToImagePos(new LTIGeomDblPoint(
                     definition.xMinGrid + definition.xIntervalGrid,
                     definition.yMinGrid + definition.yIntervalGrid));
-                result.xIntervalGrid = intervalPoint.x;
-                result.yIntervalGrid = intervalPoint.y;
+                result.xIntervalGrid = intervalPoint.x - minPoint.x;
+                result.yIntervalGrid = intervalPoint.y - minPoint.y;
                 result.xMinGrid = minPoint.x;
                 result.yMinGrid = minPoint.y;
                 result.xMaxGrid = maxPoint.x;
@@ -485,8 +486,8 @@ namespace TelveLix.GeoViewer.UI
                     (definition.yMinGrid + definition.yIntervalGrid) * imagePerUnit));
                 // Only the size of the interval is kept, so a flipped axis still yields a positive
                 // step.
-                result.xIntervalGrid = Math.Abs(intPoint.x);
-                result.yIntervalGrid = Math.Abs(intPoint.y);
+                result.xIntervalGrid = Math.Abs(intPoint.x - minPoint.x);
+                result.yIntervalGrid = Math.Abs(intPoint.y - minPoint.y);
                 // Min and Max put the bounds back in ascending order, because the conversion can
                 // flip an axis when a resolution is negative.
                 result.xMinGrid = Math.Min(minPoint.x, maxPoint.x);
@@ -512,8 +513,8 @@ namespace TelveLix.GeoViewer.UI
                     (definition.yMinGrid + definition.yIntervalGrid) *
                     viewerMagnification));
 
-                result.xIntervalGrid = intPoint.x;
-                result.yIntervalGrid = intPoint.y;
+                result.xIntervalGrid = intPoint.x - minPoint.x;
+                result.yIntervalGrid = intPoint.y - minPoint.y;
                 result.xMinGrid = minPoint.x;
                 result.yMinGrid = minPoint.y;
                 result.xMaxGrid = maxPoint.x;
@@ -721,10 +722,10 @@ namespace TelveLix.GeoViewer.UI
         private LTIGeomDblPoint mockViewerToGeoPos(LTIGeomIntPoint viewerPos)
         {
             LTIGeomDblPoint result = mockViewerToImagePos(viewerPos);
-            // Magnification is divided out a second time, after mockViewerToImagePos has already
+            // Magnification is not divided out here, because mockViewerToImagePos has already
             // divided once.
-            result.x = geoUpperLeft.x + (geoResX * result.x / viewerMagnification);
-            result.y = geoUpperLeft.y + (geoResY * result.y / viewerMagnification);
+            result.x = geoUpperLeft.x + (geoResX * result.x);
+            result.y = geoUpperLeft.y + (geoResY * result.y);
             return result;
         }
 
