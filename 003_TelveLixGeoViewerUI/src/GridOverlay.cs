@@ -227,6 +227,7 @@ namespace TelveLix.GeoViewer.UI
             // Divides the current extent into equal cells. For example, an extent of 0 to 1000
             // with 4 tiles gives an interval of 250. Zero tiles gives infinity, which buildGrid
             // rejects, so no vertical lines are drawn.
+            clampNumTilesX();
             double newXDim = (m_gridDefinition.xMaxGrid - m_gridDefinition.xMinGrid) / m_gridDefinition.xNumTilesGrid;
             // The interval is only written when it really changes, so float noise from the
             // division does not raise another interval notification.
@@ -278,6 +279,7 @@ namespace TelveLix.GeoViewer.UI
 
             stopListening = true;
 
+            clampNumTilesY();
             double newXDim = (m_gridDefinition.yMaxGrid - m_gridDefinition.yMinGrid) / m_gridDefinition.yNumTilesGrid;
             if (Math.Abs(newXDim - m_gridDefinition.yIntervalGrid) > clipDelta)
             {
