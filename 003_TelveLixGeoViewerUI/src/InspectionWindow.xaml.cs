@@ -80,11 +80,11 @@ namespace TelveLix.GeoViewer.UI
         /// <summary>
         /// The registered names must match the CLR properties, because the XAML binds by name.
         /// </summary>
-        public DependencyProperty xCursorProperty = DependencyProperty.Register("xCursor", typeof(int), typeof(InspectionWindow));
-        public DependencyProperty yCursorProperty = DependencyProperty.Register("yCursor", typeof(int), typeof(InspectionWindow));
-        public DependencyProperty LatitudeProperty = DependencyProperty.Register("Latitude", typeof(string), typeof(InspectionWindow));
-        public DependencyProperty LongitudeProperty = DependencyProperty.Register("Longitude", typeof(string), typeof(InspectionWindow));
-        public DependencyProperty ColorProperty = DependencyProperty.Register("Color", typeof(string), typeof(InspectionWindow));
+        public static readonly DependencyProperty xCursorProperty = DependencyProperty.Register("xCursor", typeof(int), typeof(InspectionWindow));
+        public static readonly DependencyProperty yCursorProperty = DependencyProperty.Register("yCursor", typeof(int), typeof(InspectionWindow));
+        public static readonly DependencyProperty LatitudeProperty = DependencyProperty.Register("Latitude", typeof(string), typeof(InspectionWindow));
+        public static readonly DependencyProperty LongitudeProperty = DependencyProperty.Register("Longitude", typeof(string), typeof(InspectionWindow));
+        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register("Color", typeof(string), typeof(InspectionWindow));
         public event PropertyChangedEventHandler PropertyChanged;
 
 

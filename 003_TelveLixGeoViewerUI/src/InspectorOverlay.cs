@@ -95,8 +95,7 @@ namespace TelveLix.GeoViewer.UI
         }
 
         /// <summary>
-        /// The window registers its dependency properties per instance, so only one is ever made;
-        /// closing it hides it.
+        /// Only one window is ever made; closing it hides it.
         /// </summary>
         private void showWindow()
         {
@@ -104,11 +103,11 @@ namespace TelveLix.GeoViewer.UI
             {
                 m_window = new InspectionWindow(m_dataModel);
                 m_window.Owner = m_main;
-                bind(m_window.xCursorProperty, new PixelPositionToIntConverter(ConversionUtils.pointToImgCoord, m_dataModel, ConversionUtils.imgCoordToViewerPoint), "x");
-                bind(m_window.yCursorProperty, new PixelPositionToIntConverter(ConversionUtils.pointToImgCoord, m_dataModel, ConversionUtils.imgCoordToViewerPoint), "y");
-                bind(m_window.LatitudeProperty, new PixelPositionToStringConverter(ConversionUtils.pointToLatitude), null);
-                bind(m_window.LongitudeProperty, new PixelPositionToStringConverter(ConversionUtils.pointToLongitude), null);
-                bind(m_window.ColorProperty, new PixelPositionToStringConverter(ConversionUtils.pointToRGB), null);
+                bind(InspectionWindow.xCursorProperty, new PixelPositionToIntConverter(ConversionUtils.pointToImgCoord, m_dataModel, ConversionUtils.imgCoordToViewerPoint), "x");
+                bind(InspectionWindow.yCursorProperty, new PixelPositionToIntConverter(ConversionUtils.pointToImgCoord, m_dataModel, ConversionUtils.imgCoordToViewerPoint), "y");
+                bind(InspectionWindow.LatitudeProperty, new PixelPositionToStringConverter(ConversionUtils.pointToLatitude), null);
+                bind(InspectionWindow.LongitudeProperty, new PixelPositionToStringConverter(ConversionUtils.pointToLongitude), null);
+                bind(InspectionWindow.ColorProperty, new PixelPositionToStringConverter(ConversionUtils.pointToRGB), null);
                 m_window.Closing += Window_Closing;
             }
             m_marker.Visibility = Visibility.Visible;
