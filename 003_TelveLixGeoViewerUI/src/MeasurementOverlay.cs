@@ -54,11 +54,13 @@ namespace TelveLix.GeoViewer.UI {
             get { return m_sealed; }
             set {
                 m_sealed = value;
-                // Sealing removes the trailing hover point so only fixed points remain; unsealing
-                // adds a new hover point at the last point's position.
+                // Sealing removes the trailing hover point, and the closing segment that joined it,
+                // so only fixed points remain; unsealing adds a new hover point at the last point's
+                // position.
                 if(m_sealed) {
                     if(m_hoverPoint != null) {
                         HoverPoint.IsHover = false;
+                        Points.First.Value.UnLink();
                         HoverPoint.Dispose();
                         Points.Remove(HoverPoint);
                         m_hoverPoint = null;
