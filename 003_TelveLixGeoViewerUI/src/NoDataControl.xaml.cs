@@ -364,7 +364,10 @@ namespace TelveLix.GeoViewer.UI
             //if the image is new the overridNoData values may still be null
             if (isIndeterminate || overrideNoData == null)
             {
+                bool wasInitializing = m_initializing;
+                m_initializing = true;
                 radioButtonReset.IsChecked = true;
+                m_initializing = wasInitializing;
                 textBoxRedGray.Text = textBoxGreen.Text = textBoxBlue.Text = "";
                 return;
             }
