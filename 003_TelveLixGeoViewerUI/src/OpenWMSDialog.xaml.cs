@@ -159,6 +159,11 @@ namespace TelveLix.GeoViewer.UI
 
     private void buttonOK_Click(object sender, RoutedEventArgs e)
     {
+      if (null == comboBoxEPSG.SelectedValue)
+      {
+        Messenger.Message(this, "Cannot Open Layers", "The selected layers do not share an EPSG code.");
+        return;
+      }
       // Layers are appended in list order, so the order the user arranged is the order returned.
       foreach (LayerTagCollection layer in listBoxSelectedLayers.Items)
       {
@@ -207,6 +212,7 @@ namespace TelveLix.GeoViewer.UI
           userParamsBuilder.Append("&" + nameValue[0] + "=" + nameValue[1]);
         }
       }
+      this.UserParams = null;
       if (0 < userParamsBuilder.Length)
       {
         this.UserParams = userParamsBuilder.ToString();
