@@ -343,8 +343,11 @@ namespace TelveLix.GeoViewer.UI
                     Options.Flags = PrintFlags.FITPAGES;
                     // The size in inches is pages × device pixels per page / dpi. For example, 2 ×
                     // 4800 / 600 = 16 inches.
-                    Options.InchesX = (double)PagesX * (double)props.numPixelsX / props.dpiX;
-                    Options.InchesY = (double)PagesY * (double)props.numPixelsY / props.dpiY;
+                    if (props != null)
+                    {
+                        Options.InchesX = (double)PagesX * (double)props.numPixelsX / props.dpiX;
+                        Options.InchesY = (double)PagesY * (double)props.numPixelsY / props.dpiY;
+                    }
                     break;
             }
             Options.Common.Target = m_target;
@@ -353,7 +356,7 @@ namespace TelveLix.GeoViewer.UI
                 LTIGeomDblBBox extentRegion = m_localDispatch.latLonToGeoRegion(m_selectedExtent.BBox());
                 LTIGeomDblPoint ulCorner = m_localDispatch.geoToImagePos(extentRegion.xMin, extentRegion.yMin, 1);
                 LTIGeomDblPoint lrCorner = m_localDispatch.geoToImagePos(extentRegion.xMax, extentRegion.yMax, 1);
-                var extentScene = new LTIScene(ulCorner.x, ulCorner.y, Math.Abs(lrCorner.x - ulCorner.x), Math.Abs(lrCorner.y - ulCorner.y), 1);
+                var extentScene = new LTIScene(Math.Min(ulCorner.x, lrCorner.x), Math.Min(ulCorner.y, lrCorner.y), Math.Abs(lrCorner.x - ulCorner.x), Math.Abs(lrCorner.y - ulCorner.y), 1);
                 Options.Common.Scene = extentScene;
             }
             var w = Window.GetWindow(this);
@@ -364,6 +367,10 @@ namespace TelveLix.GeoViewer.UI
 
         private void buttonAdvanced_Click(object sender, RoutedEventArgs e)
         {
+            if (SelectedOrientation == null || SelectedPaperSize == null)
+            {
+                return;
+            }
             var currOpts = CurrentPrinterOptions();
             // The dialog can write back into currOpts. A negative id means no value was returned.
             Options.PrinterCommunication.ShowAdvancedPropertiesDialog(currOpts);
