@@ -17,13 +17,13 @@ namespace TelveLix.GeoViewer.UI
     public double MinLimit
     {
       get { return _minLimit; }
-      set { SetLimits(value, _maxLimit); }
+      set { SetLimits(value, Math.Max(_maxLimit, value)); }
     }
 
     public double MaxLimit
     {
       get { return _maxLimit; }
-      set { SetLimits(_minLimit, value); }
+      set { SetLimits(Math.Min(_minLimit, value), value); }
     }
 
     public double CurMin
@@ -53,8 +53,8 @@ namespace TelveLix.GeoViewer.UI
       // Width is forced to at least 0.1 before clamping, so near a limit the window can end
       // narrower: min 9.95 with MaxLimit 10 gives max 10.05, then 10.
       max = Math.Max(max, min + 0.1);
-      min = Math.Max(min, _minLimit);
-      max = Math.Min(max, _maxLimit);     
+      min = Math.Min(Math.Max(min, _minLimit), _maxLimit);
+      max = Math.Max(Math.Min(max, _maxLimit), min);     
       if(min != _curMin || max != _curMax)
       {
         _curMin = min;
