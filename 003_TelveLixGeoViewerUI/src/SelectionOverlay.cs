@@ -167,9 +167,9 @@ namespace TelveLix.GeoViewer.UI
         {
             // Set the mouse mode so that a click+drag from the middle will select a new region.
             m_prevAction = m_dataModel.CurrentUIMode;
-            // Pan mode, so that a click and drag from the middle selects a new region rather than
+            // Selection mode, so that a click and drag from the middle selects a new region rather than
             // panning.
-            m_dataModel.CurrentUIMode = LTIViewerAction.Pan;
+            m_dataModel.CurrentUIMode = LTIViewerAction.DragSelection;
 
             // Set the current page bounds to the imagery.
             LTIGeomDblBBox sceneBounds = m_viewer.getSceneGeoBounds();
