@@ -40,6 +40,7 @@ namespace TelveLix.GeoViewer.UI
       if (layersHaveSameAlpha())
       {
         m_alphaValue = m_layers[0].Opacity.Alpha;
+        NotifyPropertyChanged("AlphaValue");
       }
     }
 
