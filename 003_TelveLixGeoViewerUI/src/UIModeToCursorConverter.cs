@@ -115,7 +115,6 @@ namespace TelveLix.GeoViewer.UI
                 m_zoomin.Dispose();
                 m_zoomout.Dispose();
                 m_select.Dispose();
-                m_measure.Dispose();
             }
         }
 
