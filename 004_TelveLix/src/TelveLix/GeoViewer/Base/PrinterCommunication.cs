@@ -243,17 +243,21 @@ namespace TelveLix.GeoViewer.Base
         if (printerName != null)
         {
           Module1.free(printerName);
+          this.m_currentPrinterName = null;
         }
 
         devmode = this.m_currentDevmode;
         if (devmode != null)
         {
           Module1.free(devmode);
+          this.m_currentDevmode = null;
+          this.m_currentDevmodeSize = 0;
         }
         printerDC = this.m_currentPrinterDC;
         if (printerDC != null)
         {
           Module1.DeleteDC(printerDC);
+          this.m_currentPrinterDC = null;
           return;
         }
         return;
