@@ -148,7 +148,7 @@ namespace TelveLix.GeoViewer.Library
 			osmRecord.IsBaseLayer = true;
 			osmRecord.Copyright = "© OpenStreetMap contributors";
             osmRecord.ErrorCallback = new ErrorDelegate(basemapConnectionFailure);
-            return CMD_AddLayerConditional(osmRecord, CoercionFlags.AutoReproject | CoercionFlags.AutoReinterpretToNone | CoercionFlags.AutoReinterpretFromNone | CoercionFlags.AutoAllowCRSToBeNone | CoercionFlags.AutoInitializeMap) != null ? false : true;
+            return CMD_AddLayerConditional(osmRecord, CoercionFlags.AutoReproject | CoercionFlags.AutoReinterpretToNone | CoercionFlags.AutoReinterpretFromNone | CoercionFlags.AutoAllowCRSToBeNone | CoercionFlags.AutoInitializeMap) != null;
 		}
 
 		public LayerRecord CMD_RemoveBasemap()
@@ -609,7 +609,9 @@ namespace TelveLix.GeoViewer.Library
 		private static bool MapsAreEqual(UInt16[] firstMap, UInt16[] tempMap)
 		{
 			bool flag = true;
-			// Only the first map's length is compared, so the second map must be at least as long.
+			// Only the first map's length is compared. A shorter second map counts as different.
+			if (tempMap.Length < firstMap.Length)
+				return false;
 			for (int cnt = 0; cnt < firstMap.Length; cnt++)
 			{
 				if (tempMap[cnt] != firstMap[cnt])
