@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security;
@@ -1694,7 +1695,7 @@ namespace TelveLix.GeoViewer.Library
 		}
 
 		/// <summary>
-		/// Expects "a,r,g,b" as scRGB floats, parsed with the current culture. Any parse or count
+		/// Expects "a,r,g,b" as scRGB floats, parsed with the invariant culture. Any parse or count
 		/// error gives black.
 		/// </summary>
 		private static Color ParseColorTuple(string argb)
@@ -1704,7 +1705,8 @@ namespace TelveLix.GeoViewer.Library
 			{
 				char[] delimiters = { ',' };
 				string[] values = argb.Split(delimiters);
-				color = Color.FromScRgb(float.Parse(values[0]), float.Parse(values[1]), float.Parse(values[2]), float.Parse(values[3]));
+				color = Color.FromScRgb(float.Parse(values[0], CultureInfo.InvariantCulture), float.Parse(values[1], CultureInfo.InvariantCulture),
+					float.Parse(values[2], CultureInfo.InvariantCulture), float.Parse(values[3], CultureInfo.InvariantCulture));
 			}
 			catch (Exception)
 			{ }

@@ -97,9 +97,9 @@ namespace TelveLix.GeoViewer.Library
             {
                 FileLayerRecord frec = (rec as FileLayerRecord);
                 // The vector colour is sent as four comma-separated scRGB floats in A,R,G,B order,
-                // e.g. "1,0.5,0,0". The current culture formats them, so a comma decimal separator
-                // would add extra fields.
-                string x = string.Format("{0},{1},{2},{3}", frec.VectorColor.ScA, frec.VectorColor.ScR, frec.VectorColor.ScG, frec.VectorColor.ScB);
+                // e.g. "1,0.5,0,0". The invariant culture formats them, so the decimal separator
+                // is always a period.
+                string x = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2},{3}", frec.VectorColor.ScA, frec.VectorColor.ScR, frec.VectorColor.ScG, frec.VectorColor.ScB);
                 // The trailing null is passed the same way in every branch below.
                 m_cd.CMD_AddFileLayerRecord(frec.FullName, frec.ReadWorldFiles, x, frec.VectorStyle, frec.Enabled, frec.Name, frec.UseImagePixelValues, frec.NoDataPixelOverride, null);
             }
