@@ -53,7 +53,7 @@ namespace TelveLix.GeoViewer.Library
 			var mean = histograms.Sum(hist => hist.Mean * hist.Count) / count;
 			// Calculate aggregate standard deviation (population)
 			// http://answers.google.com/answers/threadview/id/625150.html
-			var stddev = Math.Sqrt(histograms.Sum(hist => (hist.StdDev * hist.StdDev) * hist.Count) / count);
+			var stddev = Math.Sqrt(histograms.Sum(hist => (hist.StdDev * hist.StdDev + (hist.Mean - mean) * (hist.Mean - mean)) * hist.Count) / count);
 
 			ret.DataType = dt;
 			ret.Max = histograms.Max(hist => hist.Max);

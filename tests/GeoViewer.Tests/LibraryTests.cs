@@ -28,6 +28,8 @@ namespace GeoViewer.Tests
             ImageHistogram agg = list.aggregate(new ushort[] { 0, 2 });
             Assert.Equal(4, agg.Count);
             Assert.Equal(5, agg.Mean);
+            // the spread of the band means counts: (1 * (1 + 9) + 3 * (1 + 1)) / 4 = 4
+            Assert.Equal(2, agg.StdDev);
             Assert.Equal(2, agg.Min);
             Assert.Equal(9, agg.Max);
             Assert.Equal(new uint[] { 2, 2 }, agg.Buckets);
