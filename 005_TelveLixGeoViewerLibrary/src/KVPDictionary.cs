@@ -143,12 +143,12 @@ namespace TelveLix.GeoViewer.Library
 			{
                 var grid = (GridDefinition)value;
                 // Argument {0} is the comma separator, so fields {1} to {10} come out
-                // comma-separated in the order the reader expects; these use the current culture,
-                // so a comma decimal mark would break the split.
+                // comma-separated in the order the reader expects; numbers use the invariant culture,
+                // so a comma decimal mark cannot break the split.
                 valueAsString = String.Format("{1}{0}{2}{0}{3}{0}{4}{0}{5}{0}{6}{0}{7}{0}{8}{0}{9}{0}{10}", colorSeparator[0].ToString(), grid.intervalUnitGrid.ToString(),
-                 grid.isEnabledGrid.ToString(), grid.xNumTilesGrid.ToString(),grid.yNumTilesGrid.ToString(),
-                                         grid.xIntervalGrid.ToString(), grid.yIntervalGrid.ToString(),
-                                        grid.xMinGrid.ToString(), grid.xMaxGrid.ToString(), grid.yMinGrid.ToString(), grid.yMaxGrid.ToString());
+                 grid.isEnabledGrid.ToString(), grid.xNumTilesGrid.ToString(CultureInfo.InvariantCulture),grid.yNumTilesGrid.ToString(CultureInfo.InvariantCulture),
+                                         grid.xIntervalGrid.ToString(CultureInfo.InvariantCulture), grid.yIntervalGrid.ToString(CultureInfo.InvariantCulture),
+                                        grid.xMinGrid.ToString(CultureInfo.InvariantCulture), grid.xMaxGrid.ToString(CultureInfo.InvariantCulture), grid.yMinGrid.ToString(CultureInfo.InvariantCulture), grid.yMaxGrid.ToString(CultureInfo.InvariantCulture));
             }
 			else if (value.GetType() == typeof (UnitConversion.PrintUnit))
 			{
@@ -237,20 +237,20 @@ namespace TelveLix.GeoViewer.Library
                 var grid = (valueAsString.Split(colorSeparator));
                 var intervalUnit = (UnitConversion.Unit)Enum.Parse(typeof(UnitConversion.Unit), grid[0]);
                 var xyOriginIsEnabled = bool.Parse(grid[1]);
-                var xNumTiles = UInt32.Parse(grid[2]);
-                var yNumTiles = UInt32.Parse(grid[3]);
-                var xInterval = Double.Parse(grid[4]);
-                var yInterval = Double.Parse(grid[5]);
+                var xNumTiles = UInt32.Parse(grid[2], CultureInfo.InvariantCulture);
+                var yNumTiles = UInt32.Parse(grid[3], CultureInfo.InvariantCulture);
+                var xInterval = Double.Parse(grid[4], CultureInfo.InvariantCulture);
+                var yInterval = Double.Parse(grid[5], CultureInfo.InvariantCulture);
                 Double xMin, xMax, yMin, yMax;
 
                 // The bounds fall back to 0 when they cannot be parsed, instead of throwing.
-                var success = Double.TryParse(grid[6], out xMin);
+                var success = Double.TryParse(grid[6], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out xMin);
                 if (!success) xMin = 0;
-                success = Double.TryParse(grid[7], out xMax);
+                success = Double.TryParse(grid[7], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out xMax);
                 if (!success) xMax = 0;
-                success = Double.TryParse(grid[8], out yMin);
+                success = Double.TryParse(grid[8], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out yMin);
                 if (!success) yMin = 0;
-                success = Double.TryParse(grid[9], out yMax);
+                success = Double.TryParse(grid[9], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out yMax);
                 if (!success) yMax = 0;
 
                 value = new GridDefinition(intervalUnit, xyOriginIsEnabled, xNumTiles, yNumTiles, xInterval, yInterval, xMin, xMax, yMin, yMax);
