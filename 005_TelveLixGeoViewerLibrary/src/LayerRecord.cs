@@ -608,9 +608,10 @@ namespace TelveLix.GeoViewer.Library
       {
          get 
          {
-            // Six decimal places are kept in the order minx,miny,maxx,maxy. The current culture
+            // Six decimal places are kept in the order minx,miny,maxx,maxy. The invariant culture
             // decides the decimal separator.
-            return string.Format("{0:f6},{1:f6},{2:f6},{3:f6}",
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture,
+               "{0:f6},{1:f6},{2:f6},{3:f6}",
                BoundingBox.minx, BoundingBox.miny, BoundingBox.maxx, BoundingBox.maxy);
          }
       }
