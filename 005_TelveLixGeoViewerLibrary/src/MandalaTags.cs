@@ -99,6 +99,9 @@ namespace TelveLix.GeoViewer.Library
             m_maxy = bb.maxy;
             m_minx = bb.minx;
             m_miny = bb.miny;
+            m_resx = bb.resx;
+            m_resy = bb.resy;
+            m_SRS = bb.SRS;
         }
 
         /// <summary>
