@@ -291,9 +291,9 @@ namespace TelveLix.GeoViewer.Library
 
             foreach (string key in KVPList.Keys)
             {
-                // Values that are not strings become null through the "as" cast and then fail on
-                // Length. Longer values are cut to their first 512 characters.
-                string val = KVPList[key] as string;
+                // Values that are not strings are converted to their invariant text form.
+                // Longer values are cut to their first 512 characters.
+                string val = Convert.ToString(KVPList[key], CultureInfo.InvariantCulture);
                 
                 if (val.Length > 512)
                     val= val.Remove(512);
