@@ -42,9 +42,9 @@ namespace TelveLix.GeoViewer.Library
     protected void SetComparable<T>(ref T propRef, T value, string propName)
       where T : System.IComparable
     {
-      // The field changes and a notice is raised only when CompareTo reports a difference. Equal
-      // values raise nothing.
-      if (propRef.CompareTo(value) != 0)
+      // The field changes and a notice is raised only when CompareTo reports a difference, or when
+      // a null current value is replaced by a non-null one. Equal values raise nothing.
+      if ((propRef == null) ? (value != null) : (propRef.CompareTo(value) != 0))
       {
         propRef = value;
         // This is raised after the assignment so handlers that read the property see the new
