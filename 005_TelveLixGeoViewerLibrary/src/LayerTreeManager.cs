@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Windows;
 using System.Linq;
@@ -88,10 +89,10 @@ namespace TelveLix.GeoViewer.Library
          if (rec.DynamicRange.initialized)
          {
             drangeParams = "new DynamicRangeParam(";
-            drangeParams += rec.DynamicRange.originalMin.ToString() + ",";
-            drangeParams += rec.DynamicRange.originalMax.ToString() + ",";
-            drangeParams += rec.DynamicRange.currentMin.ToString() + ",";
-            drangeParams += rec.DynamicRange.currentMax.ToString() + ")";
+            drangeParams += rec.DynamicRange.originalMin.ToString(CultureInfo.InvariantCulture) + ",";
+            drangeParams += rec.DynamicRange.originalMax.ToString(CultureInfo.InvariantCulture) + ",";
+            drangeParams += rec.DynamicRange.currentMin.ToString(CultureInfo.InvariantCulture) + ",";
+            drangeParams += rec.DynamicRange.currentMax.ToString(CultureInfo.InvariantCulture) + ")";
          }
 
          if ((virtualLayer = rec as VirtualLayerRecord) != null)
@@ -106,10 +107,10 @@ namespace TelveLix.GeoViewer.Library
 
             // write the file layer
             string vectorColor = string.Format("\"{0},{1},{2},{3}\"",
-                                    imageLayer.VectorColor.ScA.ToString(),
-                                    imageLayer.VectorColor.ScR.ToString(),
-                                    imageLayer.VectorColor.ScG.ToString(),
-                                    imageLayer.VectorColor.ScB.ToString());
+                                    imageLayer.VectorColor.ScA.ToString(CultureInfo.InvariantCulture),
+                                    imageLayer.VectorColor.ScR.ToString(CultureInfo.InvariantCulture),
+                                    imageLayer.VectorColor.ScG.ToString(CultureInfo.InvariantCulture),
+                                    imageLayer.VectorColor.ScB.ToString(CultureInfo.InvariantCulture));
             writer.WriteLine("{0}uint lyr = cd.CMD_AddFileLayerRecord({2}{1}@\"{3}\",{2}{1}{4},{2}{1}{5},{2}{1}VectorPenStyle.{6},{2}{1}{7},{2}{1}@\"{8}\",{2}{1}{9},{2}{1}samples,{2}{1}{10}{2}{1});",
                              tab, tab + indent3, System.Environment.NewLine,
                              imageLayer.FullName,
@@ -155,12 +156,12 @@ namespace TelveLix.GeoViewer.Library
          else if ((wmsServerLayer = rec as WMSLayerRecord) != null)
          {
             writer.WriteLine("{0}BoundingBox bb = new BoundingBox({1}, {2}, {3}, {4}, {5}, {6}, @\"{7}\");",
-                             tab, wmsServerLayer.BoundingBox.maxx,
-                             wmsServerLayer.BoundingBox.maxy,
-                             wmsServerLayer.BoundingBox.minx,
-                             wmsServerLayer.BoundingBox.miny,
-                             wmsServerLayer.BoundingBox.resx == null ? "null" : string.Format("{0}", wmsServerLayer.BoundingBox.resx),
-                             wmsServerLayer.BoundingBox.resy == null ? "null" : string.Format("{0}", wmsServerLayer.BoundingBox.resy),
+                             tab, wmsServerLayer.BoundingBox.maxx.ToString(CultureInfo.InvariantCulture),
+                             wmsServerLayer.BoundingBox.maxy.ToString(CultureInfo.InvariantCulture),
+                             wmsServerLayer.BoundingBox.minx.ToString(CultureInfo.InvariantCulture),
+                             wmsServerLayer.BoundingBox.miny.ToString(CultureInfo.InvariantCulture),
+                             wmsServerLayer.BoundingBox.resx == null ? "null" : string.Format(CultureInfo.InvariantCulture, "{0}", wmsServerLayer.BoundingBox.resx),
+                             wmsServerLayer.BoundingBox.resy == null ? "null" : string.Format(CultureInfo.InvariantCulture, "{0}", wmsServerLayer.BoundingBox.resy),
                              wmsServerLayer.BoundingBox.SRS);
 
             SaveSetNoDataPixel(rec, writer, tabCount, ref defineTempParams);

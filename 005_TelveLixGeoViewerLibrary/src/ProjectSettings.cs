@@ -134,7 +134,7 @@ namespace TelveLix.GeoViewer.Library
       // Components are written as ScA, ScR, ScG, ScB, in that order, each with an F suffix, for
       // example Color.FromScRgb(1F,0.5F,0F,0F);.
       SaveAssignment(writer, indent, propertyName, 
-        string.Format("Color.FromScRgb({0}F,{1}F,{2}F,{3}F);", 
+        string.Format(System.Globalization.CultureInfo.InvariantCulture, "Color.FromScRgb({0}F,{1}F,{2}F,{3}F);", 
                       value.ScA, value.ScR, value.ScG, value.ScB));
     }
 
