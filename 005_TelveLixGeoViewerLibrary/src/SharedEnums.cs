@@ -18,8 +18,8 @@ namespace TelveLix.GeoViewer.Library
   }
 
   /// <summary>
-  /// Bits can be shared: AutoInitializeMap and AutoInitializeNative are both bit 3, so they cannot
-  /// be told apart.
+  /// Bits can be shared: AutoInitializeWKT combines the AutoInitializeMap (bit 3) and
+  /// AutoInitializeNative (bit 4) bits.
   /// </summary>
   [Flags]
   public enum CoercionFlags : int
@@ -50,7 +50,7 @@ namespace TelveLix.GeoViewer.Library
     /// </summary>
     AutoInitializeMap = 1 << 3,
 
-    AutoInitializeNative = 1 << 3,
+    AutoInitializeNative = 1 << 4,
 
     /// <summary>
     /// Bits 3 and 4 together, the same value as AutoInitializeMask.
