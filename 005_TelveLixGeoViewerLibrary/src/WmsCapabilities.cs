@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Xml;
@@ -211,10 +212,10 @@ namespace TelveLix.GeoViewer.Library
       // If the layer has a LLBBox, parse it
       if (llbbox != null)
       {
-        tag.LatLonBoundingBox = new LatLonBoundingBox(double.Parse(llbbox.Attribute(XML_MAXX).Value),
-                                                      double.Parse(llbbox.Attribute(XML_MAXY).Value),
-                                                      double.Parse(llbbox.Attribute(XML_MINX).Value),
-                                                      double.Parse(llbbox.Attribute(XML_MINY).Value));
+        tag.LatLonBoundingBox = new LatLonBoundingBox(double.Parse(llbbox.Attribute(XML_MAXX).Value, CultureInfo.InvariantCulture),
+                                                      double.Parse(llbbox.Attribute(XML_MAXY).Value, CultureInfo.InvariantCulture),
+                                                      double.Parse(llbbox.Attribute(XML_MINX).Value, CultureInfo.InvariantCulture),
+                                                      double.Parse(llbbox.Attribute(XML_MINY).Value, CultureInfo.InvariantCulture));
       }
       else
       {
@@ -246,17 +247,17 @@ namespace TelveLix.GeoViewer.Library
           var xAttrib = bbox.Attribute(XML_RESX);
           if (xAttrib != null)
           {
-            resx = double.Parse(xAttrib.Value);
+            resx = double.Parse(xAttrib.Value, CultureInfo.InvariantCulture);
           }
           var yAttrib = bbox.Attribute(XML_RESY);
           if (yAttrib != null)
           {
-            resy = double.Parse(yAttrib.Value);
+            resy = double.Parse(yAttrib.Value, CultureInfo.InvariantCulture);
           }
-          var box = new BoundingBox(double.Parse(bbox.Attribute(XML_MAXX).Value),
-                                                           double.Parse(bbox.Attribute(XML_MAXY).Value),
-                                                           double.Parse(bbox.Attribute(XML_MINX).Value),
-                                                           double.Parse(bbox.Attribute(XML_MINY).Value),
+          var box = new BoundingBox(double.Parse(bbox.Attribute(XML_MAXX).Value, CultureInfo.InvariantCulture),
+                                                           double.Parse(bbox.Attribute(XML_MAXY).Value, CultureInfo.InvariantCulture),
+                                                           double.Parse(bbox.Attribute(XML_MINX).Value, CultureInfo.InvariantCulture),
+                                                           double.Parse(bbox.Attribute(XML_MINY).Value, CultureInfo.InvariantCulture),
                                                            resx,
                                                            resy,
                                                            SRS);
@@ -280,20 +281,26 @@ namespace TelveLix.GeoViewer.Library
             double referenceDiagonal = Math.Sqrt(origWidth * origWidth + origHeight * origHeight);
             var minGeoPointLatLon = new LTIGeomDblPoint(referenceBox.minx, referenceBox.miny);
             var maxGeoPointLatLon = new LTIGeomDblPoint(referenceBox.maxx, referenceBox.maxy);
-            string srs = referenceBox.SRS;
-            // Only an "EPSG:" prefix is removed, in any case; any SRS that is not a plain integer
-            // after that makes int.Parse throw out of the whole parse.
+            string srs = referenceBox.SRS ?? string.Empty;
+            // Only an "EPSG:" prefix is removed, in any case; a box whose SRS (or the reference's)
+            // is not a plain integer after that is left without a derived resolution.
             if (srs.StartsWith("epsg:", true, null))
             {
               srs = srs.Substring(5);
             }
-            var fromWKT = new WKT(int.Parse(srs));
-            srs = box.SRS;
+            int fromCode;
+            if (!int.TryParse(srs, out fromCode))
+              continue;
+            var fromWKT = new WKT(fromCode);
+            srs = box.SRS ?? string.Empty;
             if (srs.StartsWith("epsg:", true, null))
             {
               srs = srs.Substring(5);
             }
-            var toWKT = new WKT(int.Parse(srs));
+            int toCode;
+            if (!int.TryParse(srs, out toCode))
+              continue;
+            var toWKT = new WKT(toCode);
             if (!fromWKT.IsNone() && !toWKT.IsNone())
             {
               try
@@ -338,8 +345,8 @@ namespace TelveLix.GeoViewer.Library
       var shint = layer.Element(XML_SCALE_HINT);
       if (shint != null)
       {
-        tag.ScaleHint = new ScaleHint(double.Parse(shint.Attribute(XML_MAX).Value),
-                                      double.Parse(shint.Attribute(XML_MIN).Value));
+        tag.ScaleHint = new ScaleHint(double.Parse(shint.Attribute(XML_MAX).Value, CultureInfo.InvariantCulture),
+                                      double.Parse(shint.Attribute(XML_MIN).Value, CultureInfo.InvariantCulture));
       }
       else
       {

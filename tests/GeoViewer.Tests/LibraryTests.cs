@@ -194,6 +194,28 @@ namespace GeoViewer.Tests
             Assert.Equal(-roads.BoundingBoxes[0].resx, roads.BoundingBoxes[0].resy);
         }
 
+        [Fact]
+        public void WmsCapabilitiesReadUnderACommaDecimalCultureWithABoxInCrs84()
+        {
+            CultureInfo saved = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                WmsCapabilities caps;
+                string error;
+                string document = Capabilities.Replace("<SRS>EPSG:3857</SRS>",
+                    "<SRS>EPSG:3857</SRS><BoundingBox SRS=\"CRS:84\" minx=\"-10\" miny=\"-5\" maxx=\"10\" maxy=\"5\"/>");
+                Assert.True(FetchCapabilities(document, out caps, out error), error);
+                BoundingBox roads = caps.Layers[0].Children[0].BoundingBoxes.Find(b => b.SRS == "EPSG:3857");
+                Assert.Equal(-1113194.9, roads.minx);
+                Assert.Equal(11134.78, roads.resx.Value, 2);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = saved;
+            }
+        }
+
         [Theory]
         [InlineData("WMT_MS_Capabilities", "WMS_Capabilities", "Wrong server version")]
         [InlineData("version=\"1.1.1\"", "version=\"1.1\"", "Wrong server version")]
