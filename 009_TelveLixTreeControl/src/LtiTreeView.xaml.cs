@@ -215,17 +215,20 @@ namespace TelveLix.TreeControl
             {
                 doit = true;
                 // The new checked state is the inverse of the active node's and is applied to the
-                // whole selection. This assumes ActiveNode is not null.
-                Boolean setC = !NodeManager.ActiveNode.IsChecked;
-                foreach (var n in NodeManager.GetSelectionSet())
+                // whole selection. Nothing is changed when ActiveNode is null.
+                if (NodeManager.ActiveNode != null)
                 {
-                    n.IsChecked = setC;
+                    Boolean setC = !NodeManager.ActiveNode.IsChecked;
+                    foreach (var n in NodeManager.GetSelectionSet())
+                    {
+                        n.IsChecked = setC;
+                    }
                 }
             }
             else if (e.Key == Key.Left && UpDownNavigation == true)
             {
                 doit = true;
-                if (NodeManager.ActiveNode.IsFolder)
+                if (NodeManager.ActiveNode != null && NodeManager.ActiveNode.IsFolder)
                 {
                     NodeManager.ActiveNode.IsExpanded = false;
                 }
@@ -233,7 +236,7 @@ namespace TelveLix.TreeControl
             else if (e.Key == Key.Right && UpDownNavigation == true)
             {
                 doit = true;
-                if (NodeManager.ActiveNode.IsFolder)
+                if (NodeManager.ActiveNode != null && NodeManager.ActiveNode.IsFolder)
                 {
                     NodeManager.ActiveNode.IsExpanded = true;
                 }
@@ -468,7 +471,8 @@ namespace TelveLix.TreeControl
         public void ScrollToNode(Node n)
         {
             TreeViewItem item = FindContainerForItem(n);
-            item.BringIntoView();
+            if (item != null)
+                item.BringIntoView();
         }
 
         // find expanded TreeViewItem ancestors, then move down the tree
@@ -487,7 +491,7 @@ namespace TelveLix.TreeControl
 
             // The last entry in the list is the one whose container was found, so the walk down
             // starts at the entry before it.
-            for (int i = ancestors.Count - 2; i >= 0; i--)
+            for (int i = ancestors.Count - 2; i >= 0 && ret != null; i--)
             {
                 ret = ret.ItemContainerGenerator.ContainerFromItem(
                     ancestors[i]) as TreeViewItem;
@@ -504,13 +508,10 @@ namespace TelveLix.TreeControl
             }
         }
         /// <summary>
-        /// These throw if ActiveNode or Root is null, or if the root is multi-selected, so
-        /// ActiveNode must always be set before a click arrives.
+        /// These throw if Root is null, or if the root is multi-selected.
         /// </summary>
         private void HandlePreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (NodeManager.ActiveNode == null)
-                throw new ArgumentNullException();
             if (NodeManager.Root == null)
                 throw new ArgumentNullException();
             if (NodeManager.Root.MyIsMultiSelected)
@@ -586,7 +587,7 @@ namespace TelveLix.TreeControl
                 else if (ShiftPressed)
                 {
                     NodeManager.ClearSelection();
-                    NodeManager.SetSelection(NodeManager.ActiveNode, target);
+                    NodeManager.SetSelection(NodeManager.ActiveNode ?? target, target);
                     NodeManager.ActiveNode = target;
                 }
                 else
@@ -623,7 +624,7 @@ namespace TelveLix.TreeControl
                 }
                 else if (ShiftPressed)
                 {
-                    NodeManager.SetSelection(NodeManager.ActiveNode, target);
+                    NodeManager.SetSelection(NodeManager.ActiveNode ?? target, target);
                     NodeManager.ActiveNode = target;
                 }
                 else
