@@ -10,8 +10,8 @@ namespace TelveLix.TreeControl
     public class NodeCollection : System.Collections.IEnumerable
     {
         /// <summary>
-        /// Every public member below reaches this collection through Run. The only exception is
-        /// enumeration, which reads it directly.
+        /// Every public member below reaches this collection through Run. Enumeration reaches it
+        /// through the same Dispatcher.
         /// </summary>
         UnsafeNodeCollection m_unc = null;
         public NodeCollection(UnsafeNodeCollection unc)
@@ -452,7 +452,14 @@ namespace TelveLix.TreeControl
         public bool MoveNext()
         {
             position++;
-            return (position < _people.Count);
+            return (position < OnDispatcher(() => _people.Count));
+        }
+
+        private T OnDispatcher<T>(Func<T> f)
+        {
+            Dispatcher d = NodeCollection.Dispatcher;
+            if (d == null || d.CheckAccess()) return f();
+            return (T)d.Invoke(DispatcherPriority.Normal, f);
         }
 
         public void Reset()
@@ -469,10 +476,9 @@ namespace TelveLix.TreeControl
                 // from the indexer passes through unchanged.
                 try
                 {
-                    // Index access on the UnsafeNodeCollection, unlike every NodeCollection
-                    // member, is not marshalled through the Dispatcher. It runs on whatever thread
-                    // enumerates.
-                    return _people[position];
+                    // Index access on the UnsafeNodeCollection, like every NodeCollection
+                    // member, is marshalled through the Dispatcher.
+                    return OnDispatcher(() => _people[position]);
                 }
                 catch (IndexOutOfRangeException)
                 {
