@@ -109,13 +109,13 @@ namespace TelveLix.TreeControl
 
         /// <summary>
         /// Asks the wrapper about each selected node, removes the confirmed ones, then raises one
-        /// selection-changed event when more than one node was selected.
+        /// selection-changed event when any node was selected.
         /// </summary>
         public void RemoveSelectedNodes()
         {
             // Set a flag which will prevent the removal of multiple nodes from triggering multiple
             // unnecessary selection changed events.
-            m_removingMultipleNodes = (SelectedNodeSet.Count > 1);
+            m_removingMultipleNodes = (SelectedNodeSet.Count > 0);
 
             // RemoveNode takes nodes out of SelectedNodeSet, so removal is deferred to
             // RemoveMarkedNodes rather than done inside this loop.
@@ -627,6 +627,7 @@ namespace TelveLix.TreeControl
             ActiveNode = null;
             item.MyIsMultiSelected = false;
             SelectedNodeSet.Remove(item);
+            item.Children.VisitDFS(RemoveFromSelectionSetVisitor, null, null, null);
             // Children are always taken from index 0 because each removal shifts the rest down;
             // they are removed with notify true, so each raises its own removed event.
             while (item.Children.Count > 0)
@@ -658,6 +659,12 @@ namespace TelveLix.TreeControl
             {
                 OnTreeSelectionChanged(new TreeSelectionChangedEventArgs(this));
             }
+        }
+
+        private bool RemoveFromSelectionSetVisitor(Node n, object a, object b, object c)
+        {
+            SelectedNodeSet.Remove(n);
+            return true;
         }
 
         private void MoveFolderAfterFolder(Node node, Node target)
