@@ -1,490 +1,496 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Windows.Controls;
 using System.Windows;
-using System.Windows.Threading;
+using System.Windows.Media;
+
+using System.Windows.Controls;
+using System.ComponentModel;
 
 namespace TelveLix.TreeControl
 {
-    public class NodeCollection : System.Collections.IEnumerable
-    {
-        /// <summary>
-        /// Every public member below reaches this collection through Run. Enumeration reaches it
-        /// through the same Dispatcher.
-        /// </summary>
-        UnsafeNodeCollection m_unc = null;
-        public NodeCollection(UnsafeNodeCollection unc)
-        {
-            m_unc = unc;
-            // Two-way link: the unsafe collection gets this wrapper, and the Unsafe property
-            // exposes the same instance.
-            m_unc.Safe = this;
-            this.Unsafe = m_unc;
-        }
+	public delegate void ActiveNodeChangedEventHandler(object sender, ActiveNodeChangedEventArgs e);
 
-        public UnsafeNodeCollection Unsafe
-        {
-            get;
-            set;
-        }
+	public delegate void CheckedNodeChangedEventHandler(object sender, CheckedNodeChangedEventArgs e);
 
-        public System.Collections.IEnumerator GetEnumerator()
-        {
-            return new SafeNodeCollectionEnum(m_unc);
-        }
+	public delegate void MultiselectedNodeChangedEventHandler(object sender, MultiselectedNodeChangedEventArgs e);
 
-        /// <summary>
-        /// Static, so every NodeCollection shares one Dispatcher. It must be set before any member
-        /// calls Run, or CheckAccess dereferences null.
-        /// </summary>
-        public static Dispatcher Dispatcher { get; set; }
+	/// <summary>
+	/// Abstract model of one tree row. Each change raises PropertyChanged, and changes to checked,
+	/// active or multi-selected state also raise the matching event.
+	/// </summary>
+	public abstract class Node : INotifyPropertyChanged				// INotifyPropertyChanged... for implementation of WPF.
+	{
+		public int HoverTimer { get; set; }		// A counter used for doing auto opening of nodes during a drag operation that is hovering over the node.
 
-        #region Dispatcher controllers
+		public event ActiveNodeChangedEventHandler ActiveNodeChanged;
 
-        private delegate void UpdateTheUIDelegate();
-        private delegate bool UpdateTheUIDelegateBool();
-        private delegate int UpdateTheUIDelegateInt();
-        private delegate Node UpdateTheUIDelegateNode();
+		protected void OnActiveNodeChanged(ActiveNodeChangedEventArgs e)
+		{
+			if (ActiveNodeChanged != null)
+			{
+				ActiveNodeChanged(this, e);
+			}
+		}
 
-        /// <summary>
-        /// Ensure that the passed function is always executed on the GUI thread
-        /// </summary>
-        /// <param name="d"> function to execute on the GUI thread</param>
+		public event CheckedNodeChangedEventHandler CheckedNodeChanged;
 
-        void Run(UpdateTheUIDelegate d)
-        {
-            // Already on the dispatcher thread, so run inline. Calling Invoke here would be a
-            // synchronous re-entrant call instead of a direct one.
-            if (Dispatcher.CheckAccess())
-            {
-                d();
-            }
-            else
-            {
-                // Synchronous Invoke blocks the calling thread until the UI thread runs d. If the
-                // UI thread is itself waiting on this caller, both threads stop.
-                Dispatcher.Invoke(DispatcherPriority.Normal, d);
-            }
-        }
-          bool Run(UpdateTheUIDelegateBool d)
-        {
-            bool result = false;
-            if (Dispatcher.CheckAccess())
-            {
-                result = d();
-            }
-            else
-            {
-              // Invoke returns object, so the result is unboxed back to the delegate's return
-              // type. Each overload exists only to fix that cast.
-              result = (bool)Dispatcher.Invoke(DispatcherPriority.Normal, d );
-            }
-          return result;
-        }
-          int Run(UpdateTheUIDelegateInt d)
-          {
-              int result = 0;
-              if (Dispatcher.CheckAccess())
-              {
-                  result = d();
-              }
-              else
-              {
-                  result = (int)Dispatcher.Invoke(DispatcherPriority.Normal, d);
-              }
-              return result;
-          }
+		protected void OnCheckedNodeChanged(CheckedNodeChangedEventArgs e)
+		{
+			if (CheckedNodeChanged != null)
+			{
+				CheckedNodeChanged(this, e);
+			}
+		}
 
-          Node Run(UpdateTheUIDelegateNode d)
-          {
-              Node result = null;
-              if (Dispatcher.CheckAccess())
-              {
-                  result = d();
-              }
-              else
-              {
-                  // A plain reference cast, so a null result from the tree stays null.
-                  result = (Node)Dispatcher.Invoke(DispatcherPriority.Normal, d);
-              }
-              return result;
-          }
+		public event MultiselectedNodeChangedEventHandler MultiselectedNodeChanged;
 
-        #endregion Dispatcher controllers
-        /// <summary>
-        /// Visitor callback is where the action takes place.
-        /// visitor return value indicates whether or not to keep walking the DFS
-        /// - a: context info - often the node you're walking from to all the others in the tree
-        /// - b: set: of selected nodes
-        /// - c: this: the actual nodelist
-        /// </summary>
-        public delegate bool VisitationDelegate(Node node, object a, object b, object c);
+		protected void OnMultiselectedNodeChanged(MultiselectedNodeChangedEventArgs e)
+		{
+			if (MultiselectedNodeChanged != null)
+			{
+				MultiselectedNodeChanged(this, e);
+			}
+		}
 
-        /// <summary>
-        /// The whole depth-first walk, including each visitor call, runs on the dispatcher thread.
-        /// A slow visitor blocks the UI.
-        /// </summary>
-        public bool VisitDFS(VisitationDelegate visitor, object a, object b, object c)
-        {
-            return Run(() => { return m_unc.VisitDFS(visitor, a, b, c); });
-        }
+		private static bool s_isCheckBoxVisible = true;
 
-        public Node ActiveNode
-        {
-            get
-            {
-                // The cast shows ActiveNode on the unsafe collection is not typed as Node. A value
-                // of another type throws InvalidCastException here.
-                return Run(() => { return (Node)m_unc.ActiveNode; });
-            }
-            set
-            {
-                Run(() => { m_unc.ActiveNode = value;});
-            }
-        }
+		/// <summary>
+		/// Creates a node.
+		/// </summary>
+		/// <param name="isFolder">Whether the node represents a folder.</param>
+		public Node(bool isFolder)
+		{
+			this.Parent = null;
+			// Children must exist before IsChecked is assigned below, because its setter iterates
+			// them.
+			this.Children = new NodeCollection(new UnsafeNodeCollection(this));
+			this.MarkedForRemoval = false;
+			MyIsActive = false;				// Initially, none is active.
+			MyIsMultiSelected = false;
+			MyIsHovered = false;
 
-        public Node HoveredNode
-        {
-            get
-            {
-                return Run(()=> { return (Node)m_unc.HoveredNode; });
-            }
-            set
-            {
-                Run(() => {  m_unc.HoveredNode = value; });
-            }
-        }
+			IsFolder = isFolder;
 
+			IsExpanded = false;
 
-        public HashSet< Node > GetSelectionSet()
-        {
-            HashSet<Node> set = null;
-            // Assigns a captured local, so the set is the one the unsafe collection returned.
-            // Callers on other threads then read it without going through the dispatcher.
-            Run(()=> {  set = m_unc.GetSelectionSet();});
-            return set;
-        }
-             
-        public List<Node> BuildSelectionList(out Int32 numImages, out Int32 numFolders)
-        {
-            int ni = 0;
-            int nf = 0;
-            List<Node> list = null;
-            // Out parameters cannot be captured by a lambda, so the counts pass through locals and
-            // are copied after Run returns.
-            Run(() => { list = m_unc.BuildSelectionList(out ni, out nf);});
-            numImages = ni;
-            numFolders = nf;
-            return list;
-        }
+			m_borderThickness = new Thickness(2);
 
-        public bool MoveNodes(List<Node> nodesToMove, Node target)
-        {
-            // The trailing second semicolon is an empty statement and has no effect.
-            return Run(()=> { return m_unc.MoveNodes(nodesToMove, target);});;
-        }
+			// The shared setting is copied once here. A later SetIsCheckBoxVisible call does not
+			// change nodes that already exist.
+			CheckBoxVisibility = GetIsCheckBoxVisible() ? Visibility.Visible : Visibility.Collapsed;
 
-        public bool MoveNodes(List<Node> nodesToMove, Node target, bool topHalf)
-        {
-            return Run(() => { return m_unc.MoveNodes(nodesToMove, target, topHalf); });
-        }
+			MySelectionBackground = Brushes.LightSkyBlue;
+			MyHoveredBackground = Brushes.LightGreen;
+			MyActiveBorderBrush = Brushes.DarkGray;
+			MyBorderBrush = Brushes.Transparent;
+			// The field is already false and the node has no children or parent yet, so this
+			// raises nothing and cascades nowhere.
+			IsChecked = false;
 
+			HoverTimer = 0;
+		}		// Node()
 
-        public Node Root
-        {
-            get
-            {
-                return Run(()=>{return m_unc.Root;});
-            }
-        }
-        /// <summary>
-        /// SelectAll - update the UI from the GUI thread.
-        /// </summary>
-        public void SelectAll()
-        {
-            Run( ()=> { m_unc.SelectAll();});
-        }
+		private Thickness m_borderThickness;
 
-        public void ClearSelection()
-        {
-            // The parameterless overload always notifies.
-            ClearSelection(true);
-        }
+		private ImageSource m_iconSource;  // This is the image we use, based on the type of file we are dealing with.
 
-        /// <summary>
-        /// ClearSelection - Update UI from the GUI thread.
-        /// </summary>
-        /// <param name="notify"></param>
-        public void ClearSelection(bool notify)
-        {
-            Run(()=> { m_unc.ClearSelection(notify);});
-        }
+		private string m_ToolTipText;
 
+		public ImageSource IconSource
+		{
+			get { return m_iconSource; }
+			set
+			{
+				// Compared by reference, so assigning an equal but distinct image still raises a
+				// notification.
+				if (value != m_iconSource)
+				{
+					m_iconSource = value;
+					OnPropertyChanged("IconSource");
+				}
+			}
+		}
 
-        public void SetSelection(Node n)
-        {
-            Run(() => { m_unc.SetSelection(n); } );
-        }
+		/// <summary>
+		/// Tool tip text to display for this Node.
+		/// </summary>
+		public string ToolTipText
+		{
+			get { return m_ToolTipText; }
+			set
+			{
+				if (value != m_ToolTipText)
+				{
+					m_ToolTipText = value;
+					OnPropertyChanged("ToolTipText");
+				}
+			}
+		}
 
+		/// <summary>
+		/// DFS number.
+		/// </summary>
+		public int DFSNumber { get; set; }
 
-        public void SetSelection(Node p, Node q)
-        {
-            Run(()=> {m_unc.SetSelection(p,q);});
-        }
+		/// <summary>
+		/// This boolean denotes whether this node should be removed from its parent.
+		/// </summary>
+		public bool MarkedForRemoval { get; set; }
 
-        public void UnsetSelection(Node n)
-        {
-            Run(()=> {m_unc.UnsetSelection(n);});
-        }
+		/// <summary>
+		/// The name of this Node.
+		/// </summary>
+		private string m_name;
 
-        public bool IsValidDragAndDrop(Node target)
-        {
-            return Run(()=> { return m_unc.IsValidDragAndDrop(target);});            
-        }
+		public string Name
+		{
+			get { return m_name; }
+			set
+			{
+				if (value != m_name)
+				{
+					m_name = value;
 
-        public bool AddNode(Node newNode)
-        {
-            return Run(() => { return m_unc.AddNode(newNode);});
-        }
+					OnPropertyChanged("Name");
+				}
+			}
+		}
 
-        public bool AddNode(Node newNode, bool topHalf)
-        {
-            return Run(() => { return m_unc.AddNode(newNode, topHalf);});
-        }
+		/// <summary>
+		/// The children of this Node.
+		/// </summary>
+		public NodeCollection Children { get; private set; }
 
-        public int Count
-        {
-            get
-            {
-                return Run(() => { return m_unc.Count; });
-            }
-        }
+		/// <summary>
+		/// The Parent of this Node.
+		/// </summary>
+		public Node Parent { get; set; }
 
-        public void RemoveSelectedNodes()
-        {
-            Run(() => { m_unc.RemoveSelectedNodes(); });
-        }
+		private bool m_isChecked;
 
-        public void RemoveAllNodes()
-        {
-            Run(() => { m_unc.RemoveAllNodes(); });
-        }
+		public bool IsChecked
+		{
+			get { return m_isChecked; }
+			set
+			{
+				if (m_isChecked != value)
+				{
+					m_isChecked = value;
+					OnPropertyChanged("IsChecked");
+					// Raised only when this node's own state changes. In a cascade, each
+					// descendant that changes raises its own event.
+					OnCheckedNodeChanged(new CheckedNodeChangedEventArgs(this));
+				}
 
-        public bool AddToTop
-        {
-            get
-            {
-                return Run(() => { return m_unc.AddToTop; });
-            }
-            set
-            {
-                Run(() => { m_unc.AddToTop = value;});
-            }
+				// This runs even when the value did not change, so re-checking an already checked
+				// node still pushes the value down to every descendant. Each child's setter
+				// recurses into its own children.
+				foreach (Node childNode in Children)
+				{
+					childNode.IsChecked = value;
+				}
 
-        }
-          
-        /// <summary>
-        /// Removes a specific node from the list.  It will not remove the node if it has children
-        /// </summary>
-        public void RemoveNode(Node item)
-        {
-            Run(()=> { m_unc.RemoveNode(item); });
-        }
+				// Unchecking any node clears all of its ancestors. Checking never propagates
+				// upward.
+				if (! value && Parent != null)
+				{
+					Parent.IsCheckedPropagatingUp = false;
+				}
+			}
+		}
 
-        public Node ElementAt(int index)
-        {
-            // Index bounds are checked by the unsafe collection, on the dispatcher thread. An
-            // exception thrown there comes back through Dispatcher.Invoke.
-            return Run(() => { return m_unc[index]; });
-        }
-        
-        public Node First()
-        {
-            return Run(() => { return m_unc.First(); });
-        }
+		/// <summary>
+		/// Walks only toward the root. It writes the same field and raises the same "IsChecked"
+		/// notification as IsChecked, but it skips the downward cascade, so siblings of the
+		/// unchecked node keep their state. For root &gt; A &gt; B, unchecking B clears A and root,
+		/// while A's other children stay checked.
+		/// </summary>
+		private bool IsCheckedPropagatingUp
+		{
+			get { return m_isChecked; }
+			set
+			{
+				if (m_isChecked != value)
+				{
+					m_isChecked = value;
+					OnPropertyChanged("IsChecked");
+					OnCheckedNodeChanged(new CheckedNodeChangedEventArgs(this));
+				}
 
-        /// <summary>
-        /// skipCollapsed defaults to true here and in the DFS navigation methods. Children of
-        /// collapsed nodes are skipped unless false is passed.
-        /// </summary>
-        public Node Last(bool skipCollapsed = true)
-        {
-            return Run(() => { return m_unc.Last(skipCollapsed); });
-        }
-        public bool Remove(Node node)
-        {
-            return Run(() => { return m_unc.Remove(node);});
-        }
+				// Keeps climbing even where a parent is already unchecked, and stops only at the
+				// root, whose Parent is null.
+				if (! value && Parent != null)
+				{
+					Parent.IsCheckedPropagatingUp = false;
+				}
+			}
+		}
 
-        public Node PreviousSiblingNode(Node node)
-        {
-            return Run(() => { return m_unc.PreviousSiblingNode(node); });
-        }
+		/// <summary>
+		/// Determines whether this Node is representative of a folder; not to be confused with a leaf node.
+		/// </summary>
+		public bool IsFolder { get; private set; }
 
-        public Node PreviousDFSNode(Node node, bool skipCollapsed = true)
-        {
-            return Run(() => { return m_unc.PreviousDFSNode(node, skipCollapsed); });
-        }
+		private bool m_isExpanded;
 
-        public Node NextSiblingNode(Node node)
-        {
-            return Run(() => { return m_unc.NextSiblingNode(node); });
-        }
+		public bool IsExpanded
+		{
+			get { return m_isExpanded; }
+			set
+			{
+				if (value != m_isExpanded)
+				{
+					m_isExpanded = value;
+					OnPropertyChanged("IsExpanded");
+				}
 
-        public Node NextDFSNode(Node node, bool skipCollapsed = true)
-        {
-            return Run(() => { return m_unc.NextDFSNode(node, skipCollapsed); });
-        }
+				// Opens every ancestor on each set to true, even when this node was already
+				// expanded, so an expanded node never sits under a collapsed parent. Collapsing
+				// leaves the ancestors alone.
+				if (m_isExpanded && Parent != null)
+				{
+					Parent.IsExpanded = true;
+				}
+			}
+		}
 
-        public event ActiveNodeChangedEventHandler ActiveNodeChanged;
-        public event MultiselectedNodeChangedEventHandler MultiselectedNodeChanged;
-        public event CheckedNodeChangedEventHandler CheckedNodeChanged;
-        public event CollectionNodeAddedEventHandler CollectionNodeAdded;
-        public event CollectionNodeRemovedEventHandler CollectionNodeRemoved;
-        public event CollectionPendingNodeRemovalEventHandler CollectionPendingNodeRemoval;
-        public event CollectionEmptyEventHandler CollectionEmpty;
-        public event CollectionNodesMovedEventHandler CollectionNodesMoved;
-        public event CollectionNodesDroppedEventHandler CollectionNodesDropped;
-        public event TreeSelectionChangedEventHandler TreeSelectionChanged;
-        public event DeleteKeyEventHandler DeleteKeyPressed;
-        public event CollectionNodeExceptionThrownEventHandler CollectionNodeException;
+		// The visibility of the checkboxes is shared by all nodes.
+		public static bool GetIsCheckBoxVisible()
+		{
+			return s_isCheckBoxVisible;
+		}
 
-        /// <summary>
-        /// The On* methods copy the event field first, so an unsubscribe between the null check and
-        /// the call cannot cause a null dereference. Handlers run on whichever thread calls the On*
-        /// method.
-        /// </summary>
-        public void OnActiveNodeChanged(ActiveNodeChangedEventArgs e)
-        {
-            var handler = ActiveNodeChanged;
-            if (handler != null) handler(this, e);
-        }
-        public void OnMultiselectedNodeChanged(MultiselectedNodeChangedEventArgs e)
-        {
-            var handler = MultiselectedNodeChanged;
-            if (handler != null) handler(this, e);
-        }
-        public void OnCheckedNodeChanged(CheckedNodeChangedEventArgs e)
-        {
-            CheckedNodeChangedEventHandler handler = CheckedNodeChanged;
-            if (handler != null) handler(this, e);
-        }
-        public void OnCollectionNodeAdded(CollectionNodeAddedEventArgs e)
-        {
-            CollectionNodeAddedEventHandler handler = CollectionNodeAdded;
-            if (handler != null) handler(this, e);
-        }
+		public static void SetIsCheckBoxVisible(bool visible)
+		{
+			s_isCheckBoxVisible = visible;
+		}
 
-        
-        public void OnCollectionNodeException(CollectionNodeExceptionThrownEventArgs e)
-        {
-            // This is the only event with a fallback. With no subscriber, the message is written
-            // to Trace instead of being dropped.
-            CollectionNodeExceptionThrownEventHandler handler = CollectionNodeException;
-            if (handler != null) handler(this, e);
-            else System.Diagnostics.Trace.TraceError(e.ExceptionMessage);
-        }
+		/// <summary>
+		/// Used to determine whether or not the checkboxes are visible.
+		/// </summary>
+		private Visibility m_checkBoxVisibility;
 
-        public void OnCollectionNodeRemoved(CollectionNodeRemovedEventArgs e)
-        {
-            CollectionNodeRemovedEventHandler handler = CollectionNodeRemoved;
-            if (handler != null) handler(this, e);
-        }
-        public void OnCollectionPendingNodeRemoval(CollectionPendingNodeRemovalEventArgs e)
-        {
-            CollectionPendingNodeRemovalEventHandler handler = CollectionPendingNodeRemoval;
-            if (handler != null) handler(this, e);
-        }
-        public void OnCollectionEmpty(CollectionEmptyEventArgs e)
-        {
-            CollectionEmptyEventHandler handler = CollectionEmpty;
-            if (handler != null) handler(this, e);
-        }
-        public void OnCollectionNodesMoved(CollectionNodesMovedEventArgs e)
-        {
-            CollectionNodesMovedEventHandler handler = CollectionNodesMoved;
-            if (handler != null) handler(this, e);
-        }
-        public void OnCollectionNodesDropped(CollectionNodesDroppedEventArgs e)
-        {
-            CollectionNodesDroppedEventHandler handler = CollectionNodesDropped;
-            if (handler != null) handler(this, e);
-        }
-        public void OnTreeSelectionChanged(TreeSelectionChangedEventArgs e)
-        {
-            TreeSelectionChangedEventHandler handler = TreeSelectionChanged;
-            if (handler != null) handler(this, e);
-        }
-        public void OnDeleteKeyPressed(DeleteKeyEventArgs e)
-        {
-            DeleteKeyEventHandler handler = DeleteKeyPressed;
-            if (handler != null) handler(this, e);
-        }
+		public Visibility CheckBoxVisibility
+		{
+			get { return m_checkBoxVisibility; }
+			set
+			{
+				if (value != m_checkBoxVisibility)
+				{
+					m_checkBoxVisibility = value;
+					OnPropertyChanged("CheckBoxVisibility");
+				}
+			}
+		}
 
-    }
+		private bool m_isActive;
 
-    /// <summary>
-    /// Helper class to enable enumeration safety even with changing collection size
-    /// </summary>
-    public class SafeNodeCollectionEnum : System.Collections.IEnumerator
-    {
-        /// <summary>
-        /// Public and mutable. Replacing it during enumeration switches the collection that both
-        /// Count and the indexer read.
-        /// </summary>
-        public UnsafeNodeCollection _people;
-        /// <summary>
-        /// Starts at -1 so the first MoveNext moves to index 0. Reset returns here.
-        /// </summary>
-        int position = -1;
+		public bool MyIsActive
+		{
+			get { return m_isActive; }
+			set
+			{
+				if (value != m_isActive)
+				{
+					m_isActive = value;
+					OnPropertyChanged("MyIsActive");
+					OnActiveNodeChanged(new ActiveNodeChangedEventArgs(this));
+				}
+			}
+		}
 
-        public SafeNodeCollectionEnum(UnsafeNodeCollection list)
-        {
-            _people = list;
-        }
+		/// <summary>
+		/// This is an attached flag on TreeViewItem, read through GetIsActive and SetIsActive. No
+		/// metadata is given, so its default is false, and GetIsActive on an item that was never
+		/// set returns false.
+		/// </summary>
+		public static readonly DependencyProperty IsActiveProperty =
+			DependencyProperty.RegisterAttached("IsActive", typeof(bool), typeof(Node));
 
-        /// <summary>
-        /// Reads Count on every step, so an item added during enumeration is reached and a removal
-        /// ends the walk early. Items can be skipped or seen twice when the tree changes before the
-        /// current position.
-        /// </summary>
-        public bool MoveNext()
-        {
-            position++;
-            return (position < OnDispatcher(() => _people.Count));
-        }
+		private bool m_isHovered;
 
-        private T OnDispatcher<T>(Func<T> f)
-        {
-            Dispatcher d = NodeCollection.Dispatcher;
-            if (d == null || d.CheckAccess()) return f();
-            return (T)d.Invoke(DispatcherPriority.Normal, f);
-        }
+		public bool MyIsHovered
+		{
+			get { return m_isHovered; }
+			set
+			{
+				if (value != m_isHovered)
+				{
+					m_isHovered = value;
+					OnPropertyChanged("MyIsHovered");
+				}
+			}
+		}
 
-        public void Reset()
-        {
-            position = -1;
-        }
+		public static readonly DependencyProperty IsHoveredProperty =
+			DependencyProperty.RegisterAttached("IsHovered", typeof(bool), typeof(Node), null);
 
-        public object Current
-        {
-            get
-            {
-                // Only IndexOutOfRangeException is turned into the InvalidOperationException that
-                // IEnumerator.Current uses before MoveNext or after the end. Any other exception
-                // from the indexer passes through unchanged.
-                try
-                {
-                    // Index access on the UnsafeNodeCollection, like every NodeCollection
-                    // member, is marshalled through the Dispatcher.
-                    return OnDispatcher(() => _people[position]);
-                }
-                catch (IndexOutOfRangeException)
-                {
-                    throw new InvalidOperationException();
-                }
-            }
-        }
-    }
+		private bool m_isMultiSelected;
+
+		public bool MyIsMultiSelected
+		{
+			get { return m_isMultiSelected; }
+			set
+			{
+				if (value != m_isMultiSelected)
+				{
+					m_isMultiSelected = value;
+					OnPropertyChanged("MyIsMultiSelected");
+					OnMultiselectedNodeChanged(new MultiselectedNodeChangedEventArgs(this));
+				}
+			}
+		}
+
+		public static readonly DependencyProperty IsMultiSelectedProperty =
+			DependencyProperty.RegisterAttached("IsMultiSelected", typeof(bool), typeof(Node), null);
+
+		private bool m_isSelected;
+
+		public bool IsSelected
+		{
+			get { return m_isSelected; }
+			set
+			{
+				if (value != m_isSelected)
+				{
+					m_isSelected = value;
+					OnPropertyChanged("IsSelected");
+				}
+			}
+		}
+
+		private Brush m_background;
+
+		public Brush MyBackground
+		{
+			get { return m_background; }
+			set
+			{
+				// Brushes are compared by reference, so an equal but distinct brush still raises a
+				// notification.
+				if (value != m_background)
+				{
+					m_background = value;
+					OnPropertyChanged("MyBackground");
+				}
+			}
+		}
+
+		private Brush m_selectionBackground;
+
+		public Brush MySelectionBackground
+		{
+			get { return m_selectionBackground; }
+			set
+			{
+				if (value != m_selectionBackground)
+				{
+					m_selectionBackground = value;
+					OnPropertyChanged("MySelectionBackground");
+				}
+			}
+		}
+
+		private Brush m_hoveredBackground;
+
+		public Brush MyHoveredBackground
+		{
+			get { return m_hoveredBackground; }
+			set
+			{
+				if (value != m_hoveredBackground)
+				{
+					m_hoveredBackground = value;
+					OnPropertyChanged("MyHoveredBackground");
+				}
+			}
+		}
+
+		private Brush m_foreground;
+
+		public Brush MyForeground
+		{
+			get { return m_foreground; }
+			set
+			{
+				if (value != m_foreground)
+				{
+					m_foreground = value;
+					OnPropertyChanged("MyForeground");
+				}
+			}
+		}
+
+		private Brush m_borderBrush;
+
+		public Brush MyBorderBrush
+		{
+			get { return m_borderBrush; }
+			set
+			{
+				if (value != m_borderBrush)
+				{
+					m_borderBrush = value;
+					OnPropertyChanged("MyBorderBrush");
+				}
+			}
+		}
+
+		private Brush m_activeBorderBrush;
+
+		public Brush MyActiveBorderBrush
+		{
+			get { return m_activeBorderBrush; }
+			set
+			{
+				if (value != m_activeBorderBrush)
+				{
+					m_activeBorderBrush = value;
+					OnPropertyChanged("MyActiveBorderBrush");
+				}
+			}
+		}
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		/// <summary>
+		/// The names passed in must match the property names exactly, or bound controls will not
+		/// refresh.
+		/// </summary>
+		protected virtual void OnPropertyChanged(string propertyName)
+		{
+			if (PropertyChanged != null)
+			{
+				PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+			}
+		}
+
+		public static void SetIsActive(TreeViewItem target, bool value)
+		{
+			target.SetValue(IsActiveProperty, value);
+		}
+
+		public static bool GetIsActive(TreeViewItem target)
+		{
+			return (bool)target.GetValue(IsActiveProperty);
+		}
+
+		public static void SetIsMultiSelected(TreeViewItem target, bool value)
+		{
+			target.SetValue(IsMultiSelectedProperty, value);
+		}
+
+		public static bool GetIsMultiSelected(TreeViewItem target)
+		{
+			return (bool)target.GetValue(IsMultiSelectedProperty);
+		}
+
+		public static void SetIsHovered(TreeViewItem target, bool value)
+		{
+			target.SetValue(IsHoveredProperty, value);
+		}
+
+		public static bool GetIsIsHovered(TreeViewItem target)
+		{
+			return (bool)target.GetValue(IsHoveredProperty);
+		}
+	}
 }
