@@ -667,7 +667,7 @@ namespace TelveLix.TreeControl
             return true;
         }
 
-        private void MoveFolderAfterFolder(Node node, Node target)
+        private void MoveFolderBeforeFolder(Node node, Node target)
         {
             node.Parent.Children.Unsafe.Remove(node);
             node.Parent = null;
@@ -676,7 +676,7 @@ namespace TelveLix.TreeControl
             node.Parent = target.Parent;
         }
 
-        private void MoveFolderBeforeFolder(Node node, Node target)
+        private void MoveFolderAfterFolder(Node node, Node target)
         {
             node.Parent.Children.Unsafe.Remove(node);
             node.Parent = null;
@@ -692,7 +692,7 @@ namespace TelveLix.TreeControl
             node.Parent = target;
         }
 
-        private void MoveImageAfterImage(Node node, Node target)
+        private void MoveImageBeforeImage(Node node, Node target)
         {
             node.Parent.Children.Unsafe.Remove(node);
             node.Parent = null;
@@ -701,7 +701,7 @@ namespace TelveLix.TreeControl
             node.Parent = target.Parent;
         }
 
-        private void MoveImageBeforeImage(Node node, Node target)
+        private void MoveImageAfterImage(Node node, Node target)
         {
             node.Parent.Children.Unsafe.Remove(node);
             node.Parent = null;
@@ -761,13 +761,11 @@ namespace TelveLix.TreeControl
                 {
                     if (topHalf == true)
                     {
-                        // These helpers are named oppositely to what they do: the "After" helper
-                        // inserts at the target's index, placing the node before it.
-                        MoveFolderAfterFolder(n, target);
+                        MoveFolderBeforeFolder(n, target);
                     }
                     else
                     {
-                        MoveFolderBeforeFolder(n, target);
+                        MoveFolderAfterFolder(n, target);
                     }
                 }
                 Safe.OnCollectionNodesMoved(new CollectionNodesMovedEventArgs(nodesToMove, target));
@@ -788,7 +786,7 @@ namespace TelveLix.TreeControl
             {
                 foreach (var n in nodesToMove)
                 {
-                    MoveImageAfterImage(n, target);
+                    MoveImageBeforeImage(n, target);
                 }
             }
             else
@@ -798,7 +796,7 @@ namespace TelveLix.TreeControl
                 nodesToMove.Reverse();
                 foreach (var n in nodesToMove)
                 {
-                    MoveImageBeforeImage(n, target);
+                    MoveImageAfterImage(n, target);
                 }
             }
             Safe.OnCollectionNodesMoved(new CollectionNodesMovedEventArgs(nodesToMove, target));
