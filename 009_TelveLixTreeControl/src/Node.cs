@@ -488,7 +488,7 @@ namespace TelveLix.TreeControl
 			target.SetValue(IsHoveredProperty, value);
 		}
 
-		public static bool GetIsIsHovered(TreeViewItem target)
+		public static bool GetIsHovered(TreeViewItem target)
 		{
 			return (bool)target.GetValue(IsHoveredProperty);
 		}

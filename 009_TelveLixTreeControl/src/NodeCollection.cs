@@ -134,9 +134,7 @@ namespace TelveLix.TreeControl
         {
             get
             {
-                // The cast shows ActiveNode on the unsafe collection is not typed as Node. A value
-                // of another type throws InvalidCastException here.
-                return Run(() => { return (Node)m_unc.ActiveNode; });
+                return Run(() => { return m_unc.ActiveNode; });
             }
             set
             {
@@ -148,7 +146,7 @@ namespace TelveLix.TreeControl
         {
             get
             {
-                return Run(()=> { return (Node)m_unc.HoveredNode; });
+                return Run(()=> { return m_unc.HoveredNode; });
             }
             set
             {
@@ -433,7 +431,7 @@ namespace TelveLix.TreeControl
         /// Public and mutable. Replacing it during enumeration switches the collection that both
         /// Count and the indexer read.
         /// </summary>
-        public UnsafeNodeCollection _people;
+        public UnsafeNodeCollection _nodes;
         /// <summary>
         /// Starts at -1 so the first MoveNext moves to index 0. Reset returns here.
         /// </summary>
@@ -441,7 +439,7 @@ namespace TelveLix.TreeControl
 
         public SafeNodeCollectionEnum(UnsafeNodeCollection list)
         {
-            _people = list;
+            _nodes = list;
         }
 
         /// <summary>
@@ -452,7 +450,7 @@ namespace TelveLix.TreeControl
         public bool MoveNext()
         {
             position++;
-            return (position < OnDispatcher(() => _people.Count));
+            return (position < OnDispatcher(() => _nodes.Count));
         }
 
         private T OnDispatcher<T>(Func<T> f)
@@ -478,7 +476,7 @@ namespace TelveLix.TreeControl
                 {
                     // Index access on the UnsafeNodeCollection, like every NodeCollection
                     // member, is marshalled through the Dispatcher.
-                    return OnDispatcher(() => _people[position]);
+                    return OnDispatcher(() => _nodes[position]);
                 }
                 catch (IndexOutOfRangeException)
                 {

@@ -186,7 +186,7 @@ namespace TelveLix.TreeControl
                 removed = false;
                 for (int i = 0; i < collection.Count; i++)
                 {
-                    var node = collection[i] as Node;
+                    var node = collection[i];
                     if (node.Children.Count > 0)
                     {
                         // Recursion runs on each child collection before the node itself is
@@ -276,30 +276,26 @@ namespace TelveLix.TreeControl
         {
             if (node == null)
                 throw new ArgumentNullException("node");
-            var result = default(Node);
             var parent = node.Parent;
             if (parent == null)
                 return null;
             var index = parent.Children.Unsafe.IndexOf(node);
             if (index == 0)
                 return null;
-            result = parent.Children.Unsafe[index - 1];
-            return result;
+            return parent.Children.Unsafe[index - 1];
         }
 
         public Node NextSiblingNode(Node node)
         {
             if (node == null)
                 throw new ArgumentNullException("node");
-            var result = default(Node);
             var parent = node.Parent;
             if (parent == null)
                 return null;
             var index = parent.Children.Unsafe.IndexOf(node);
             if (index == parent.Children.Unsafe.Count - 1)
                 return null;
-            result = parent.Children.Unsafe[index + 1];
-            return result;
+            return parent.Children.Unsafe[index + 1];
         }
 
         /// <summary>
@@ -325,10 +321,7 @@ namespace TelveLix.TreeControl
                 }
             }
             // no sibling, go back to parent
-            var parentResult = node.Parent;
-            if (parentResult == null)
-                return null;
-            return parentResult;
+            return node.Parent;
         }
 
         /// <summary>
@@ -583,10 +576,8 @@ namespace TelveLix.TreeControl
 
         public Node First()
         {
-            Node n;
             if (Root == null || Root.Children.Count == 0) return null;
-            n = Root.Children.Unsafe[0];
-            return n;
+            return Root.Children.Unsafe[0];
         }
 
         /// <summary>
