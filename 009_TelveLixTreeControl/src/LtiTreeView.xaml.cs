@@ -436,14 +436,14 @@ namespace TelveLix.TreeControl
                 /* col drop */
                 if (target == null ||
                     target.MyIsMultiSelected) return;
-                Int32 outId, outCount;
+                Int32 numImages, numFolders;
                 List<Node> nodesSelected = NodeManager.BuildSelectionList(
-                    out outId, out outCount);
+                    out numImages, out numFolders);
 
-                // These treat a selection list where outId and outCount are both positive, or both
-                // zero, as invalid.
-                if (outId > 0 && outCount > 0) throw new InvalidOperationException();
-                if (outId == 0 && outCount == 0) throw new InvalidOperationException();
+                // These treat a selection list where numImages and numFolders are both positive, or
+                // both zero, as invalid.
+                if (numImages > 0 && numFolders > 0) throw new InvalidOperationException();
+                if (numImages == 0 && numFolders == 0) throw new InvalidOperationException();
 
                 NodeManager.MoveNodes(nodesSelected, target, topHalf);
 
@@ -576,8 +576,8 @@ namespace TelveLix.TreeControl
         /// </summary>
         private void SelectWorkflow(Node target, Boolean isKey = false)
         {
-            var hop = target.MyIsMultiSelected;
-            if (hop)
+            var wasMultiSelected = target.MyIsMultiSelected;
+            if (wasMultiSelected)
             {
                 if (CtrlPressed)
                 {
@@ -598,11 +598,10 @@ namespace TelveLix.TreeControl
                     if (NodeManager.IsValidDragAndDrop(target) &&  
                         !isKey)
                     {
-                        var hoop = DragDropEffects.Move;
                         DidDrop = false;
                         // DoDragDrop blocks until the drag ends. A plain click on a selected node
                         // counts as a drag with no drop, so the selection collapses to that node.
-                        DragDrop.DoDragDrop(this, this, hoop);
+                        DragDrop.DoDragDrop(this, this, DragDropEffects.Move);
                         if (!DidDrop)
                         {
                             NodeManager.ClearSelection(false);
@@ -635,8 +634,7 @@ namespace TelveLix.TreeControl
                     if (NodeManager.IsValidDragAndDrop(target) &&  
                         !isKey)
                     {
-                        DragDropEffects hoop = DragDropEffects.Move;
-                        DragDrop.DoDragDrop(this, this, hoop);
+                        DragDrop.DoDragDrop(this, this, DragDropEffects.Move);
                     }
                 }
             }
@@ -694,37 +692,35 @@ namespace TelveLix.TreeControl
             Double dy = 0.0;
             var my = mouseLocation.Y;
             var vh = ScrollViewer.ViewportHeight;
-            var zt = 0.0;
-            var fo = 10;
-            var to = 25;
-            var fb = vh - 25;
-            var tb = vh - 10;
-            var th = vh;
-            if (my < zt)
+            var fastBand = 10;
+            var slowBand = 25;
+            var bottomSlowStart = vh - slowBand;
+            var bottomFastStart = vh - fastBand;
+            if (my < 0.0)
             {
                 return;
             }
-            if (my < fo)
+            if (my < fastBand)
             {
                 dy = -c;
             }
-            else if (my < to)
+            else if (my < slowBand)
             {
                 dy = -3.0;
             }
-            else if (my < fb)
+            else if (my < bottomSlowStart)
             {
                 return;
             }
-            else if (my < tb)
+            else if (my < bottomFastStart)
             {
                 dy = 3.0;
             }
-            else if (my <= th)
+            else if (my <= vh)
             {
                 dy = c;
             }
-            else if (my > th)
+            else if (my > vh)
             {
                 return;
             }
@@ -749,42 +745,42 @@ namespace TelveLix.TreeControl
 
         void HandleDragLeaveForHover(object sender, DragEventArgs e)
         {
-            Point dropLocation = MouseUtilities.GetMousePosition(this);
-            Node ni = GetItemAtLocation(dropLocation);
-            if (ni != null) ni.HoverTimer = 0;
+            Point mouseLocation = MouseUtilities.GetMousePosition(this);
+            Node hoveredNode = GetItemAtLocation(mouseLocation);
+            if (hoveredNode != null) hoveredNode.HoverTimer = 0;
 
-            bool hop;
-            GetRelativeHitArea(dropLocation, out hop);
+            bool topHalf;
+            GetRelativeHitArea(mouseLocation, out topHalf);
 
-            SetItemUnderDragCursor(WPFUtil.FindAncestor<TreeViewItem>((DependencyObject)e.OriginalSource), hop);
+            SetItemUnderDragCursor(WPFUtil.FindAncestor<TreeViewItem>((DependencyObject)e.OriginalSource), topHalf);
         }
 
         void HandleDragEnterForHover(object sender, DragEventArgs e)
         {
 
-            Point dropLocation = MouseUtilities.GetMousePosition(this);
-            Node ni = GetItemAtLocation(dropLocation);
-            if( ni != null ) ni.HoverTimer = 0;
+            Point mouseLocation = MouseUtilities.GetMousePosition(this);
+            Node hoveredNode = GetItemAtLocation(mouseLocation);
+            if( hoveredNode != null ) hoveredNode.HoverTimer = 0;
 
-            bool hop;
-            GetRelativeHitArea(dropLocation, out hop);
+            bool topHalf;
+            GetRelativeHitArea(mouseLocation, out topHalf);
 
-            SetItemUnderDragCursor(WPFUtil.FindAncestor<TreeViewItem>((DependencyObject)e.OriginalSource), hop);
+            SetItemUnderDragCursor(WPFUtil.FindAncestor<TreeViewItem>((DependencyObject)e.OriginalSource), topHalf);
         }
 
         private void HandleDragOverForHover(object sender, DragEventArgs e)
         {
-            Point dropLocation = MouseUtilities.GetMousePosition(this);
-            Node ni = GetItemAtLocation(dropLocation);
+            Point mouseLocation = MouseUtilities.GetMousePosition(this);
+            Node hoveredNode = GetItemAtLocation(mouseLocation);
             // DragOver fires repeatedly while the mouse moves, so a node expands on the 30th event
             // over it, not after a fixed time.
-            if (ni != null)
-                if (++ni.HoverTimer == 30)
-                    ni.IsExpanded = true;
+            if (hoveredNode != null)
+                if (++hoveredNode.HoverTimer == 30)
+                    hoveredNode.IsExpanded = true;
 
-            bool hop;
-            GetRelativeHitArea(dropLocation, out hop);
-            SetItemUnderDragCursor(WPFUtil.FindAncestor<TreeViewItem>((DependencyObject)e.OriginalSource), hop);
+            bool topHalf;
+            GetRelativeHitArea(mouseLocation, out topHalf);
+            SetItemUnderDragCursor(WPFUtil.FindAncestor<TreeViewItem>((DependencyObject)e.OriginalSource), topHalf);
         }
 
         /// <summary>
