@@ -68,8 +68,8 @@ namespace TelveLix.LidarViewerLib
 			// fourfold.
 			this.m_worldScale.M33 *= this.Params.ZScale * this.Params.ZUnitScale;
 			Matrix rotZ = Matrix.RotationZ(this.Params.Around);
-			Matrix rotY = Matrix.RotationX(this.Params.Down);
-			this.m_worldRotate = rotZ * rotY;
+			Matrix rotX = Matrix.RotationX(this.Params.Down);
+			this.m_worldRotate = rotZ * rotX;
 			this.m_world = translate * this.m_worldScale * this.m_worldRotate;
 
 			Vector3 eye = new Vector3(0.0f, 0.0f, this.Params.Radius);
@@ -79,7 +79,7 @@ namespace TelveLix.LidarViewerLib
 			// Both are overwritten by ComputeNearAndFarPoints; these values are never used.
 			float farPoint = float.MaxValue;
 			this.ComputeNearAndFarPoints(out nearPoint, out farPoint);
-			float aspect = this.Params.ViewportWidth / (float)this.Params.ViewportHeight;
+			float aspect = this.Params.ViewportWidth / this.Params.ViewportHeight;
 			// Transforms stay cached until a setter marks them dirty, so every change to the
 			// parameters must set m_dirty or this keeps the old matrices.
 			this.m_projection = Matrix.PerspectiveFovLH(Camera.ALPHA, aspect, nearPoint, farPoint);
@@ -195,8 +195,7 @@ namespace TelveLix.LidarViewerLib
 			Vector3 origin = new Vector3(0, 0, 0);
 			// Get the inverse view matrix
 			Matrix m = Matrix.Invert(Matrix.Multiply(this.m_world, this.m_view));
-			Vector3 pt = Vector3.TransformCoordinate(origin, m);
-			return pt;
+			return Vector3.TransformCoordinate(origin, m);
 		}
 
 		public void UnprojectToSelectionPlane(Vector3 mouse, ref Vector3 world)
@@ -337,12 +336,12 @@ namespace TelveLix.LidarViewerLib
 			Matrix m = Matrix.Invert(Matrix.Multiply(this.m_worldScale, this.m_worldRotate));
 			// Pixels are converted to world units at the Center distance using tan of half the
 			// field of view, about 1 for the 90-degree angle.
-			Vector4 mref = Vector3.Transform(new Vector3(delta.X * this.Params.Radius / SCALE / this.Params.ViewportWidth,
+			Vector4 offset = Vector3.Transform(new Vector3(delta.X * this.Params.Radius / SCALE / this.Params.ViewportWidth,
 				delta.Y * this.Params.Radius / SCALE /  this.Params.ViewportHeight, 0), m);
 			this.m_dirty = true;
-			this.Params.Center.X += mref.X;
-			this.Params.Center.Y += mref.Y;
-			this.Params.Center.Z += mref.Z;
+			this.Params.Center.X += offset.X;
+			this.Params.Center.Y += offset.Y;
+			this.Params.Center.Z += offset.Z;
 		}
 
 		public void ZoomTo(Vector3 pt1, Vector3 pt2)
@@ -398,12 +397,12 @@ namespace TelveLix.LidarViewerLib
 			diff.Z *= this.Params.ZScale * this.Params.ZUnitScale;
 			// Radius is chosen so a sphere around the scaled box diagonal fits the 90-degree view:
 			// diagonal / (2 sin 45°), about 0.707 times the diagonal.
-			float f = diff.Length() / (float)(2 * Math.Sin(Camera.ALPHA / 2));
+			float radius = diff.Length() / (float)(2 * Math.Sin(Camera.ALPHA / 2));
 
 			this.Params.Down = 0f;
 			this.Params.Around = 0f;
 			this.Params.Center = (min + max) / 2;
-			this.Params.Radius = f;
+			this.Params.Radius = radius;
 		}
 		#endregion Public Methods
 

@@ -24,8 +24,7 @@ namespace TelveLix.LidarViewerLib
             // When value is false nothing is written back. Otherwise the parameter's mode is returned.
             if (value is bool && !(bool)value)
                 return System.Windows.Data.Binding.DoNothing;
-            GradientModes mode = (GradientModes)Enum.Parse(typeof(GradientModes), (string)parameter);
-            return mode;
+            return (GradientModes)Enum.Parse(typeof(GradientModes), (string)parameter);
         }
     }
 }

@@ -256,7 +256,7 @@ namespace TelveLix.LidarViewerLib {
 
         //  remove event first
         if(m_pointSource != null)
-          m_pointSource.NewData -= new NewDataHandler(MyNewDataAction);
+          m_pointSource.NewData -= new NewDataHandler(OnNewData);
 
         // A source is kept only while DirectX reports Success; otherwise the property becomes
         // null, so every handler below treats the viewer as empty and ignores input.
@@ -271,7 +271,7 @@ namespace TelveLix.LidarViewerLib {
           m_pointSource.Actions.DoResize(SlimDXControl.Width,
                                          SlimDXControl.Height);
           m_pointSource.Camera.SetZScale(this.DisplayProperties.ZScale);
-          m_pointSource.NewData += new NewDataHandler(MyNewDataAction);
+          m_pointSource.NewData += new NewDataHandler(OnNewData);
         }
 
         Notify("PointSource");
@@ -279,12 +279,12 @@ namespace TelveLix.LidarViewerLib {
       }
     }
 
-    /// <summary>   My new data action. </summary>
+    /// <summary>   Redraws when the point source has new data. </summary>
     ///
     /// <param name="sender">   Source of the event. </param>
     /// <param name="e">        New data event information. </param>
 
-    void MyNewDataAction(Object sender, NewDataEventArgs e) {
+    void OnNewData(Object sender, NewDataEventArgs e) {
 
       // Don't do anything if the data isn't ready yet.
       if(m_pointSource.Status == PointSourceStatus.NotReady) {

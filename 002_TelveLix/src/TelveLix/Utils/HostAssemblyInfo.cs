@@ -13,8 +13,7 @@ namespace TelveLix.Utils
             [System.Diagnostics.DebuggerStepThrough]
             get
             {
-                Assembly ret = Assembly.GetEntryAssembly();
-                return ret;
+                return Assembly.GetEntryAssembly();
             }
         }
 
@@ -23,8 +22,7 @@ namespace TelveLix.Utils
             [System.Diagnostics.DebuggerStepThrough]
             get
             {
-                Version ret = Assembly.GetName().Version;
-                return ret;
+                return Assembly.GetName().Version;
             }
         }
 
@@ -38,8 +36,7 @@ namespace TelveLix.Utils
                         typeof(AssemblyProductAttribute), false );
                 if (attributes == null || attributes.Length == 0)
                     return string.Empty;
-                var ret = ((AssemblyProductAttribute) attributes[0]).Product;
-                return ret;
+                return ((AssemblyProductAttribute) attributes[0]).Product;
             }
         }
 
@@ -53,8 +50,7 @@ namespace TelveLix.Utils
                         typeof(AssemblyConfigurationAttribute), false);
                 if (attributes == null || attributes.Length == 0)
                     return string.Empty;
-                var ret = ((AssemblyConfigurationAttribute)attributes[0]).Configuration;
-                return ret;
+                return ((AssemblyConfigurationAttribute)attributes[0]).Configuration;
             }
         }
 
@@ -68,8 +64,7 @@ namespace TelveLix.Utils
                         typeof(AssemblyCompanyAttribute), false);
                 if (attributes == null || attributes.Length == 0)
                     return string.Empty;
-                var ret = ((AssemblyCompanyAttribute)attributes[0]).Company;
-                return ret;
+                return ((AssemblyCompanyAttribute)attributes[0]).Company;
             }
         }
 
@@ -83,8 +78,7 @@ namespace TelveLix.Utils
                         typeof( AssemblyCopyrightAttribute ), false );
                 if (attributes == null || attributes.Length == 0)
                     return string.Empty;
-                var ret = ((AssemblyCopyrightAttribute) attributes[0]).Copyright;
-                return ret;
+                return ((AssemblyCopyrightAttribute) attributes[0]).Copyright;
             }
         }
 
@@ -97,8 +91,7 @@ namespace TelveLix.Utils
                     typeof(AssemblyTrademarkAttribute), false);
                 if (attributes == null || attributes.Length == 0)
                     return string.Empty;
-                var ret = ((AssemblyTrademarkAttribute)attributes[0]).Trademark;
-                return ret;
+                return ((AssemblyTrademarkAttribute)attributes[0]).Trademark;
             }
         }
 

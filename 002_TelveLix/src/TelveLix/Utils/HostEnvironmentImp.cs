@@ -583,9 +583,7 @@ namespace TelveLix.Utils
 
     private void SetupUserCrsFile()
     {
-      String fileName = this.UserDirectory;
-      fileName = Path.Combine( fileName, "user_crs.xml" );
-      m_userCrsFile = fileName;
+      m_userCrsFile = Path.Combine( this.UserDirectory, "user_crs.xml" );
     }
 
 
@@ -708,8 +706,7 @@ namespace TelveLix.Utils
 
     private void SetupBinDirectory()
     {
-      String path = Path.Combine( this.InstallationDirectory, "bin" );
-      m_binDirectory = path;
+      m_binDirectory = Path.Combine( this.InstallationDirectory, "bin" );
     }
 
 
@@ -732,8 +729,7 @@ namespace TelveLix.Utils
 
     private void SetupDocDirectory()
     {
-      String path = Path.Combine( this.InstallationDirectory, "doc" );
-      m_docDirectory = path;
+      m_docDirectory = Path.Combine( this.InstallationDirectory, "doc" );
     }
 
 
@@ -1069,7 +1065,6 @@ namespace TelveLix.Utils
 
     public override String ToString()
     {
-      String cr = Environment.NewLine;
       String summary = String.Empty;
 
       // Verification is turned off so the report can read every property, including undeclared

@@ -83,11 +83,11 @@ namespace TelveLix.Utils
 
           while( !parser.EndOfData )
           {
-            String[] arr;
+            String[] fields;
 
             try
             {
-              arr = parser.ReadFields();
+              fields = parser.ReadFields();
             }
             catch( Microsoft.VisualBasic.FileIO.MalformedLineException )
             {
@@ -97,13 +97,13 @@ namespace TelveLix.Utils
             LogRecord record = null;
             // A single field is kept as a plain-text record; 11 fields make a full trace record;
             // any other count throws.
-            if( arr.Length == 1 )
+            if( fields.Length == 1 )
             {
-              record = new LogRecord( arr[ 0 ] );
+              record = new LogRecord( fields[ 0 ] );
             }
-            else if( arr.Length == 11 )
+            else if( fields.Length == 11 )
             {
-              record = new LogRecord( arr );
+              record = new LogRecord( fields );
             }
             else
             {
