@@ -153,10 +153,10 @@ public class LTIReprojectPointToMGRS : IDisposable
     }
 
     [HandleProcessCorruptedStateExceptions]
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
         // True when called from the public Dispose; both branches free the same native object.
-        if (A_0)
+        if (disposing)
         {
             DisposeNative();
         }

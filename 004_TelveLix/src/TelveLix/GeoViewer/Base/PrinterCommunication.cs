@@ -159,13 +159,12 @@ namespace TelveLix.GeoViewer.Base
           m_currentPrinterDC = null;
         }
 
-        DeviceContext* tempPrinterDC = Module1.CreateDCA(
+        m_currentPrinterDC = Module1.CreateDCA(
           null,
           m_currentPrinterName,
           null,
           m_currentDevmode
         );
-        m_currentPrinterDC = tempPrinterDC;
 
         // CreateDCA gives null on failure. The field stays null and the last Win32 error is
         // thrown.
@@ -181,8 +180,7 @@ namespace TelveLix.GeoViewer.Base
     /// </summary>
     public virtual unsafe IntPtr GetPrinterDC()
     {
-      IntPtr retval = new IntPtr(m_currentPrinterDC);
-      return retval;
+      return new IntPtr(m_currentPrinterDC);
     }
 
     public virtual unsafe PrinterProperties GetPrinterProperties()
@@ -190,37 +188,37 @@ namespace TelveLix.GeoViewer.Base
       if (null == m_currentPrinterDC)
         return null;
 
-      PrinterProperties subject = new PrinterProperties();
+      PrinterProperties properties = new PrinterProperties();
 
       // HORZRES/VERTRES give the printable area in device pixels, and LOGPIXELSX/Y give dots per
       // inch. For example, 4800 pixels at 600 dpi is 8 inches.
-      subject.numPixelsX = Module1.GetDeviceCaps(
+      properties.numPixelsX = Module1.GetDeviceCaps(
         m_currentPrinterDC,
         HORZRES
       );
 
-      subject.numPixelsY = Module1.GetDeviceCaps(
+      properties.numPixelsY = Module1.GetDeviceCaps(
         m_currentPrinterDC,
         VERTRES
       );
 
-      subject.dpiX = Module1.GetDeviceCaps(
+      properties.dpiX = Module1.GetDeviceCaps(
         m_currentPrinterDC,
         LOGPIXELSX
       );
 
-      subject.dpiY = Module1.GetDeviceCaps(
+      properties.dpiY = Module1.GetDeviceCaps(
         m_currentPrinterDC,
         LOGPIXELSY
       );
 
-      return subject;
+      return properties;
     }
 
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
       // Native resources are released only when called with true.
-      if (A_0)
+      if (disposing)
         this.ReleaseResources();
     }
 

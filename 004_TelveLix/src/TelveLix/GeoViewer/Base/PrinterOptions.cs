@@ -23,8 +23,7 @@ namespace TelveLix.GeoViewer.Base
 		{
 			orientation = -1;
 			paperSize = -1;
-			int? num = null;
-			numCopies = num;
+			numCopies = null;
 		}
 	}
 }

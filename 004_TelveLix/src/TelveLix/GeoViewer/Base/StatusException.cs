@@ -82,7 +82,7 @@ namespace TelveLix.GeoViewer.Base
 
             // The extended error is only meaningful when read right after the failing dialog call,
             // before another common dialog call replaces it.
-            uint err = (uint)Module1.CommDlgExtendedError();
+            uint err = Module1.CommDlgExtendedError();
             switch (err)
             {
                 case (uint)Module1.COMMON_DLG_ERRORS.CDERR_DIALOGFAILURE: //= 0xFFFF,
@@ -189,12 +189,12 @@ namespace TelveLix.GeoViewer.Base
             const uint FORMAT_MESSAGE_ALLOCATE_BUFFER = 0x00000100;
             const uint FORMAT_MESSAGE_FROM_SYSTEM = 0x00001000;
             // Read first, before anything else in this method can touch the last-error value.
-            UInt32 ret = Module1.GetLastError();
+            UInt32 errorCode = Module1.GetLastError();
             char* messageBuffer = null;
             // With FORMAT_MESSAGE_ALLOCATE_BUFFER the system allocates the text and writes its
             // pointer into messageBuffer, hence the address of the pointer cast to char*. Language
             // 0x400 asks for the user's default language.
-            Module1.FormatMessageW(FORMAT_MESSAGE_ALLOCATE_BUFFER | FORMAT_MESSAGE_FROM_SYSTEM, null, ret, 0x400, (char*)&messageBuffer, 0, null);
+            Module1.FormatMessageW(FORMAT_MESSAGE_ALLOCATE_BUFFER | FORMAT_MESSAGE_FROM_SYSTEM, null, errorCode, 0x400, (char*)&messageBuffer, 0, null);
             // Copies the text into a managed string; if formatting failed and messageBuffer stayed
             // null, this yields an empty string.
             string message = new string(messageBuffer);

@@ -209,9 +209,9 @@ namespace TelveLix.GeoViewer.Base
 
     // free it
     [HandleProcessCorruptedStateExceptions]
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
     {
-      if (A_0)
+      if (disposing)
         this.ReleaseString();
       else
       {

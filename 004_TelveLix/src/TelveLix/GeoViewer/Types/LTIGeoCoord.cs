@@ -30,17 +30,17 @@ namespace TelveLix.GeoViewer.Types
 			m_yRes = global::Module1.GetGeoCoordX(geo);
 			m_xRot = global::Module1.GetGeoCoordY(geo);
 			m_yRot = global::Module1.GetGeoCoordZ(geo);
-			object obj;
+			string wkt;
 			// A null native name leaves m_wkt null rather than an empty string.
 			if (global::Module1.GetGeoCoordName(geo) != null)
 			{
-				obj = new string(global::Module1.GetGeoCoordName(geo));
+				wkt = new string(global::Module1.GetGeoCoordName(geo));
 			}
 			else
 			{
-				obj = null;
+				wkt = null;
 			}
-			m_wkt = (string)obj;
+			m_wkt = wkt;
 		}
 
 		public LTIGeoCoord(double xUL, double yUL, double xRes, double yRes, double xRot, double yRot, string wkt)

@@ -36,22 +36,22 @@ namespace TelveLix.GeoViewer.Types
 		/// </summary>
 		internal unsafe static LTISampleParams[] create(TelveLix.LTIPixel* pixel)
 		{
-			ushort num = 0;
-			TelveLix.LTISample* pSample = null;
-			LTISampleParams[] array = new LTISampleParams[(int)global::Module1.GetPixelBandCount(pixel)];
-			for (num = 0; num < global::Module1.GetPixelBandCount(pixel); num = (ushort)(num + 1))
+			ushort band = 0;
+			TelveLix.LTISample* sample = null;
+			LTISampleParams[] samples = new LTISampleParams[(int)global::Module1.GetPixelBandCount(pixel)];
+			for (band = 0; band < global::Module1.GetPixelBandCount(pixel); band = (ushort)(band + 1))
 			{
-				pSample = global::Module1.GetPixelSample(pixel, num);
-				double lTIValue = global::Module1.GetSampleDouble(pSample);
-				LTIDataType lTIDataType = (LTIDataType)global::Module1.GetSampleDataType(pSample);
-				LTIColor lTIColor = global::Module1.GetSampleColor(pSample);
-				LTISampleParams lTISampleParams = default(LTISampleParams);
-				lTISampleParams.Color = lTIColor;
-				lTISampleParams.DataType = lTIDataType;
-				lTISampleParams.Value = lTIValue;
-				array[num] = lTISampleParams;
+				sample = global::Module1.GetPixelSample(pixel, band);
+				double value = global::Module1.GetSampleDouble(sample);
+				LTIDataType dataType = (LTIDataType)global::Module1.GetSampleDataType(sample);
+				LTIColor color = global::Module1.GetSampleColor(sample);
+				LTISampleParams entry = default(LTISampleParams);
+				entry.Color = color;
+				entry.DataType = dataType;
+				entry.Value = value;
+				samples[band] = entry;
 			}
-			return array;
+			return samples;
 		}
 
 		/// <summary>
@@ -72,17 +72,17 @@ namespace TelveLix.GeoViewer.Types
 		/// </summary>
 		public static LTISampleParams[] create(ushort numBands, LTIDataType datatype, double value)
 		{
-			ushort num = 0;
-			LTISampleParams[] array = new LTISampleParams[(int)numBands];
-			for (num = 0; num < numBands; num = (ushort)(num + 1))
+			ushort band = 0;
+			LTISampleParams[] samples = new LTISampleParams[(int)numBands];
+			for (band = 0; band < numBands; band = (ushort)(band + 1))
 			{
-				LTISampleParams lTISampleParams = default(LTISampleParams);
-				lTISampleParams.Color = LTIColor.LTI_COLOR_UNKNOWN;
-				lTISampleParams.DataType = datatype;
-				lTISampleParams.Value = value;
-				array[num] = lTISampleParams;
+				LTISampleParams entry = default(LTISampleParams);
+				entry.Color = LTIColor.LTI_COLOR_UNKNOWN;
+				entry.DataType = datatype;
+				entry.Value = value;
+				samples[band] = entry;
 			}
-			return array;
+			return samples;
 		}
 
 		/// <summary>
@@ -94,13 +94,13 @@ namespace TelveLix.GeoViewer.Types
 			switch (DataType)
 			{
 			case LTIDataType.LTI_DATATYPE_SINT8:
-				Value = -128.0;
+				Value = sbyte.MinValue;
 				break;
 			case LTIDataType.LTI_DATATYPE_SINT16:
-				Value = -32768.0;
+				Value = short.MinValue;
 				break;
 			case LTIDataType.LTI_DATATYPE_SINT32:
-				Value = -2147483648.0;
+				Value = int.MinValue;
 				break;
 			default:
 				Value = 0.0;

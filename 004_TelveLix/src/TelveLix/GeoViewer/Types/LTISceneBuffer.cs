@@ -16,8 +16,7 @@ namespace TelveLix.GeoViewer.Types
 				int result;
 				if (m_imp != null)
 				{
-					TelveLix.LTISceneBuffer* pSceneBuf = m_imp;
-					result = global::Module1.GetSceneBufferWidth(pSceneBuf);
+					result = global::Module1.GetSceneBufferWidth(m_imp);
 				}
 				else
 				{
@@ -37,8 +36,7 @@ namespace TelveLix.GeoViewer.Types
 				int result;
 				if (m_imp != null)
 				{
-					TelveLix.LTISceneBuffer* pSceneBuf = m_imp;
-					result = global::Module1.GetSceneBufferHeight(pSceneBuf);
+					result = global::Module1.GetSceneBufferHeight(m_imp);
 				}
 				else
 				{
