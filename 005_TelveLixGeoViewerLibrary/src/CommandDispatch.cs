@@ -609,7 +609,7 @@ namespace TelveLix.GeoViewer.Library
 
 		private static bool MapsAreEqual(UInt16[] firstMap, UInt16[] tempMap)
 		{
-			bool flag = true;
+			bool equal = true;
 			// Only the first map's length is compared. A shorter second map counts as different.
 			if (tempMap.Length < firstMap.Length)
 				return false;
@@ -617,11 +617,11 @@ namespace TelveLix.GeoViewer.Library
 			{
 				if (tempMap[cnt] != firstMap[cnt])
 				{
-					flag = false;
+					equal = false;
 					break;
 				}
 			}
-			return flag;
+			return equal;
 		}
 
 		public void CMD_ZoomToLayerUnderLastRightMouse()
@@ -822,9 +822,8 @@ namespace TelveLix.GeoViewer.Library
                         // initializes a map record.
                         m_dataModel.MapRecord.Initialize();
                     }
-                    foreach (var childNode in allLayers)
+                    foreach (LayerRecord layer in allLayers)
 					{
-                        LayerRecord layer = childNode;
                         if (layer != null)
                         {
                             if(layer is FileLayerRecord)
@@ -870,40 +869,40 @@ namespace TelveLix.GeoViewer.Library
 		/// Parents are added before their children, so groups exist before their members are
 		/// re-added.
 		/// </summary>
-		private void MakeCopyOfLayers(NodeCollection nodes, List<LayerRecord> allLayers, Dictionary<LayerRecord, bool> IsEnabled)
+		private void MakeCopyOfLayers(NodeCollection nodes, List<LayerRecord> allLayers, Dictionary<LayerRecord, bool> enabledByLayer)
 		{
             foreach (Node childNode in nodes)
             {
                 LayerRecord layer = childNode as LayerRecord;
                 allLayers.Add(layer);
-                IsEnabled[layer] = layer.Enabled;
+                enabledByLayer[layer] = layer.Enabled;
                 if (childNode.Children.Count > 0)
-                    MakeCopyOfLayers(childNode.Children, allLayers, IsEnabled);
+                    MakeCopyOfLayers(childNode.Children, allLayers, enabledByLayer);
             }
 		}
 
 		public LTIGeomDblPoint CMD_GeoToLatLon(LTIGeomDblPoint geoPoint)
 		{
-			double lat = geoPoint.x;
-			double lon = geoPoint.y;
+			double lon = geoPoint.x;
+			double lat = geoPoint.y;
 			// Without a reprojector the point is returned unchanged.
 			if (m_viewerNexus.Viewer2D.MGRSReprojector != null)
 			{
 				string mgrsPoint;
-				m_viewerNexus.Viewer2D.MGRSReprojector.reproject(geoPoint.x, geoPoint.y, out lon, out lat, out mgrsPoint);
+				m_viewerNexus.Viewer2D.MGRSReprojector.reproject(geoPoint.x, geoPoint.y, out lat, out lon, out mgrsPoint);
 			}
-			return new LTIGeomDblPoint(lat, lon);
+			return new LTIGeomDblPoint(lon, lat);
 		}
 
 		public LTIGeomDblPoint CMD_LatLongToGeoPoint(LTIGeomDblPoint llPoint)
 		{
-			double lat = llPoint.x;
-			double lon = llPoint.y;
+			double lon = llPoint.x;
+			double lat = llPoint.y;
 			if (m_viewerNexus.Viewer2D.MGRSReprojector != null)
 			{
-				m_viewerNexus.Viewer2D.MGRSReprojector.reprojectBack(ref lat, ref lon);
+				m_viewerNexus.Viewer2D.MGRSReprojector.reprojectBack(ref lon, ref lat);
 			}
-			return new LTIGeomDblPoint(lat, lon);
+			return new LTIGeomDblPoint(lon, lat);
 		}
 
 		public LTIGeomDblBBox CMD_GetViewLatLonRegion()
@@ -982,12 +981,12 @@ namespace TelveLix.GeoViewer.Library
 			CommandDelegate f = delegate()
 								{
 									m_viewerNexus.PauseRendering(true);
-									((LTIViewer)m_viewerNexus.OverViewer).RenderingPaused = true;
+									m_viewerNexus.OverViewer.RenderingPaused = true;
 									Model.Initialize();
 									Model.ProjectSettings.InitializeForNewProject();
                                        
                            			m_viewerNexus.Viewer2D.Initialize();
-									((LTIViewer)m_viewerNexus.OverViewer).RenderingPaused = false;
+									m_viewerNexus.OverViewer.RenderingPaused = false;
 									m_viewerNexus.PauseRendering(false);
 									m_dataModel.CommandStack.Record("NewProject");
 									return null;
@@ -1318,19 +1317,15 @@ namespace TelveLix.GeoViewer.Library
 		// Derived from LTI ExportWindow method
 		private static int GetNumCols(LTIScene s)
 		{
-			int numCols;
 			// Counts whole pixels covered after rounding both edges. With ulX 0.4 and width 10.2,
 			// the result is round(10.6) - round(0.4) = 11 - 0 = 11.
-			numCols = LTMathRound(s.ulX + s.width) - LTMathRound(s.ulX);
-			return numCols;
+			return LTMathRound(s.ulX + s.width) - LTMathRound(s.ulX);
 		}
 
 		// Derived from LTI ExportWindow method
 		private static int GetNumRows(LTIScene s)
 		{
-			int numRows;
-			numRows = LTMathRound(s.ulY + s.height) - LTMathRound(s.ulY);
-			return numRows;
+			return LTMathRound(s.ulY + s.height) - LTMathRound(s.ulY);
 		}
 
 		// Derived from LTI ExportWindow method
@@ -1523,39 +1518,38 @@ namespace TelveLix.GeoViewer.Library
 			if (layers == null || layers.Count == 0)
 				return null;
 
-			LayerRecord first = layers[0];
-			double minX = first.Image.UpperLeftX;
-			double minY = first.Image.UpperLeftY;
-			double maxX = first.Image.UpperLeftX;
-			double maxY = first.Image.UpperLeftY;
+			LayerRecord layer = layers[0];
+			double minX = layer.Image.UpperLeftX;
+			double minY = layer.Image.UpperLeftY;
+			double maxX = layer.Image.UpperLeftX;
+			double maxY = layer.Image.UpperLeftY;
 			foreach (var l in layers)
 			{
-				first = l;
+				layer = l;
 				// Both corners of every layer are included, so the box is correct whatever the
 				// sign of the resolutions.
-				double lowerRightX = first.Image.UpperLeftX + first.Image.Width * first.Image.XRes;
-				double lowerRightY = first.Image.UpperLeftY + first.Image.Height * first.Image.YRes;
-				minX = Math.Min(first.Image.UpperLeftX, minX);
+				double lowerRightX = layer.Image.UpperLeftX + layer.Image.Width * layer.Image.XRes;
+				double lowerRightY = layer.Image.UpperLeftY + layer.Image.Height * layer.Image.YRes;
+				minX = Math.Min(layer.Image.UpperLeftX, minX);
 				minX = Math.Min(lowerRightX, minX);
-				minY = Math.Min(first.Image.UpperLeftY, minY);
+				minY = Math.Min(layer.Image.UpperLeftY, minY);
 				minY = Math.Min(lowerRightY, minY);
-				maxX = Math.Max(first.Image.UpperLeftX, maxX);
+				maxX = Math.Max(layer.Image.UpperLeftX, maxX);
 				maxX = Math.Max(lowerRightX, maxX);
-				maxY = Math.Max(first.Image.UpperLeftY, maxY);
+				maxY = Math.Max(layer.Image.UpperLeftY, maxY);
 				maxY = Math.Max(lowerRightY, maxY);
 			}
 			// The resolution signs of the last layer decide which geo corner maps to the image's
 			// upper left.
-			bool isPositiveXRes = first.Image.XRes > 0;
-			bool isPositiveYRes = first.Image.YRes > 0;
+			bool isPositiveXRes = layer.Image.XRes > 0;
+			bool isPositiveYRes = layer.Image.YRes > 0;
 			try
 			{
 				LTIGeomDblPoint ul = m_viewerNexus.Viewer2D.geoToImagePos(isPositiveXRes ? minX : maxX,
 																	isPositiveYRes ? minY : maxY, 1.0);
 				LTIGeomDblPoint lr = m_viewerNexus.Viewer2D.geoToImagePos(isPositiveXRes ? maxX : minX,
 																	isPositiveYRes ? maxY : minY, 1.0);
-				LTIScene scene = new LTIScene(ul.x, ul.y, lr.x - ul.x, lr.y - ul.y, 1);
-				return scene;
+				return new LTIScene(ul.x, ul.y, lr.x - ul.x, lr.y - ul.y, 1);
 			}
 			catch (Exception)
 			{
@@ -1579,8 +1573,7 @@ namespace TelveLix.GeoViewer.Library
 		{
 			LTIScene scene = m_viewerNexus.Viewer2D.getScene();
 			// Brings the current view back to magnification 1 in full-image pixels.
-			LTIScene newScene = ScaleScene(scene, 1 / scene.magnification);
-			return newScene;
+			return ScaleScene(scene, 1 / scene.magnification);
 		}
 
 		public uint CMD_AddVirtualLayerRecord(string name, bool enabled)

@@ -69,7 +69,7 @@ namespace TelveLix.GeoViewer.Library
         #endregion Constructors
         #region Methods
 
-        #region GridDefintitionInterface Methods
+        #region GridDefinitionInterface Methods
         public bool isEnabledGrid
         {
             get

@@ -29,7 +29,7 @@ namespace TelveLix.GeoViewer.Library
     /// Scratch result for FindTopmostLayerIdUnderPoint. uint.MaxValue means no layer has been found
     /// yet. The value only means something during and right after that call.
     /// </summary>
-    uint m_topmostPrivate;
+    uint m_topmostLayerId;
 
     #endregion // End Properties
     #region Accessors
@@ -281,8 +281,8 @@ namespace TelveLix.GeoViewer.Library
     LTIGeomDblPoint IViewer2D.geoToImagePos( double x, double y, double mag ) {
       return base.geoToImagePos( x, y, mag );
     }
-    LTIGeomIntPoint IViewer2D.geoToViewerPos( LTIGeomDblPoint geoPos, bool firstFlag, bool secondFlag ) {
-      return base.geoToViewerPos( geoPos, firstFlag, secondFlag );
+    LTIGeomIntPoint IViewer2D.geoToViewerPos( LTIGeomDblPoint geoPos, bool xfloor, bool yfloor ) {
+      return base.geoToViewerPos( geoPos, xfloor, yfloor );
     }
     LTIGeomDblPoint IViewer2D.imageToGeoPos( LTIGeomIntPoint imagePos, double mag ) {
       return base.imageToGeoPos( imagePos, mag );
@@ -408,13 +408,13 @@ namespace TelveLix.GeoViewer.Library
       // Skip any disabled layers
       if( !layer.Enabled ) return LT_STATUS.Success;
 
-      if( m_topmostPrivate == uint.MaxValue ) {
-        m_topmostPrivate = dataId;
+      if( m_topmostLayerId == uint.MaxValue ) {
+        m_topmostLayerId = dataId;
       } else if( this.ImageStageManager != null ) {
         int currentIndex = m_dataModel.LayerManager.GetZOrderOfLayer( dataId );
-        int candidateIndex = m_dataModel.LayerManager.GetZOrderOfLayer( m_topmostPrivate );
+        int candidateIndex = m_dataModel.LayerManager.GetZOrderOfLayer( m_topmostLayerId );
 
-        if( currentIndex > candidateIndex ) m_topmostPrivate = dataId;
+        if( currentIndex > candidateIndex ) m_topmostLayerId = dataId;
       }
 
       return LT_STATUS.Success;
@@ -442,9 +442,9 @@ namespace TelveLix.GeoViewer.Library
     /// enabled layer is under the point.
     /// </summary>
     public uint FindTopmostLayerIdUnderPoint( LTIGeomDblPoint pt ) {
-      m_topmostPrivate = uint.MaxValue;
+      m_topmostLayerId = uint.MaxValue;
       findLayersUnderPoint( findTopmostCallback, pt );
-      return m_topmostPrivate;
+      return m_topmostLayerId;
     }
 
     public void FlushLidarLayerCaches() {

@@ -95,9 +95,9 @@ namespace TelveLix.GeoViewer.Library
       try
       {
         object setValue;
-        PropertyInfo[] PIs = typeof(ProjectSettings).GetProperties();
+        PropertyInfo[] properties = typeof(ProjectSettings).GetProperties();
         MethodInfo setMethod;
-        foreach (var pi in PIs)
+        foreach (var pi in properties)
         {
           if (kvpList.Get(pi.Name, out setValue))
           {
@@ -952,16 +952,16 @@ namespace TelveLix.GeoViewer.Library
     /// <summary>
     /// A multiplier applied to Z in 3D views by default; 1 leaves heights unchanged.
     /// </summary>
-    private double m_DefaultExaggerateZ;
+    private double m_defaultExaggerateZ;
     public double DefaultExaggerateZ
     {
       get
       {
-        return m_DefaultExaggerateZ;
+        return m_defaultExaggerateZ;
       }
       set
       {
-        SetComparable(ref m_DefaultExaggerateZ, value, "DefaultExaggerateZ");
+        SetComparable(ref m_defaultExaggerateZ, value, "DefaultExaggerateZ");
       }
     }
 

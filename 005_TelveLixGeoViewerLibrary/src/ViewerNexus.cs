@@ -50,7 +50,7 @@ namespace TelveLix.GeoViewer.Library
 
             // Only the active one of the 2D and 3D viewers is left unpaused.
             PauseRendering(false);
-            ((LTIViewer)OverViewer).RenderingPaused = false; // Always tickle the overview
+            OverViewer.RenderingPaused = false; // Always tickle the overview
         }
 
         private void Model_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -107,7 +107,7 @@ namespace TelveLix.GeoViewer.Library
             layer.BandSelect.BandMap = bands;
 
             Viewer2D.Redraw();
-            ((LTIViewer)this.OverViewer).Redraw();
+            this.OverViewer.Redraw();
         }
 
         public void SetDynamicRange(LayerRecord layer)
@@ -116,7 +116,7 @@ namespace TelveLix.GeoViewer.Library
             {
                 if (layer.IsFolder == false && layer.IsLidar == false && layer.IsVector == false)
                 {
-                    ((System.Windows.Threading.DispatcherObject)Viewer2D.Control).Dispatcher.Invoke((Action)(() =>
+                    Viewer2D.Control.Dispatcher.Invoke((Action)(() =>
                     {
                         Viewer2D.UpdateDynamicRange(layer.LayerId, layer.DynamicRange.currentMin, layer.DynamicRange.currentMax);
                         Viewer2D.Redraw();
@@ -219,7 +219,7 @@ namespace TelveLix.GeoViewer.Library
                 }
             }
             PauseRendering(action == LTIViewerAction.Pause);
-            ((LTIViewer)OverViewer).RenderingPaused = (action == LTIViewerAction.Pause);
+            OverViewer.RenderingPaused = (action == LTIViewerAction.Pause);
             return TelveLix.GeoViewer.Types.LT_STATUS.Success;
         }
 
