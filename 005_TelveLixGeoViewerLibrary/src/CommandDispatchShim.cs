@@ -99,9 +99,9 @@ namespace TelveLix.GeoViewer.Library
                 // The vector colour is sent as four comma-separated scRGB floats in A,R,G,B order,
                 // e.g. "1,0.5,0,0". The invariant culture formats them, so the decimal separator
                 // is always a period.
-                string x = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2},{3}", frec.VectorColor.ScA, frec.VectorColor.ScR, frec.VectorColor.ScG, frec.VectorColor.ScB);
+                string vectorColor = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2},{3}", frec.VectorColor.ScA, frec.VectorColor.ScR, frec.VectorColor.ScG, frec.VectorColor.ScB);
                 // The trailing null is passed the same way in every branch below.
-                m_cd.CMD_AddFileLayerRecord(frec.FullName, frec.ReadWorldFiles, x, frec.VectorStyle, frec.Enabled, frec.Name, frec.UseImagePixelValues, frec.NoDataPixelOverride, null);
+                m_cd.CMD_AddFileLayerRecord(frec.FullName, frec.ReadWorldFiles, vectorColor, frec.VectorStyle, frec.Enabled, frec.Name, frec.UseImagePixelValues, frec.NoDataPixelOverride, null);
             }
             else if (rec is ExpressServerLayerRecord)
             {

@@ -14,20 +14,20 @@ namespace TelveLix.GeoViewer.Library {
             return ret;
         }
 
-        public static string MyToString( LTIDataType cs ) {
-            string ret = cs.ToString();
+        public static string MyToString( LTIDataType value ) {
+            string ret = value.ToString();
             if( ret.StartsWith( "LTI_DATATYPE_" ) ) ret = ret.Remove( 0, "LTI_DATATYPE_".Length );
             return ret;
         }
 
-        public static string MyToString( LTIImageFormat cs ) {
-            string ret = cs.ToString();
+        public static string MyToString( LTIImageFormat value ) {
+            string ret = value.ToString();
             if( ret.StartsWith( "LTI_FORMAT_" ) ) ret = ret.Remove( 0, "LTI_FORMAT_".Length );
             return ret;
         }
 
-        public static string MyToString( LTIImageSubFormat cs ) {
-            string ret = cs.ToString();
+        public static string MyToString( LTIImageSubFormat value ) {
+            string ret = value.ToString();
             if( ret.StartsWith( "LTI_SUBFORMAT_" ) ) ret = ret.Remove( 0, "LTI_SUBFORMAT_".Length );
             return ret;
         }

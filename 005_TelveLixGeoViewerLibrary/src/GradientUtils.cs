@@ -63,7 +63,7 @@ namespace TelveLix.GeoViewer.Library
                 tb.Padding = new Thickness(3.0, 0, 3.0, 0);
                 // The label is the gradient table index, the same index passed to
                 // GetGradientBrush.
-                tb.Text = (string)i.ToString();
+                tb.Text = i.ToString();
                 LinearGradientBrush b = manager.GetGradientBrush(i);
                 Rectangle r = new Rectangle();
                 r.Fill = b;

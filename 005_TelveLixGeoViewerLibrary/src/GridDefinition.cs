@@ -265,7 +265,7 @@ namespace TelveLix.GeoViewer.Library
             LTIGeomIntPoint paneLowerLeft = viewer.imageToViewerPos(imageLowerLeft);
             LTIGeomIntPoint paneUpperRight = viewer.imageToViewerPos(imageUpperRight);
 
-            LTIGeomIntPoint intervalLowerLeft = viewer.imageToViewerPos(imageInterval);
+            LTIGeomIntPoint paneInterval = viewer.imageToViewerPos(imageInterval);
 
             ret.xMinGrid = paneLowerLeft.x * viewer.Mag;
             ret.yMinGrid = paneLowerLeft.y * viewer.Mag;
@@ -275,8 +275,8 @@ namespace TelveLix.GeoViewer.Library
             // The interval is measured from the mapped lower-left corner, just as in the
             // world-unit branch, so both branches give the tile size in the same scaled viewer
             // pixels.
-            ret.xIntervalGrid = Math.Abs(intervalLowerLeft.x - paneLowerLeft.x) * viewer.Mag;
-            ret.yIntervalGrid = Math.Abs(intervalLowerLeft.y - paneLowerLeft.y ) * viewer.Mag;
+            ret.xIntervalGrid = Math.Abs(paneInterval.x - paneLowerLeft.x) * viewer.Mag;
+            ret.yIntervalGrid = Math.Abs(paneInterval.y - paneLowerLeft.y ) * viewer.Mag;
          }
 
          return ret;

@@ -197,15 +197,13 @@ namespace TelveLix.GeoViewer.Library
 
         private string HelpFileInit()
         {
-            string hff = _helpFileFolder;
-
-            if (hff != null)
+            if (_helpFileFolder != null)
             {
-                string tmp = Path.Combine(hff, "index.html");
+                string helpFile = Path.Combine(_helpFileFolder, "index.html");
                 // HelpFile is null whenever index.html is missing, so callers have to check for
                 // null before opening it.
-                if (File.Exists(tmp))
-                    return tmp;
+                if (File.Exists(helpFile))
+                    return helpFile;
             }
 
             return null;
@@ -228,9 +226,7 @@ namespace TelveLix.GeoViewer.Library
             Environment.SetEnvironmentVariable("GDAL_DATA", _gdalFolder);
             Environment.SetEnvironmentVariable("PROJSO", PROJ_File);
 
-            bool PROJ = TelveLix.GeoViewer.Base.Utils.IsPROJEnvValid();
-
-            return PROJ;
+            return TelveLix.GeoViewer.Base.Utils.IsPROJEnvValid();
         }
 
         public static Version Version

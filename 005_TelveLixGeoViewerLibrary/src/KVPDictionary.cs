@@ -32,10 +32,10 @@ namespace TelveLix.GeoViewer.Library
 			{
 				foreach (string s in tkvp)
 				{
-					var sa = s.Split(new Char[] {keyValueDelimiter});
+					var parts = s.Split(new Char[] {keyValueDelimiter});
 					// The middle field is the type name, which TkvpStringToValue takes first, so
 					// the two parts are passed in file order swapped.
-					this.Add(sa[0], TkvpStringToValue(sa[1], sa[2]));
+					this.Add(parts[0], TkvpStringToValue(parts[1], parts[2]));
 				}
 			}
 		}
@@ -234,26 +234,26 @@ namespace TelveLix.GeoViewer.Library
 			{
                 // Needs at least ten comma-separated fields; the first six must parse or this
                 // throws.
-                var grid = (valueAsString.Split(colorSeparator));
-                var intervalUnit = (UnitConversion.Unit)Enum.Parse(typeof(UnitConversion.Unit), grid[0]);
-                var xyOriginIsEnabled = bool.Parse(grid[1]);
-                var xNumTiles = UInt32.Parse(grid[2], CultureInfo.InvariantCulture);
-                var yNumTiles = UInt32.Parse(grid[3], CultureInfo.InvariantCulture);
-                var xInterval = Double.Parse(grid[4], CultureInfo.InvariantCulture);
-                var yInterval = Double.Parse(grid[5], CultureInfo.InvariantCulture);
+                var fields = valueAsString.Split(colorSeparator);
+                var intervalUnit = (UnitConversion.Unit)Enum.Parse(typeof(UnitConversion.Unit), fields[0]);
+                var isEnabled = bool.Parse(fields[1]);
+                var xNumTiles = UInt32.Parse(fields[2], CultureInfo.InvariantCulture);
+                var yNumTiles = UInt32.Parse(fields[3], CultureInfo.InvariantCulture);
+                var xInterval = Double.Parse(fields[4], CultureInfo.InvariantCulture);
+                var yInterval = Double.Parse(fields[5], CultureInfo.InvariantCulture);
                 Double xMin, xMax, yMin, yMax;
 
                 // The bounds fall back to 0 when they cannot be parsed, instead of throwing.
-                var success = Double.TryParse(grid[6], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out xMin);
+                var success = Double.TryParse(fields[6], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out xMin);
                 if (!success) xMin = 0;
-                success = Double.TryParse(grid[7], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out xMax);
+                success = Double.TryParse(fields[7], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out xMax);
                 if (!success) xMax = 0;
-                success = Double.TryParse(grid[8], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out yMin);
+                success = Double.TryParse(fields[8], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out yMin);
                 if (!success) yMin = 0;
-                success = Double.TryParse(grid[9], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out yMax);
+                success = Double.TryParse(fields[9], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out yMax);
                 if (!success) yMax = 0;
 
-                value = new GridDefinition(intervalUnit, xyOriginIsEnabled, xNumTiles, yNumTiles, xInterval, yInterval, xMin, xMax, yMin, yMax);
+                value = new GridDefinition(intervalUnit, isEnabled, xNumTiles, yNumTiles, xInterval, yInterval, xMin, xMax, yMin, yMax);
 
             }
 			else if (type == typeof (UnitConversion.PrintUnit).ToString())

@@ -478,7 +478,7 @@ namespace TelveLix.GeoViewer.Library
       {
           try
           {
-              if (m_layers.AddNode((Node)newRec))
+              if (m_layers.AddNode(newRec))
               {
                   ResetZOrder();
               }
@@ -529,7 +529,7 @@ namespace TelveLix.GeoViewer.Library
       {
          try
          {
-            m_layers.RemoveNode((Node)rec);
+            m_layers.RemoveNode(rec);
             ResetZOrder();
          }
          catch

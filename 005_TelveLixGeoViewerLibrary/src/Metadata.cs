@@ -21,20 +21,20 @@ namespace TelveLix.GeoViewer.Library
         {
             LTIColorSpace cs = image.ColorSpace;
 
-            string tcs = Converters.MyToString(cs);
+            string colorSpaceText = Converters.MyToString(cs);
             // RGB with more than 3 bands, or RGBA with more than 4, is reported as multispectral
             // with an RGB transform; the extra bands are what make it multispectral.
             if ((cs == LTIColorSpace.LTI_COLORSPACE_RGB && image.NumBands > 3)
                 || (cs == LTIColorSpace.LTI_COLORSPACE_RGBA && image.NumBands > 4))
             {
-                tcs = string.Format("MULTISPECTRAL{0} with RGB Color Transform", image.HasAlphaBand ? " Alpha" : string.Empty);
+                colorSpaceText = string.Format("MULTISPECTRAL{0} with RGB Color Transform", image.HasAlphaBand ? " Alpha" : string.Empty);
             }
             else
                 if ((cs == LTIColorSpace.LTI_COLORSPACE_GRAYSCALE && image.NumBands > 1)
                    || (cs == LTIColorSpace.LTI_COLORSPACE_GRAYSCALEA && image.NumBands > 2)
                    || cs == LTIColorSpace.LTI_COLORSPACE_MULTISPECTRAL)
                 {
-                    tcs = string.Format("MULTISPECTRAL{0}", image.HasAlphaBand ? " Alpha" : string.Empty);
+                    colorSpaceText = string.Format("MULTISPECTRAL{0}", image.HasAlphaBand ? " Alpha" : string.Empty);
                 }
 
             string newline = Environment.NewLine;
@@ -44,7 +44,7 @@ namespace TelveLix.GeoViewer.Library
             Text += "Height:            " + image.Height.ToString() + newline;
             Text += "Number of bands:   " + image.NumBands.ToString() + newline;
             Text += newline;
-            Text += "Color space:       " + tcs + newline;
+            Text += "Color space:       " + colorSpaceText + newline;
             Text += "Sample type:       " + Converters.MyToString(image.DataType) + newline;
             Text += "Bits per sample:   " + image.BitsPerSample.ToString() + newline;
             Text += newline;
@@ -165,16 +165,14 @@ namespace TelveLix.GeoViewer.Library
             string newline = Environment.NewLine;
 
             Text = "";
-            double xmin, xmax, ymin, ymax;
+            double left, right, top, bottom;
 
-            // The call passes the arguments in the order xmin, xmax, ymin, ymax into parameters
-            // named left, right, top, bottom. The Min and Max calls below then pick the edges
-            // whatever the signs of the resolutions.
-            ComputeExtents(image, out xmin, out xmax, out ymin, out ymax);
-            Text +="Left:          " + string.Format(stDoubleFormat, Math.Min(xmin, xmax)) + newline;
-            Text +="Top:           " + string.Format(stDoubleFormat, Math.Max(ymin, ymax)) + newline;
-            Text +="Right:         " + string.Format(stDoubleFormat, Math.Max(xmin, xmax)) + newline;
-            Text +="Bottom:        " + string.Format(stDoubleFormat, Math.Min(ymin, ymax)) + newline;
+            // The Min and Max calls below pick the edges whatever the signs of the resolutions.
+            ComputeExtents(image, out left, out right, out top, out bottom);
+            Text +="Left:          " + string.Format(stDoubleFormat, Math.Min(left, right)) + newline;
+            Text +="Top:           " + string.Format(stDoubleFormat, Math.Max(top, bottom)) + newline;
+            Text +="Right:         " + string.Format(stDoubleFormat, Math.Max(left, right)) + newline;
+            Text +="Bottom:        " + string.Format(stDoubleFormat, Math.Min(top, bottom)) + newline;
 
             Text += newline;
 

@@ -321,12 +321,9 @@ namespace TelveLix.GeoViewer.Library
       get
       {
         // Only the file name without its directory or extension is shown.
-        string projectName =
-          string.Format("GeoViewer - {0}{1}",
+        return string.Format("GeoViewer - {0}{1}",
                          ProjectFile == null ? "untitled" : Path.GetFileNameWithoutExtension(ProjectFile),
                          ProjectModified ? " *" : "");
-
-        return projectName;
       }
     }
 

@@ -14,7 +14,7 @@ namespace TelveLix.GeoViewer.Library
     public class ScriptLoader :
         MarshalByRefObject
     {
-        private object ScriptClass;
+        private object m_scriptInstance;
 
         private CommandDispatch _commandDispatch;
 
@@ -33,10 +33,9 @@ namespace TelveLix.GeoViewer.Library
 
             // CreateInstance returns null when the class is missing, and Invoke then fails with a
             // NullReferenceException.
-            object scriptClass = assem.CreateInstance(
+            this.m_scriptInstance = assem.CreateInstance(
                 "GeoViewerScriptNamespace.GeoViewerScriptClass",
                 false, BindingFlags.Default, null, null, null, null);
-            this.ScriptClass = scriptClass;
         }
 
         public void Invoke()
@@ -51,8 +50,8 @@ namespace TelveLix.GeoViewer.Library
                 object[] invokeParams = new object[1];
                 invokeParams[0] = userParams;
 
-                MethodInfo mi = ScriptClass.GetType().GetMethod("Script");
-                mi.Invoke(ScriptClass, invokeParams);
+                MethodInfo mi = m_scriptInstance.GetType().GetMethod("Script");
+                mi.Invoke(m_scriptInstance, invokeParams);
             }
             catch (Exception)
             {

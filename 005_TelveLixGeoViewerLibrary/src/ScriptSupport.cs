@@ -55,10 +55,10 @@ namespace TelveLix.GeoViewer.Library
                 {
                     // ReadLine returns null on an empty file, so Split then throws; the catch
                     // below turns that into the Int32.MaxValue result.
-                    string version = treader.ReadLine();
+                    string firstLine = treader.ReadLine();
                     // Splitting on single spaces means a header with doubled spaces or tabs yields
                     // empty parts and counts as headerless (version 0).
-                    string[] versionParts = version.Split(space);
+                    string[] versionParts = firstLine.Split(space);
                     // "// script version 3"
                     if ((versionParts.Length < 4) ||
                         (versionParts[0] != "//") ||
@@ -109,9 +109,7 @@ namespace TelveLix.GeoViewer.Library
         /// </summary>
         private static string ReplaceString(string script, string find, string replace)
         {
-            string outscript = Regex.Replace(script, find, replace);
-
-            return outscript;
+            return Regex.Replace(script, find, replace);
         }
 
         /// <summary>
@@ -210,8 +208,7 @@ namespace TelveLix.GeoViewer.Library
                 {
                     // ScriptLoader derives from MarshalByRefObject, so this returns a proxy and
                     // the script assembly is loaded only inside the sandbox domain.
-                    object scriptLoader = appDomain.CreateInstanceAndUnwrap(executingAssembly, typeName);
-                    ScriptLoader loader = (ScriptLoader)scriptLoader;
+                    ScriptLoader loader = (ScriptLoader)appDomain.CreateInstanceAndUnwrap(executingAssembly, typeName);
 
                     sourceFile = Path.Combine(tempDir, "script.dll");
                     // This function name is passed in, but ScriptLoader looks up
@@ -318,7 +315,7 @@ namespace TelveLix.GeoViewer.Library
         /// References every assembly already loaded in the host domain, except the listed host-only
         /// assemblies, so scripts can use the same types as the application.
         /// </summary>
-        private static void AddAllAssemblies(CompilerParameters compilerParams, bool IsTranslated)
+        private static void AddAllAssemblies(CompilerParameters compilerParams, bool isTranslated)
         {
             AppDomain currentDomain = AppDomain.CurrentDomain;
             Assembly[] assemblies = currentDomain.GetAssemblies();
@@ -352,7 +349,7 @@ namespace TelveLix.GeoViewer.Library
                 {
                     // LtiTreeControl.dll is referenced only for translated scripts, which may
                     // still need types from it.
-                    if (!IsTranslated && location.ToLowerInvariant().Contains("LtiTreeControl.dll".ToLowerInvariant()))
+                    if (!isTranslated && location.ToLowerInvariant().Contains("LtiTreeControl.dll".ToLowerInvariant()))
                     {
                         continue;
                     }

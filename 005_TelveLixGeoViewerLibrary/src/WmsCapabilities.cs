@@ -114,29 +114,29 @@ namespace TelveLix.GeoViewer.Library
       const string DELIM = ".";
       var splitVersion = version.Split(DELIM.ToCharArray(), 4);
 
-      var vn0 = 0;
-      var vn1 = 0;
-      var vn2 = 0;
+      var major = 0;
+      var minor = 0;
+      var revision = 0;
 
       if (splitVersion.Length > 0)
       {
         // Convert.ToInt16 throws on a non-numeric or out-of-range part, so a version such as
         // "1.1.1a" fails with an exception instead of returning false.
-        vn0 = Convert.ToInt16(splitVersion[0]);
+        major = Convert.ToInt16(splitVersion[0]);
       }
 
       if (splitVersion.Length > 1)
       {
-        vn1 = Convert.ToInt16(splitVersion[1]);
+        minor = Convert.ToInt16(splitVersion[1]);
       }
 
       if (splitVersion.Length > 2)
       {
-        vn2 = Convert.ToInt16(splitVersion[2]);
+        revision = Convert.ToInt16(splitVersion[2]);
       }
 
       // version is 1.1.1
-      if ((1 == vn0) && (1 == vn1) && (1 == vn2))
+      if ((1 == major) && (1 == minor) && (1 == revision))
       {
         return true;
       }
@@ -220,10 +220,10 @@ namespace TelveLix.GeoViewer.Library
       else
       {
         // If the layer doesn't have a llbbox, search up the tree for the first non-null parent's llbbox
-        var llbbox2 = FindFirstParentLatLonBoundingBox(tag);
+        var parentBox = FindFirstParentLatLonBoundingBox(tag);
         // A copy is stored, so later changes to this tag's box leave the parent's box untouched.
-        if (llbbox2 != null)
-          tag.LatLonBoundingBox = new LatLonBoundingBox(llbbox2);
+        if (parentBox != null)
+          tag.LatLonBoundingBox = new LatLonBoundingBox(parentBox);
       }
     }
 
@@ -418,24 +418,24 @@ namespace TelveLix.GeoViewer.Library
 
     private void ParseServerResponse(XmlReader response, ref LayerTagCollection tag)
     {
-      var reader = XDocument.Load(response);
+      var document = XDocument.Load(response);
 
-      var rootName = reader.Root.Name.ToString();
+      var rootName = document.Root.Name.ToString();
       // A root without a version attribute makes Attribute return null and reading Value throws,
       // which the caller reports as an error.
-      if (IsSupportedVersion(rootName, reader.Root.Attribute(XML_VERSION).Value) == false)
+      if (IsSupportedVersion(rootName, document.Root.Attribute(XML_VERSION).Value) == false)
       {
         throw new GeoViewerException("Wrong server version");
       }
 
       // First throws if the document has no GetMap element; only the first GetMap element's
       // formats are read.
-      var getMap = reader.Root.Descendants(XML_GET_MAP).First();
+      var getMap = document.Root.Descendants(XML_GET_MAP).First();
       ParseGetMapFormats(getMap);
 
       // Only the first Layer in document order is parsed, and its nested layers become children of
       // the supplied root tag.
-      var element = reader.Root.Descendants(XML_LAYER).First();
+      var element = document.Root.Descendants(XML_LAYER).First();
       ParseLayers(element, ref tag);
     }
 
@@ -534,17 +534,17 @@ namespace TelveLix.GeoViewer.Library
 
           // Start by placing a root node onto our collection of tags
           // This root node will encapsulate all other layers and allow the client to parse out the other layers
-          var rootElement = new LayerTagCollection();
-          rootElement.LayerName = "root";
-          rootElement.LayerTitle = "";
-          m_layers.Add(rootElement);
+          var rootTag = new LayerTagCollection();
+          rootTag.LayerName = "root";
+          rootTag.LayerTitle = "";
+          m_layers.Add(rootTag);
 
           // A second reader is made over the same text, since the first is kept for
           // ParseServerResponse.
           textReader = new System.IO.StringReader(capabilities);
           var doc = XDocument.Load(XmlReader.Create(textReader, xmlReaderSettings));
           m_capabilitiesXml = doc.ToString(SaveOptions.None);
-          ParseServerResponse(reader, ref rootElement);
+          ParseServerResponse(reader, ref rootTag);
 
           return true;
         }
