@@ -29,8 +29,8 @@ namespace TelveLix.GeoViewer.UI
 
             Stream stream = Application.GetResourceStream(
                 new Uri(path + "copyrightText.txt")).Stream;
-            StreamReader stringReader = new StreamReader(stream);
-            copyright.Text = stringReader.ReadToEnd();
+            StreamReader reader = new StreamReader(stream);
+            copyright.Text = reader.ReadToEnd();
         }
 
         private void closeButton_Click(object sender, RoutedEventArgs e)

@@ -299,9 +299,9 @@ namespace TelveLix.GeoViewer.UI
                 // from reacting while removals change the list selection.
                 m_isDeleting = true;
                 IEnumerable<Extent> foundextents = SavedBookmarks.SelectedItems.Cast<Extent>().ToList();
-                foreach (Extent e_ in foundextents)
+                foreach (Extent extent in foundextents)
                 {
-                    m_localDispatch.RemoveBookmark(e_);
+                    m_localDispatch.RemoveBookmark(extent);
                 }
                 NotifyPropertyChanged("Bookmarks");
                 m_isDeleting = false;

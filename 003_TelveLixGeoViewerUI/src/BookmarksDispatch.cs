@@ -34,7 +34,7 @@ namespace TelveLix.GeoViewer.UI
       m_dm = dm;
       m_bookmarkStore = bookmarkStore;
       recalculateGeoRectCache();
-      m_main.Viewer2D.PropertyChanged += m_dm_PropertyChanged;
+      m_main.Viewer2D.PropertyChanged += Viewer2D_PropertyChanged;
     }
 
 
@@ -61,7 +61,7 @@ namespace TelveLix.GeoViewer.UI
     /// A new reprojector changes how lat/long maps to image coordinates, so every cached rect is
     /// rebuilt instead of patched.
     /// </summary>
-    void m_dm_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+    void Viewer2D_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
       if (e.PropertyName == "MGRSReprojector")
       {
@@ -474,13 +474,13 @@ namespace TelveLix.GeoViewer.UI
     /// <param name="ext"></param>
     public void RemoveBookmark(Extent ext)
     {
-      var but = m_bookmarkStore.FirstOrDefault(e => e.ExtentId == ext.ExtentId);
-      if (but != null)
+      var stored = m_bookmarkStore.FirstOrDefault(e => e.ExtentId == ext.ExtentId);
+      if (stored != null)
       {
-        m_bookmarkStore.Remove(but);
+        m_bookmarkStore.Remove(stored);
         // The cached rect is dropped with the bookmark so a reused id will not pick up stale
         // geometry.
-        m_geoRects.Remove(but.ExtentId);
+        m_geoRects.Remove(stored.ExtentId);
       }
     }
 

@@ -270,7 +270,7 @@ namespace TelveLix.GeoViewer.UI
             // Custom is selected before the picker opens, so it stays selected even if the picker
             // is cancelled. WKT then falls back to any earlier custom WKT.
             CurrentProjectionChoice = ProjectionChoice.Custom;
-            var csr_picker = new CRSPicker
+            var crsPicker = new CRSPicker
             {
                 Owner = this,
                 Style = Style,
@@ -279,33 +279,33 @@ namespace TelveLix.GeoViewer.UI
                         Application.Current.MainWindow.FindResource("LightGrey")
             };
 
-            csr_picker.Init(Path.Combine(HostEnvironment.ApplicationExecutableFolder, "srs.xml"));
+            crsPicker.Init(Path.Combine(HostEnvironment.ApplicationExecutableFolder, "srs.xml"));
 
             // The picker is pre-filled with the current choice. It receives free-form WKT text if
             // that is what was picked last, otherwise the EPSG code when it is positive.
             if (_isCustomWKT)
             {
-                csr_picker.IsCustomWKT = true;
-                csr_picker.WKT = WKT.ToString();
+                crsPicker.IsCustomWKT = true;
+                crsPicker.WKT = WKT.ToString();
             }
             else if (WKT != null && WKT.EPSG > 0)
             {
-                csr_picker.CRS = new CRS(WKT.EPSG + "", WKT.CRSName);
+                crsPicker.CRS = new CRS(WKT.EPSG + "", WKT.CRSName);
             }
 
-            var result = csr_picker.ShowDialog();
+            var result = crsPicker.ShowDialog();
             // ShowDialog returns bool?. Both null and false mean cancel, and nothing below runs.
             if (result != null && (bool)result)
             {
-                _isCustomWKT = csr_picker.IsCustomWKT;
+                _isCustomWKT = crsPicker.IsCustomWKT;
                 if (_isCustomWKT)
                 {
-                    WKT = new WKT(csr_picker.WKT);
+                    WKT = new WKT(crsPicker.WKT);
                 }
                 else
                 {
                     // Int32.Parse throws if the picker's code is not a plain integer.
-                    WKT = new WKT(Int32.Parse(csr_picker.CRS.Code));
+                    WKT = new WKT(Int32.Parse(crsPicker.CRS.Code));
                 }
                 // The label and _customWKT are kept together, so reselecting Custom later restores
                 // this pick.

@@ -150,33 +150,33 @@ namespace TelveLix.GeoViewer.UI
 			TelveLix.GeoViewer.UI.CoordinateParser.latLonParseRes result;
 			if (match.Success)
 			{
-				bool flag = (match.Groups[4].Value.ToLower() == "e" || match.Groups[4].Value.ToLower() == "w") && (match.Groups[8].Value.ToLower() == "n" || match.Groups[8].Value.ToLower() == "s");
+				bool lonFirst = (match.Groups[4].Value.ToLower() == "e" || match.Groups[4].Value.ToLower() == "w") && (match.Groups[8].Value.ToLower() == "n" || match.Groups[8].Value.ToLower() == "s");
 				// The first number is latitude unless the first letter is E or W and the second is
-				// N or S; then the two numbers swap. For "10E 20S": num = 20, num2 = 10, and the S
-				// check at 154 gives (-20, 10).
-				double num = flag ? double.Parse(match.Groups[6].Value, CultureInfo.InvariantCulture) : double.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture);
-				double num2 = flag ? double.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture) : double.Parse(match.Groups[6].Value, CultureInfo.InvariantCulture);
-				if (match.Groups[flag ? 5 : 1].Value == "-" || match.Groups[4].Value.ToLower() == "s")
+				// N or S; then the two numbers swap. For "10E 20S": lat = 20, lon = 10, and the S
+				// check below gives (-20, 10).
+				double lat = lonFirst ? double.Parse(match.Groups[6].Value, CultureInfo.InvariantCulture) : double.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture);
+				double lon = lonFirst ? double.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture) : double.Parse(match.Groups[6].Value, CultureInfo.InvariantCulture);
+				if (match.Groups[lonFirst ? 5 : 1].Value == "-" || match.Groups[4].Value.ToLower() == "s")
 				{
-					num *= -1.0;
+					lat *= -1.0;
 				}
-				if (match.Groups[flag ? 1 : 5].Value == "-" || match.Groups[8].Value.ToLower() == "w")
+				if (match.Groups[lonFirst ? 1 : 5].Value == "-" || match.Groups[8].Value.ToLower() == "w")
 				{
-					num2 *= -1.0;
+					lon *= -1.0;
 				}
 				// In swapped order, group 8 is the latitude's letter, so S is applied here rather
-				// than at 146.
-				if (flag && match.Groups[8].Value.ToLower() == "s")
+				// than above.
+				if (lonFirst && match.Groups[8].Value.ToLower() == "s")
 				{
-					num *= -1.0;
+					lat *= -1.0;
 				}
 				// In swapped order, group 4 is the longitude's letter, so W is applied here rather
-				// than at 150.
-				if (flag && match.Groups[4].Value.ToLower() == "w")
+				// than above.
+				if (lonFirst && match.Groups[4].Value.ToLower() == "w")
 				{
-					num2 *= -1.0;
+					lon *= -1.0;
 				}
-				result = new TelveLix.GeoViewer.UI.CoordinateParser.latLonParseRes(num, num2);
+				result = new TelveLix.GeoViewer.UI.CoordinateParser.latLonParseRes(lat, lon);
 			}
 			else
 			{
@@ -187,14 +187,14 @@ namespace TelveLix.GeoViewer.UI
 
 		public TelveLix.GeoViewer.UI.CoordinateParser.latLonParseRes parseMGRS()
 		{
-			TelveLix.GeoViewer.Base.LTIReprojectPointToMGRS lTIReprojectPointToMGRS = new TelveLix.GeoViewer.Base.LTIReprojectPointToMGRS();
-			double num = 0.0;
-			double num2 = 0.0;
+			TelveLix.GeoViewer.Base.LTIReprojectPointToMGRS reprojector = new TelveLix.GeoViewer.Base.LTIReprojectPointToMGRS();
+			double lat = 0.0;
+			double lon = 0.0;
 			TelveLix.GeoViewer.UI.CoordinateParser.latLonParseRes result;
 			// Any status other than Success gives null.
-			if (lTIReprojectPointToMGRS.reprojectBack(this.m_parseStr, ref num, ref num2) == LT_STATUS.Success)
+			if (reprojector.reprojectBack(this.m_parseStr, ref lat, ref lon) == LT_STATUS.Success)
 			{
-				result = new TelveLix.GeoViewer.UI.CoordinateParser.latLonParseRes(num, num2);
+				result = new TelveLix.GeoViewer.UI.CoordinateParser.latLonParseRes(lat, lon);
 			}
 			else
 			{
@@ -209,10 +209,10 @@ namespace TelveLix.GeoViewer.UI
 			TelveLix.GeoViewer.UI.CoordinateParser.nativeParseRes result;
 			if (match.Success)
 			{
-				double num;
-				double num2;
+				double y;
+				double x;
 				// Group 2 is X and group 4 is Y. If either fails to parse, the result is null.
-				if (!double.TryParse(match.Groups[2].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out num2) || !double.TryParse(match.Groups[4].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out num))
+				if (!double.TryParse(match.Groups[2].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out x) || !double.TryParse(match.Groups[4].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out y))
 				{
 					result = null;
 				}
@@ -220,13 +220,13 @@ namespace TelveLix.GeoViewer.UI
 				{
 					if (match.Groups[1].Value == "-")
 					{
-						num2 *= -1.0;
+						x *= -1.0;
 					}
 					if (match.Groups[3].Value == "-")
 					{
-						num *= -1.0;
+						y *= -1.0;
 					}
-					result = new TelveLix.GeoViewer.UI.CoordinateParser.nativeParseRes(num2, num);
+					result = new TelveLix.GeoViewer.UI.CoordinateParser.nativeParseRes(x, y);
 				}
 			}
 			else

@@ -473,8 +473,8 @@ namespace TelveLix.GeoViewer.UI
                 double metersPerUnit = UnitConversion.getMetersPerUnit(definition.intervalUnitGrid);
                 // Inverting the meters per image unit gives image units per meter. Multiplying by
                 // meters per grid unit then gives image units per grid unit.
-                double metersPerImage = 1 / UnitConversion.getMetersPerUnit(Unit.Native);
-                double imagePerUnit = metersPerUnit * metersPerImage;
+                double imageUnitsPerMeter = 1 / UnitConversion.getMetersPerUnit(Unit.Native);
+                double imagePerUnit = metersPerUnit * imageUnitsPerMeter;
                 LTIGeomIntPoint minPoint = mockGeoToViewerPos(new LTIGeomDblPoint(
                     definition.xMinGrid * imagePerUnit,
                     definition.yMinGrid * imagePerUnit));

@@ -161,46 +161,46 @@ namespace TelveLix.GeoViewer.UI
                 {
 
                     // Current view in image units
-                    LTIGeomDblPoint gA = new LTIGeomDblPoint(m_gridDefinition.xMinGrid, m_gridDefinition.yMinGrid);
-                    LTIGeomDblPoint gB = new LTIGeomDblPoint(m_gridDefinition.xMaxGrid, m_gridDefinition.yMaxGrid);
-                    LTIGeomDblPoint gC = new LTIGeomDblPoint(m_gridDefinition.xMinGrid +  m_gridDefinition.xIntervalGrid, m_gridDefinition.yMinGrid + m_gridDefinition.yIntervalGrid);
+                    LTIGeomDblPoint imageA = new LTIGeomDblPoint(m_gridDefinition.xMinGrid, m_gridDefinition.yMinGrid);
+                    LTIGeomDblPoint imageB = new LTIGeomDblPoint(m_gridDefinition.xMaxGrid, m_gridDefinition.yMaxGrid);
+                    LTIGeomDblPoint imageC = new LTIGeomDblPoint(m_gridDefinition.xMinGrid +  m_gridDefinition.xIntervalGrid, m_gridDefinition.yMinGrid + m_gridDefinition.yIntervalGrid);
 
                     // Current view in geo units
-                    LTIGeomDblPoint iA = m_localDispatch.imageToGeoPos(gA);
-                    LTIGeomDblPoint iB = m_localDispatch.imageToGeoPos(gB);
-                    LTIGeomDblPoint iC = m_localDispatch.imageToGeoPos(gC);
+                    LTIGeomDblPoint geoA = m_localDispatch.imageToGeoPos(imageA);
+                    LTIGeomDblPoint geoB = m_localDispatch.imageToGeoPos(imageB);
+                    LTIGeomDblPoint geoC = m_localDispatch.imageToGeoPos(imageC);
 
                     // Min and Max are re-sorted because the mapping may reverse an axis. For
                     // example, image y grows downward.
-                    m_gridDefinition.xMinGrid = Math.Min(iA.x, iB.x);
-                    m_gridDefinition.xMaxGrid = Math.Max(iA.x, iB.x);
-                    m_gridDefinition.xIntervalGrid = Math.Abs(iC.x - iA.x);
+                    m_gridDefinition.xMinGrid = Math.Min(geoA.x, geoB.x);
+                    m_gridDefinition.xMaxGrid = Math.Max(geoA.x, geoB.x);
+                    m_gridDefinition.xIntervalGrid = Math.Abs(geoC.x - geoA.x);
 
-                    m_gridDefinition.yMinGrid = Math.Min(iA.y, iB.y);
-                    m_gridDefinition.yMaxGrid = Math.Max(iA.y, iB.y);
-                    m_gridDefinition.yIntervalGrid = Math.Abs(iC.y - iA.y);
+                    m_gridDefinition.yMinGrid = Math.Min(geoA.y, geoB.y);
+                    m_gridDefinition.yMaxGrid = Math.Max(geoA.y, geoB.y);
+                    m_gridDefinition.yIntervalGrid = Math.Abs(geoC.y - geoA.y);
                 }
 
                 // Unlikely to occur case.
                 else if (m_gridDefinition.intervalUnitGrid == UnitConversion.Unit.Pixels)
                 {
                     // Current view in geo units
-                    LTIGeomDblPoint iA = new LTIGeomDblPoint(m_gridDefinition.xMinGrid, m_gridDefinition.yMinGrid);
-                    LTIGeomDblPoint iB = new LTIGeomDblPoint(m_gridDefinition.xMaxGrid, m_gridDefinition.yMaxGrid);
-                    LTIGeomDblPoint iC = new LTIGeomDblPoint(m_gridDefinition.xMinGrid + m_gridDefinition.xIntervalGrid, m_gridDefinition.yMinGrid + m_gridDefinition.yIntervalGrid);
+                    LTIGeomDblPoint geoA = new LTIGeomDblPoint(m_gridDefinition.xMinGrid, m_gridDefinition.yMinGrid);
+                    LTIGeomDblPoint geoB = new LTIGeomDblPoint(m_gridDefinition.xMaxGrid, m_gridDefinition.yMaxGrid);
+                    LTIGeomDblPoint geoC = new LTIGeomDblPoint(m_gridDefinition.xMinGrid + m_gridDefinition.xIntervalGrid, m_gridDefinition.yMinGrid + m_gridDefinition.yIntervalGrid);
 
                     // Current view in image units
-                    LTIGeomDblPoint gA = m_localDispatch.geoToImagePos(iA);
-                    LTIGeomDblPoint gB = m_localDispatch.geoToImagePos(iB);
-                    LTIGeomDblPoint gC = m_localDispatch.geoToImagePos(iC);
+                    LTIGeomDblPoint imageA = m_localDispatch.geoToImagePos(geoA);
+                    LTIGeomDblPoint imageB = m_localDispatch.geoToImagePos(geoB);
+                    LTIGeomDblPoint imageC = m_localDispatch.geoToImagePos(geoC);
 
-                    m_gridDefinition.xMinGrid = Math.Min(gA.x, gB.x);
-                    m_gridDefinition.xMaxGrid = Math.Max(gA.x, gB.x);
-                    m_gridDefinition.xIntervalGrid = Math.Abs(gC.x - gA.x);
+                    m_gridDefinition.xMinGrid = Math.Min(imageA.x, imageB.x);
+                    m_gridDefinition.xMaxGrid = Math.Max(imageA.x, imageB.x);
+                    m_gridDefinition.xIntervalGrid = Math.Abs(imageC.x - imageA.x);
 
-                    m_gridDefinition.yMinGrid = Math.Min(gA.y, gB.y);
-                    m_gridDefinition.yMaxGrid = Math.Max(gA.y, gB.y);
-                    m_gridDefinition.yIntervalGrid = Math.Abs(gC.y - gA.y);
+                    m_gridDefinition.yMinGrid = Math.Min(imageA.y, imageB.y);
+                    m_gridDefinition.yMaxGrid = Math.Max(imageA.y, imageB.y);
+                    m_gridDefinition.yIntervalGrid = Math.Abs(imageC.y - imageA.y);
                 }
 
                 // The guard is released before the interval handlers run so they can recompute the
@@ -280,10 +280,10 @@ namespace TelveLix.GeoViewer.UI
             stopListening = true;
 
             clampNumTilesY();
-            double newXDim = (m_gridDefinition.yMaxGrid - m_gridDefinition.yMinGrid) / m_gridDefinition.yNumTilesGrid;
-            if (Math.Abs(newXDim - m_gridDefinition.yIntervalGrid) > clipDelta)
+            double newYDim = (m_gridDefinition.yMaxGrid - m_gridDefinition.yMinGrid) / m_gridDefinition.yNumTilesGrid;
+            if (Math.Abs(newYDim - m_gridDefinition.yIntervalGrid) > clipDelta)
             {
-                m_gridDefinition.yIntervalGrid = newXDim;
+                m_gridDefinition.yIntervalGrid = newYDim;
             }
 
             clampNumTilesY();

@@ -226,10 +226,10 @@ namespace TelveLix.GeoViewer.UI
         // Only Url is validated; unlike GetLayers, this scheme test is case-sensitive.
         if (propertyName == "Url")
         {
-          Uri gg;
-          if (Uri.TryCreate(Url, UriKind.Absolute, out gg))
+          Uri uri;
+          if (Uri.TryCreate(Url, UriKind.Absolute, out uri))
           {
-            if (gg.IsAbsoluteUri && gg.Scheme != "http")
+            if (uri.IsAbsoluteUri && uri.Scheme != "http")
             {
               return "http is required for the scheme (no SSL)";
             }

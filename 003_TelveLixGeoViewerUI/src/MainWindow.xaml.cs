@@ -763,7 +763,7 @@ namespace TelveLix.GeoViewer.UI {
                 LTIGeomDblBBox currentGeoBounds = m_viewer.GeoView;
 
                 //Create the bounded search
-                double geoWidth, geoHeight, geoLeft, geoRight;
+                double geoBottom, geoTop, geoLeft, geoRight;
                 // The invariant culture keeps "." as the decimal separator whatever the user's
                 // locale. The viewbox is written as left longitude, top latitude, right longitude,
                 // bottom latitude. With bounded=0, results outside the box are not excluded, which
@@ -820,49 +820,49 @@ namespace TelveLix.GeoViewer.UI {
                 // The extent is used only when exactly four bounding-box strings are present.
                 // Anything else falls back to the result's point position.
                 if (null != downloadedInfo[0].boundingbox && 4 == downloadedInfo[0].boundingbox.Count) {
-                    geoWidth = double.Parse(downloadedInfo[0].boundingbox[0], CultureInfo.InvariantCulture);
-                    geoHeight = double.Parse(downloadedInfo[0].boundingbox[1], CultureInfo.InvariantCulture);
+                    geoBottom = double.Parse(downloadedInfo[0].boundingbox[0], CultureInfo.InvariantCulture);
+                    geoTop = double.Parse(downloadedInfo[0].boundingbox[1], CultureInfo.InvariantCulture);
                     geoLeft = double.Parse(downloadedInfo[0].boundingbox[2], CultureInfo.InvariantCulture);
                     geoRight = double.Parse(downloadedInfo[0].boundingbox[3], CultureInfo.InvariantCulture);
 
                     // Per this check, entries 0 and 1 are treated as the lower and upper latitude,
                     // and entries 2 and 3 as the left and right longitude. The whole box must lie
                     // inside the map. A partial overlap counts as out of bounds.
-                    if (!(imageMapLongMin <= geoLeft && geoRight <= imageMapLongMax && imageMapLatMin <= geoWidth && geoHeight <= imageMapLatMax)) {
+                    if (!(imageMapLongMin <= geoLeft && geoRight <= imageMapLongMax && imageMapLatMin <= geoBottom && geoTop <= imageMapLatMax)) {
                         resultsOutOfBounds(searchString);
                         return;
                     }
 
                     // Each call converts one corner in place, longitude and latitude together, so
                     // the two pairs must match corner for corner.
-                    m_viewer.MGRSReprojector.reprojectBack(ref geoLeft, ref geoWidth);
-                    m_viewer.MGRSReprojector.reprojectBack(ref geoRight, ref geoHeight);
+                    m_viewer.MGRSReprojector.reprojectBack(ref geoLeft, ref geoBottom);
+                    m_viewer.MGRSReprojector.reprojectBack(ref geoRight, ref geoTop);
 
                     lon_center = (geoRight + geoLeft) / 2;
-                    lat_center = (geoWidth + geoHeight) / 2;
+                    lat_center = (geoBottom + geoTop) / 2;
 
                     //Determine the magnification such that the returned bounds fit into the clip region
                     double clipWidth = currentGeoBounds.xMax - currentGeoBounds.xMin;
                     double clipHeight = currentGeoBounds.yMax - currentGeoBounds.yMin;
                     double boundsWidth = geoRight - geoLeft;
-                    double boundsHeight = geoHeight - geoWidth;
+                    double boundsHeight = geoTop - geoBottom;
                     // The magnification grows by the ratio of the view's larger side to the
                     // result's larger side. For example, a view 1000 wide, a result 250 wide and a
                     // magnification of 2 give 2 * 1000 / 250 = 8.
                     magScale = magScale * Math.Max(clipWidth, clipHeight) / Math.Max(boundsWidth, boundsHeight);
                 }
                 else {
-                    geoWidth = double.Parse(downloadedInfo[0].lat, CultureInfo.InvariantCulture);
+                    geoBottom = double.Parse(downloadedInfo[0].lat, CultureInfo.InvariantCulture);
                     geoRight = double.Parse(downloadedInfo[0].lon, CultureInfo.InvariantCulture);
 
                     // A point result gets the same inclusive bounds test, in degrees, before
                     // reprojecting, and keeps the current magnification.
-                    if (!(imageMapLongMin <= geoRight && geoRight <= imageMapLongMax && imageMapLatMin <= geoWidth && geoWidth <= imageMapLatMax)) {
+                    if (!(imageMapLongMin <= geoRight && geoRight <= imageMapLongMax && imageMapLatMin <= geoBottom && geoBottom <= imageMapLatMax)) {
                         resultsOutOfBounds(searchString);
                         return;
                     }
 
-                    lat_center = geoWidth;
+                    lat_center = geoBottom;
                     lon_center = geoRight;
 
                     m_viewer.MGRSReprojector.reprojectBack(ref lon_center, ref lat_center);

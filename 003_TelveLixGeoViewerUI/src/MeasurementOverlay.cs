@@ -334,13 +334,13 @@ namespace TelveLix.GeoViewer.UI {
             bool inPolygonMode = Points.Count > 0 && Points.First.Value.PrecedingSegment != null;
             // True when there is no hover point yet; otherwise the current hover point is turned
             // into a fixed point at its position and a new hover point replaces it.
-            bool didExist = HoverPoint == null;
+            bool hadNoHoverPoint = HoverPoint == null;
 
             if(inPolygonMode)
                 Points.First.Value.UnLink();
 
             Point tempCenter = center ?? new Point(0, 0);
-            if(!didExist) {
+            if(!hadNoHoverPoint) {
                 HoverPoint.IsHover = false;
                 tempCenter = HoverPoint.ViewerPoint;
                 m_measurementArea.AddPoint(HoverPoint);
@@ -355,7 +355,7 @@ namespace TelveLix.GeoViewer.UI {
             if(inPolygonMode) {
                 // The closing link is only re-made here when there was no hover point; in Area
                 // mode, ClosePolygon below re-links once there are three or more points.
-                if(didExist)
+                if(hadNoHoverPoint)
                     Points.First().Link(HoverPoint);
             }
 
@@ -436,7 +436,7 @@ namespace TelveLix.GeoViewer.UI {
         /// </summary>
         internal void SyncLengthAndAreaStrings() {
             string distString = string.Empty;
-            int pointCount = 0;
+            int segmentCount = 0;
             double totalLengthDbl = 0;
             // Checked before the loop because area is only shown for a closed shape with no
             // crossing edges.
@@ -456,13 +456,13 @@ namespace TelveLix.GeoViewer.UI {
                     // Zero-length segments add nothing to the total and are left off the list; the
                     // numbering only counts segments that are listed.
                     if(len > 0)
-                        distString += string.Format("{0}: {1:0.#####}{2}", ++pointCount, len, Environment.NewLine);
+                        distString += string.Format("{0}: {1:0.#####}{2}", ++segmentCount, len, Environment.NewLine);
                 }
             }
 
             m_localDispatch.SetDialogSegmentsText(distString);
 
-            if(pointCount > 0)
+            if(segmentCount > 0)
                 m_localDispatch.SetDialogTotalLengthText(string.Format("Length: {0:0.#####}", totalLengthDbl));
             else
                 m_localDispatch.SetDialogTotalLengthText(string.Format("Length:"));

@@ -357,18 +357,17 @@ namespace TelveLix.GeoViewer.UI
                 {
                     //Do not use MGRSReprojector to calculate web-mercator geo distances.  Instead, WGS84 ellipsoid geo dist will reasonably approximate the results
                     LTIReprojectPointToMGRS measureReproj = new LTIReprojectPointToMGRS();
-                    double x1;
-                    double y1;
-                    double x2;
-                    double y2;
+                    double lat1;
+                    double lon1;
+                    double lat2;
+                    double lon2;
                     string notUsed;
                     // Each grip is reprojected by the MGRS reprojector, then the two results are
-                    // measured by a separate LTIReprojectPointToMGRS. The outputs are passed as
-                    // (y, x), so the coordinate order that distance() expects is swapped relative
-                    // to what reproject() returns. Keep that swap if either call changes.
-                    m_viewer.MGRSReprojector.reproject(seg.Grip1.GeoPoint.x, seg.Grip1.GeoPoint.y, out x1, out y1, out notUsed);
-                    m_viewer.MGRSReprojector.reproject(seg.Grip2.GeoPoint.x, seg.Grip2.GeoPoint.y, out x2, out y2, out notUsed);
-                    rawGeoDist = measureReproj.distance(new LTIGeomDblPoint(y1,x1), new LTIGeomDblPoint(y2, x2));
+                    // measured by a separate LTIReprojectPointToMGRS. reproject() gives latitude
+                    // first, and distance() takes points as (longitude, latitude).
+                    m_viewer.MGRSReprojector.reproject(seg.Grip1.GeoPoint.x, seg.Grip1.GeoPoint.y, out lat1, out lon1, out notUsed);
+                    m_viewer.MGRSReprojector.reproject(seg.Grip2.GeoPoint.x, seg.Grip2.GeoPoint.y, out lat2, out lon2, out notUsed);
+                    rawGeoDist = measureReproj.distance(new LTIGeomDblPoint(lon1,lat1), new LTIGeomDblPoint(lon2, lat2));
                 }
                 else
                 {
@@ -431,8 +430,8 @@ namespace TelveLix.GeoViewer.UI
             if (null != m_viewer)
             {
                 // Viewer coordinates are whole pixels, so the result is rounded to integers.
-                LTIGeomIntPoint test = m_viewer.geoToViewerPos(geoPos,true,true);
-                return new Point(test.x, test.y);
+                LTIGeomIntPoint viewerPos = m_viewer.geoToViewerPos(geoPos,true,true);
+                return new Point(viewerPos.x, viewerPos.y);
             }
             return new Point(geoPos.x, geoPos.y);  // kind of nice for testing, not likely to be needed in real life, or at least not often..
         }

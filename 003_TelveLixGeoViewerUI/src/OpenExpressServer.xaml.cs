@@ -63,18 +63,18 @@ namespace TelveLix.GeoViewer.UI
             // is built for each catalog entry.
             foreach (ListBoxItem listItem in browserControl.SelectedItems)
             {
-                string CatalogName = listItem.Content.ToString();
+                string imageName = listItem.Content.ToString();
                 TreeViewItem treeNode = browserControl.SelectedTreeNode;
-                ExpressServerLayerRecord server =
+                ExpressServerLayerRecord layer =
                     new ExpressServerLayerRecord(
                         browserControl.ServerUrl,
                         ExpressServerBrowser.GetCatalogName(treeNode),
-                        ExpressServerBrowser.GetImagePath(treeNode, CatalogName),
+                        ExpressServerBrowser.GetImagePath(treeNode, imageName),
                         ((ExpressServerNodeObject)treeNode.Tag).IsSpatialIndex
                         );
                 // Records are appended to the browser's list. The Layers property reads them back
                 // from there.
-                browserControl.Layers.Add(server);
+                browserControl.Layers.Add(layer);
             }
             this.DialogResult = true;
         }

@@ -141,7 +141,7 @@ namespace TelveLix.GeoViewer.UI
         this.MapEPSGHint = currentMap.EPSG.ToString();
       }
       this.SetEPSGLabel();
-      this.PopulateESPGComboBox(null);
+      this.PopulateEPSGComboBox(null);
 
       DataContext = this;
     }
@@ -193,7 +193,7 @@ namespace TelveLix.GeoViewer.UI
       this.ServerAuthorityPath = uri.Authority + uri.AbsolutePath;
       // we are not using user:password@ syntax in authority.  we will save it for later.
       // also, by standard, we discard the fragment
-      var hackedSystemParams = new string[] {
+      var systemParams = new string[] {
         "SERVICE", "REQUEST", "STYLES", "HEIGHT", "WIDTH", "VERSION", "EXCEPTIONS", "LAYERS", "FORMAT", "BBOX", "SRS" } ;
       string query = uri.Query;
       query = query.TrimStart(new char[] { '?' });
@@ -207,7 +207,7 @@ namespace TelveLix.GeoViewer.UI
         if (null != nameValue // can't run into this, but ??
           && 2 == nameValue.Count() // user-settable param has been set
           // and is not a system param
-          && !hackedSystemParams.Contains(nameValue[0], new CaseInsensitiveCompare()))
+          && !systemParams.Contains(nameValue[0], new CaseInsensitiveCompare()))
         {
           userParamsBuilder.Append("&" + nameValue[0] + "=" + nameValue[1]);
         }
@@ -246,7 +246,7 @@ namespace TelveLix.GeoViewer.UI
       {
         m_capabilities.ClearCapabilities();
         listBoxSelectedLayers.Items.Clear();
-        this.PopulateESPGComboBox(null);
+        this.PopulateEPSGComboBox(null);
         this.PopulateFormatComboBox();
         m_capabilitiesDataIsClear = true;
       }
@@ -263,7 +263,7 @@ namespace TelveLix.GeoViewer.UI
       this.AddTag(tag, layerSRS);
       // Passing null intersects only the layers now in the list, so the EPSG choices match the
       // final selection.
-      PopulateESPGComboBox(GetLayerSrsIntersection(null));
+      PopulateEPSGComboBox(GetLayerSrsIntersection(null));
       buttonOK.Focus();
     }
 
@@ -332,7 +332,7 @@ namespace TelveLix.GeoViewer.UI
           }
         }
       }
-      PopulateESPGComboBox(GetLayerSrsIntersection(null));
+      PopulateEPSGComboBox(GetLayerSrsIntersection(null));
       buttonOK.Focus();
     }
 
@@ -351,14 +351,14 @@ namespace TelveLix.GeoViewer.UI
         }
       }
 
-      PopulateESPGComboBox(GetLayerSrsIntersection(null));
+      PopulateEPSGComboBox(GetLayerSrsIntersection(null));
     }
 
     /// <summary>
     /// Passing null shows a placeholder entry. Otherwise only codes starting with "EPSG:" are
     /// listed. The map's EPSG is preselected when it is listed, and otherwise the first entry is.
     /// </summary>
-    private void PopulateESPGComboBox(string[] SRSs)
+    private void PopulateEPSGComboBox(string[] SRSs)
     {
       comboBoxEPSG.Items.Clear();
       if (null == SRSs)
@@ -428,12 +428,12 @@ namespace TelveLix.GeoViewer.UI
         {
           var comp = mostRecentIntersection.Intersect(lists[i]);
           // and now make it a list so we can operate on it
-          var list2 = new List<string>();
+          var intersection = new List<string>();
           foreach (string s in comp)
           {
-            list2.Add(s);
+            intersection.Add(s);
           }
-          mostRecentIntersection = list2;
+          mostRecentIntersection = intersection;
         }
         var sortedComp = from n in mostRecentIntersection orderby n select n;
         return sortedComp.Distinct().ToArray<string>();

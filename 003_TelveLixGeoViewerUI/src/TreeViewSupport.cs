@@ -97,10 +97,10 @@ namespace TelveLix.GeoViewer.UI
       var frameworkElement = result.VisualHit as FrameworkElement;
       if (frameworkElement != null)
       {
-        var stackPanel = frameworkElement.DataContext;
-        if (stackPanel is Node)
+        var dataContext = frameworkElement.DataContext;
+        if (dataContext is Node)
         {
-          this.LayerOverlay.HighlightLayer(stackPanel as Node);
+          this.LayerOverlay.HighlightLayer(dataContext as Node);
           return;
         }
       }
