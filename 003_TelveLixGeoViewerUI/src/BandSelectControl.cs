@@ -248,13 +248,14 @@ namespace TelveLix.GeoViewer.UI
 			m_initializingControls = true;
 			m_selectedLayers = selectedLayers;
 			BandSelectEnabled = CanDoBandSelection();
-			SourceBandItem sourceBandItem = (Gray = null);
-			SourceBandItem sourceBandItem3 = (Red = (Green = (Blue = sourceBandItem)));
+			Gray = null;
+			Blue = null;
+			Green = null;
+			Red = null;
 			if (BandSelectEnabled)
 			{
 				InitializeBands(selectedLayers[0]);
-				bool flag = m_localDispatch.AllLayerBandMapsSame(selectedLayers);
-				if (flag)
+				if (m_localDispatch.AllLayerBandMapsSame(selectedLayers))
 				{
 					ReindexBands();
 					ushort[] bandMap = selectedLayers[0].BandSelect.BandMap;
@@ -281,8 +282,8 @@ namespace TelveLix.GeoViewer.UI
 			}
 			NonAlphaSourceBands = new ObservableCollection<SourceBandItem>(list.Where((SourceBandItem t) => !t.IsAlpha));
 			SourceBands = new ObservableCollection<SourceBandItem>(list);
-			int num = layer.Image.NumBands - (_hasAlphaBand ? 1 : 0);
-			IsRgbPossible = num >= 3;
+			int numColorBands = layer.Image.NumBands - (_hasAlphaBand ? 1 : 0);
+			IsRgbPossible = numColorBands >= 3;
 			BandMode = ((!layer.Image.GuiBandSelectGray && IsRgbPossible) ? BandModes.RGB : BandModes.Gray);
 		}
 
@@ -292,18 +293,18 @@ namespace TelveLix.GeoViewer.UI
 			{
 				return false;
 			}
-			int num = 0;
+			int numBands = 0;
 			bool hasAlphaBand = false;
 			foreach (LayerRecord selectedLayer in m_selectedLayers)
 			{
-				if (!((Node)selectedLayer).IsFolder && !selectedLayer.IsLidar && !selectedLayer.IsVector)
+				if (!selectedLayer.IsFolder && !selectedLayer.IsLidar && !selectedLayer.IsVector)
 				{
-					if (num == 0)
+					if (numBands == 0)
 					{
-						num = selectedLayer.Image.NumBands;
+						numBands = selectedLayer.Image.NumBands;
 						hasAlphaBand = selectedLayer.Image.HasAlphaBand;
 					}
-					else if (selectedLayer.Image.NumBands != num || selectedLayer.Image.HasAlphaBand != hasAlphaBand)
+					else if (selectedLayer.Image.NumBands != numBands || selectedLayer.Image.HasAlphaBand != hasAlphaBand)
 					{
 						return false;
 					}
@@ -365,10 +366,10 @@ namespace TelveLix.GeoViewer.UI
 				}
 				else if (_bandMode == BandModes.Gray)
 				{
-					ushort num = ((Gray != null) ? Gray.Index : m_bandMap[0]);
-					m_bandMap[0] = num;
-					m_bandMap[1] = num;
-					m_bandMap[2] = num;
+					ushort grayIndex = ((Gray != null) ? Gray.Index : m_bandMap[0]);
+					m_bandMap[0] = grayIndex;
+					m_bandMap[1] = grayIndex;
+					m_bandMap[2] = grayIndex;
 				}
 				else
 				{

@@ -191,9 +191,7 @@ namespace TelveLix.GeoViewer.UI
 
         private void AddKeyBinding(ICommand command, Key key, ModifierKeys modifierKeys)
         {
-            KeyBinding keyBinding = null;
-            keyBinding = new KeyBinding(command, key, modifierKeys);
-            m_main.InputBindings.Add(keyBinding);
+            m_main.InputBindings.Add(new KeyBinding(command, key, modifierKeys));
         }
 
         private static readonly char[] mruStringDelimiterCharArray = new char[] { '|' };
@@ -238,7 +236,7 @@ namespace TelveLix.GeoViewer.UI
             // True only when the sequence yields at least two items. It is passed as OpenLayer's
             // "multiple" flag. The enumerator is used only for this test; the foreach below starts
             // a fresh one.
-            bool first = enumerator.MoveNext() && enumerator.MoveNext();
+            bool multiple = enumerator.MoveNext() && enumerator.MoveNext();
 
             // The current UI mode is parked at NONE while layers are added and restored at the
             // end, also when an open throws.
@@ -255,7 +253,7 @@ namespace TelveLix.GeoViewer.UI
             try
             {
                 foreach (LayerRecord layer in layers)
-                    cancelFlags |= OpenLayer(layer, first, cancelFlags, ref neverAgainFlags);
+                    cancelFlags |= OpenLayer(layer, multiple, cancelFlags, ref neverAgainFlags);
 
                 if (setZoomTo)
                     m_commandDispatch.CMD_ZoomToMap();
@@ -1196,13 +1194,13 @@ namespace TelveLix.GeoViewer.UI
                  XmlSerializer serializer = new XmlSerializer(typeof(LayerDescriptions));
                 LayerDescriptions basemaps = (LayerDescriptions)serializer.Deserialize( new StringReader( links )); 
                 // First throws if the configuration holds no OSM description.
-                OSMLayerDescription eventan = (OSMLayerDescription)System.Linq.Enumerable.First<LayerDescription>(basemaps, (LayerDescription ld) =>
+                OSMLayerDescription osmconfig = (OSMLayerDescription)System.Linq.Enumerable.First<LayerDescription>(basemaps, (LayerDescription ld) =>
                 {
                     return ((ld as OSMLayerDescription) != null);
                 } );
-                TelveLix.GeoViewer.Library.OSMLayerRecord osmlr = new TelveLix.GeoViewer.Library.OSMLayerRecord(eventan.ResourcePath, eventan.DisplayName ,eventan.Log2TileSize,eventan.MaxLevel,eventan.WKT);
+                TelveLix.GeoViewer.Library.OSMLayerRecord osmlr = new TelveLix.GeoViewer.Library.OSMLayerRecord(osmconfig.ResourcePath, osmconfig.DisplayName ,osmconfig.Log2TileSize,osmconfig.MaxLevel,osmconfig.WKT);
                 osmlr.IsBaseLayer = true;
-                osmlr.Copyright = eventan.Copyright;
+                osmlr.Copyright = osmconfig.Copyright;
                 osmlr.ErrorCallback = new TelveLix.GeoViewer.Base.ErrorDelegate(m_commandDispatch.basemapConnectionFailure);
 
 
@@ -1539,7 +1537,7 @@ namespace TelveLix.GeoViewer.UI
             }
 
             RemoveBasemap();
-            ((System.Windows.Controls.TextBox)m_main.GeoCodeText).Text = "";
+            m_main.GeoCodeText.Text = "";
             m_commandDispatch.CMD_NewProject();
             m_main.TreeControlSupport.ClearLayerHighlight();
         }

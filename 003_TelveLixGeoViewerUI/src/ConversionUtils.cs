@@ -169,12 +169,10 @@ namespace TelveLix.GeoViewer.UI
 
         public static string ThreeDimPointToNativeStatus()
         {
-            string str = string.Empty;
-            str = string.Format("Native: {0:0.###}, {1:0.###}, {2:0.###}",
+            return string.Format("Native: {0:0.###}, {1:0.###}, {2:0.###}",
                 m_act3d.Source.PointSource.CameraTarget.X,
                 m_act3d.Source.PointSource.CameraTarget.Y,
                 m_act3d.Source.PointSource.CameraTarget.Z);
-            return str;
         }
 
         public static string pointToNativeStatus(Point p)

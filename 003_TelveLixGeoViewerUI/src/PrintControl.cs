@@ -324,8 +324,7 @@ namespace TelveLix.GeoViewer.UI
             var currOpts = CurrentPrinterOptions();
             // The properties are read from the DC created here, so this call must come first.
             Options.PrinterCommunication.CreatePrinterDC(currOpts);
-            var currProps = Options.PrinterCommunication.GetPrinterProperties();
-            return currProps;
+            return Options.PrinterCommunication.GetPrinterProperties();
         }
 
         public void buttonOK_Click(object sender, RoutedEventArgs e)

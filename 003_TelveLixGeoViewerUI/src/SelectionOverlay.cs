@@ -77,7 +77,7 @@ namespace TelveLix.GeoViewer.UI
         #endregion
 
         public SelectionOverlay(LTIMultiImageStageViewer viewer, DataModel dataModel, Canvas canvas)
-            : base((LTIOverlayMask)263)
+            : base(LTIOverlayMask.LTI_OVERLAY_HANDLES_LEFTMOUSEBUTTONDOWN | LTIOverlayMask.LTI_OVERLAY_HANDLES_LEFTMOUSEBUTTONUP | LTIOverlayMask.LTI_OVERLAY_HANDLES_MOUSEDRAG | LTIOverlayMask.LTI_OVERLAY_WANTS_REDRAW_NOTIFICATION)
         {
             m_viewer = viewer;
             m_dataModel = dataModel;

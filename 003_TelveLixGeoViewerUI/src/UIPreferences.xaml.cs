@@ -700,7 +700,6 @@ namespace TelveLix.GeoViewer.UI
 
         private void buttonReset_Click(object sender, RoutedEventArgs e)
         {
-            // (D-16942)
             MessageBoxShowAgain messageBoxAgain = new MessageBoxShowAgain
             {
                 CancelText = "Cancel",

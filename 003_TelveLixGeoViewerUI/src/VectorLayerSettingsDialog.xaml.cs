@@ -76,7 +76,7 @@ namespace TelveLix.GeoViewer.UI
             if (res != null)
             {
                 if((bool)res) //if the user selected a new color
-                    rect.Fill = new SolidColorBrush((Color)cw.SelectedColor); //set the rectangle to use the new color
+                    rect.Fill = new SolidColorBrush(cw.SelectedColor); //set the rectangle to use the new color
             }
         }
 

@@ -68,7 +68,7 @@ namespace TelveLix.GeoViewer.UI
                     // A selection is valid only when it is non-empty and every layer is an image
                     // layer (not a folder, lidar or vector layer) with the first layer's data
                     // type.
-                    if (((TelveLix.TreeControl.Node)layer).IsFolder || layer.IsLidar || layer.IsVector || (layer.Image.DataType != firstDataType))
+                    if (layer.IsFolder || layer.IsLidar || layer.IsVector || (layer.Image.DataType != firstDataType))
                     {
                         isValid = false;
                         break;
