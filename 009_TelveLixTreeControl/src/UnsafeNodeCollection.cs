@@ -625,7 +625,6 @@ namespace TelveLix.TreeControl
             {
                 var n = item.Children.Unsafe[0];
                 item.Children.Unsafe.RemoveNode(n, true);
-                SelectedNodeSet.Remove(n);
             }
             // A node with no parent cannot be detached; this includes the root, so the root itself
             // cannot be removed this way.
