@@ -236,8 +236,6 @@ namespace TelveLix.GeoViewer.UI
                 m_gridDefinition.xIntervalGrid = newXDim;
             }
 
-            clampNumTilesX();
-
             drawSegments();
             stopListening = false;
         }
@@ -285,8 +283,6 @@ namespace TelveLix.GeoViewer.UI
             {
                 m_gridDefinition.yIntervalGrid = newYDim;
             }
-
-            clampNumTilesY();
 
             drawSegments();
             stopListening = false;
