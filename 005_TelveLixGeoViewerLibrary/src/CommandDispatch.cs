@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security;
@@ -1696,10 +1695,7 @@ namespace TelveLix.GeoViewer.Library
 			Color color = Colors.Black;
 			try
 			{
-				char[] delimiters = { ',' };
-				string[] values = argb.Split(delimiters);
-				color = Color.FromScRgb(float.Parse(values[0], CultureInfo.InvariantCulture), float.Parse(values[1], CultureInfo.InvariantCulture),
-					float.Parse(values[2], CultureInfo.InvariantCulture), float.Parse(values[3], CultureInfo.InvariantCulture));
+				color = (Color)KVPDictionary.TkvpStringToValue(typeof(Color).ToString(), argb);
 			}
 			catch (Exception)
 			{ }

@@ -96,10 +96,9 @@ namespace TelveLix.GeoViewer.Library
             else if (rec is FileLayerRecord)
             {
                 FileLayerRecord frec = (rec as FileLayerRecord);
-                // The vector colour is sent as four comma-separated scRGB floats in A,R,G,B order,
-                // e.g. "1,0.5,0,0". The invariant culture formats them, so the decimal separator
-                // is always a period.
-                string vectorColor = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2},{3}", frec.VectorColor.ScA, frec.VectorColor.ScR, frec.VectorColor.ScG, frec.VectorColor.ScB);
+                // The vector colour is sent as the settings write a colour: four comma-separated
+                // scRGB floats in A,R,G,B order in the invariant culture, e.g. "1,0.5,0,0".
+                string vectorColor = KVPDictionary.ValueToTkvpString(frec.VectorColor);
                 // The trailing null is passed the same way in every branch below.
                 m_cd.CMD_AddFileLayerRecord(frec.FullName, frec.ReadWorldFiles, vectorColor, frec.VectorStyle, frec.Enabled, frec.Name, frec.UseImagePixelValues, frec.NoDataPixelOverride, null);
             }

@@ -106,11 +106,7 @@ namespace TelveLix.GeoViewer.Library
             SaveSetNoDataPixel(rec, writer, tabCount, ref defineTempParams);
 
             // write the file layer
-            string vectorColor = string.Format("\"{0},{1},{2},{3}\"",
-                                    imageLayer.VectorColor.ScA.ToString(CultureInfo.InvariantCulture),
-                                    imageLayer.VectorColor.ScR.ToString(CultureInfo.InvariantCulture),
-                                    imageLayer.VectorColor.ScG.ToString(CultureInfo.InvariantCulture),
-                                    imageLayer.VectorColor.ScB.ToString(CultureInfo.InvariantCulture));
+            string vectorColor = string.Format("\"{0}\"", KVPDictionary.ValueToTkvpString(imageLayer.VectorColor));
             writer.WriteLine("{0}uint lyr = cd.CMD_AddFileLayerRecord({2}{1}@\"{3}\",{2}{1}{4},{2}{1}{5},{2}{1}VectorPenStyle.{6},{2}{1}{7},{2}{1}@\"{8}\",{2}{1}{9},{2}{1}samples,{2}{1}{10}{2}{1});",
                              tab, tab + indent3, System.Environment.NewLine,
                              imageLayer.FullName,
