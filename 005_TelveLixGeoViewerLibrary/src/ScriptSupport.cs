@@ -185,7 +185,6 @@ namespace TelveLix.GeoViewer.Library
                 permissionSet.AddPermission(new FileIOPermission(FileIOPermissionAccess.AllAccess, tempDir));
                 permissionSet.AddPermission(new FileIOPermission(FileIOPermissionAccess.AllAccess, HostEnvironment.SandboxSharedTempDirectory));
                 permissionSet.AddPermission(new FileIOPermission(FileIOPermissionAccess.Read, runningDir));
-                permissionSet.AddPermission(new SecurityPermission(SecurityPermissionFlag.SkipVerification)); // required to load the script.dll assembly
 
                 AppDomainSetup setup = new AppDomainSetup();
                 setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
