@@ -62,13 +62,14 @@ namespace TelveLix.GeoViewer.UI
             if (m_layers.Count > 0)
             {
                 isValid = true;
-                LTIDataType firstDataType = m_layers[0].Image.DataType;
+                LTIDataType? firstDataType = m_layers[0].Image?.DataType;
                 foreach (LayerRecord layer in m_layers)
                 {
                     // A selection is valid only when it is non-empty and every layer is an image
                     // layer (not a folder, lidar or vector layer) with the first layer's data
-                    // type.
-                    if (layer.IsFolder || layer.IsLidar || layer.IsVector || (layer.Image.DataType != firstDataType))
+                    // type. Layers whose images have not loaded yet count as one type, so
+                    // getCompositeImageHistogram can wait for them.
+                    if (layer.IsFolder || layer.IsLidar || layer.IsVector || (layer.Image?.DataType != firstDataType))
                     {
                         isValid = false;
                         break;
@@ -370,6 +371,8 @@ namespace TelveLix.GeoViewer.UI
             if (m_layers == null || m_layers.Count == 0)
                 return;
             m_combinedHistogram = getCompositeImageHistogram(m_layers);
+            if (m_combinedHistogram == null)
+                return;
             double high = 1.0;
             double low = 0.0;
             bool changed = false;
@@ -455,7 +458,7 @@ namespace TelveLix.GeoViewer.UI
         {
             if (layers.Count == 0)
                 return null;
-            LTIDataType dataType = layers[0].Image.DataType;
+            LTIDataType? dataType = layers[0].Image?.DataType;
             List<ImageHistogram> hists = new List<ImageHistogram>();
             foreach (LayerRecord layer in layers)
             {
