@@ -1591,7 +1591,7 @@ namespace TelveLix.GeoViewer.Library
 			// The no-data samples are copied onto the record, not shared with the caller's array.
 			layer.NoDataPixelOverride = LTISampleParams.Copy(noDataPixelOverride);
             layer.DynamicRange = new LayerRecord.LayerDynamicRange(dynamicRange);
-            return (CMD_AddLayer(layer) ?? throw new GeoViewerException("Could not add the layer " + layer.Name)).LayerId;
+            return AddedLayerId(layer);
 		}
 
 		public uint CMD_AddFileLayerRecord(string fileName, bool readWorldFiles, string vectorColor, VectorPenStyle penStyle, bool enabled, string layerDisplayName, bool useImagePixelValues, List<SampleParams> noDataPixelOverride, DynamicRangeParam dynamicRange)
@@ -1613,7 +1613,7 @@ namespace TelveLix.GeoViewer.Library
 			layer.UseImagePixelValues = useImagePixelValues;
 			layer.NoDataPixelOverride = LTISampleParams.Copy(noDataPixelOverride);
 			layer.DynamicRange = new LayerRecord.LayerDynamicRange(dynamicRange);
-            return (CMD_AddLayer(layer) ?? throw new GeoViewerException("Could not add the layer " + layer.Name)).LayerId;
+            return AddedLayerId(layer);
 		}
 
 		public uint CMD_AddExpressServerLayerRecord(string server, string catalog, string imageName, bool isSpatialIndex, string layerDisplayName, bool enabled, bool useImagePixelValues, List<SampleParams> noDataPixelOverride, DynamicRangeParam dynamicRange)
@@ -1636,7 +1636,7 @@ namespace TelveLix.GeoViewer.Library
 			layer.UseImagePixelValues = useImagePixelValues;
 			layer.NoDataPixelOverride = LTISampleParams.Copy(noDataPixelOverride);
 			layer.DynamicRange = new LayerRecord.LayerDynamicRange(dynamicRange);
-			return (CMD_AddLayer(layer) ?? throw new GeoViewerException("Could not add the layer " + layer.Name)).LayerId;
+			return AddedLayerId(layer);
 		}
 
 		public uint CMD_AddJPIPLayerRecord(string server, int port, string layerName, string layerDisplayName, bool enabled, bool useImagePixelValues, List<SampleParams> noDataPixelOverride, DynamicRangeParam dynamicRange)
@@ -1662,7 +1662,7 @@ namespace TelveLix.GeoViewer.Library
 			layer.UseImagePixelValues = useImagePixelValues;
 			layer.NoDataPixelOverride = LTISampleParams.Copy(noDataPixelOverride);
 			layer.DynamicRange = new LayerRecord.LayerDynamicRange(dynamicRange);
-			return (CMD_AddLayer(layer) ?? throw new GeoViewerException("Could not add the layer " + layer.Name)).LayerId;
+			return AddedLayerId(layer);
 		}
 
 		public uint CMD_AddWMSLayerRecord(string server, string userParams, string layerName, string layerDisplayName, string format, BoundingBox bbox, bool enabled,
@@ -1683,7 +1683,16 @@ namespace TelveLix.GeoViewer.Library
 			osmRecord.IsBaseLayer = true;
 			osmRecord.Copyright = "© OpenStreetMap contributors";
 			osmRecord.ErrorCallback = basemapConnectionFailure;
-            return (CMD_AddLayer(osmRecord) ?? throw new GeoViewerException("Could not add the layer " + osmRecord.Name)).LayerId;
+            return AddedLayerId(osmRecord);
+		}
+
+		/// <summary>
+		/// Adds the layer for the script commands, which return its id; a layer that could not be
+		/// added fails the script with its name.
+		/// </summary>
+		private uint AddedLayerId(LayerRecord layer)
+		{
+			return (CMD_AddLayer(layer) ?? throw new GeoViewerException("Could not add the layer " + layer.Name)).LayerId;
 		}
 
 		/// <summary>
